@@ -1,0 +1,25 @@
+using Aurora.Common;
+using Aurora.Modules.CommDevices;
+using Aurora.Modules.Laser.LaserSettings;
+using Aurora.UCs;
+using Aurora.UCs.MaintenanceUCs;
+using LiveChartsCore.Drawing;
+using LiveChartsCore.Geo;
+using LiveChartsCore.Kernel;
+using MahApps.Metro.Controls;
+using System.IO.Ports;
+using System.Security.Policy;
+using System.Timers;
+using System.Windows;
+
+namespace AuroraLaser.Ekspla
+{
+    /// <summary>
+    /// UNKNOWN is -1 so that zero stays a real device type.
+    /// </summary>
+    public enum eLaserEksplaDeviceType
+    {
+        UNKNOWN = -1,
+        NL202 = 0,
+    }
+}

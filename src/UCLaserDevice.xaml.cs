@@ -1,0 +1,21 @@
+using Aurora;
+using Aurora.Api.Manager;
+using System.Windows.Controls;
+
+namespace AuroraLaser
+{
+    /// <summary>
+    /// UCLaserDevice.xaml에 대한 상호 작용 논리
+    /// </summary>
+    public partial class UCLaserDevice : UserControl
+    {
+        /// <summary>
+        /// All UI state and commands come from UCLaserDeviceViewModel; this constructor only builds
+        /// the visual tree.
+        /// </summary>
+        public UCLaserDevice()
+        {
+            InitializeComponent();
+        }
+    }
+}
