@@ -1,7 +1,3 @@
-using Aurora.Api.Configuration;
-using Aurora.Api.Devices.CameraLink;
-using Aurora.Api.Vision;
-using AuroraLightDSP2.Common;
 
 namespace AuroraLaser
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using MahApps.Metro.Controls;
 using PropertyTools.DataAnnotations;
-using MathNetExtensions = AuroraLaser.PowerManager.MathNetExtensions;
 using Newtonsoft.Json;
 
 

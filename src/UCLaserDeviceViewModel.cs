@@ -1,7 +1,6 @@
 using Aurora;
 using Aurora.Api.Manager;
 using Aurora.View;
-using Aurora.ViewModel;
 using System;
 using System.Collections.Generic;
 using System.Windows.Input;

@@ -1,6 +1,5 @@
 using System;
 using Aurora.Api;
-using AuroraDeviceCommon.Devices;
 using System.Reflection;
 using Aurora.Api.Devices;
 using PropertyTools.DataAnnotations;

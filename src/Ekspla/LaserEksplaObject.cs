@@ -1,5 +1,4 @@
 using Aurora.Api;
-using AuroraDeviceCommon.Devices;
 using AuroraLaser.Ekspla;
 using AuroraLaser.Ekspla.NL202;
 

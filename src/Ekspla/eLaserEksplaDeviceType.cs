@@ -1,8 +1,3 @@
-using Aurora.Common;
-using Aurora.Modules.CommDevices;
-using Aurora.Modules.Laser.LaserSettings;
-using Aurora.UCs;
-using Aurora.UCs.MaintenanceUCs;
 using LiveChartsCore.Drawing;
 using LiveChartsCore.Geo;
 using LiveChartsCore.Kernel;

@@ -10,7 +10,6 @@ using System.Timers;
 using Aurora.Api;
 using Aurora.Api.DataType;
 using Aurora.Api.Devices;
-using AuroraPowerMeter.Devices;
 
 namespace AuroraLaser.Coherent.Arm
 {
@@ -798,8 +797,8 @@ namespace AuroraLaser.Coherent.Arm
         public void GetLaserPower(out List<double> lsPower)
         {
             lsPower = new List<double>();
-            lsPower.Add(ReadNode[(int)csReadNode.CNODE_LASER_POWER_CENTER].dRet);
-            lsPower.Add(ReadNode[(int)csReadNode.CNODE_LASER_POWER_RING].dRet);
+            lsPower.Add(ReadNode[(int)csReadCOH.LASER_POWER_CENTER].dRet);
+            lsPower.Add(ReadNode[(int)csReadCOH.LASER_POWER_RING].dRet);
         }
 
         public bool ResetFault()
@@ -874,17 +873,17 @@ namespace AuroraLaser.Coherent.Arm
                         return res;
                     }
 
-                    if (index == (int)csWriteNode.CNODE_WRITE_LASER_START)
+                    if (index == (int)csWriteCOH.SYSTEM_START)
                     {
-                        res = ReadNode[(int)csReadNode.CNODE_MAIN_SUPPLY_CARD].nRet == 1 ? "1" : "0";
+                        res = ReadNode[(int)csReadCOH.MAINS_STATUS].nRet == 1 ? "1" : "0";
                     }
-                    else if (index == (int)csWriteNode.CNODE_WRITE_LASER_ON)
+                    else if (index == (int)csWriteCOH.LASER_START)
                     {
-                        res = ReadNode[(int)csReadNode.CNODE_LASER_IS_ON].nRet == 1 ? "1" : "0";
+                        res = ReadNode[(int)csReadCOH.EMS_STATUS].nRet == 1 ? "1" : "0";
                     }
-                    else if (index == (int)csWriteNode.CNODE_WRITE_PILOT_LASER_ON)
+                    else if (index == (int)csWriteCOH.PILOT_LASER)
                     {
-                        res = ReadNode[(int)csReadNode.CNODE_PILOT_LASER].nRet == 1 ? "1" : "0";
+                        res = ReadNode[(int)csReadCOH.PILOT_LASER_STATE].nRet == 1 ? "1" : "0";
                     }
                     else
                     {
@@ -907,8 +906,8 @@ namespace AuroraLaser.Coherent.Arm
 
         public void GetLaserPower(out double power1, out double power2)
         {
-            power1 = ReadNode[(int)csReadNode.CNODE_LASER_POWER_CENTER].dRet;
-            power2 = ReadNode[(int)csReadNode.CNODE_LASER_POWER_RING].dRet;
+            power1 = ReadNode[(int)csReadCOH.LASER_POWER_CENTER].dRet;
+            power2 = ReadNode[(int)csReadCOH.LASER_POWER_RING].dRet;
         }
 
         public void GetLaserCoolingStatus(out double PressureDiff, out double ReturnPressure, out double CCB_PressureOut_Ext, out double CCB_PressureIn_Ext, out double CCB_TempWaterIn_Ext, out double CCB_PWM_X30_MV,
@@ -920,7 +919,7 @@ namespace AuroraLaser.Coherent.Arm
 
         public bool GetLaserError()
         {
-            return ReadNode[(int)csReadNode.CNODE_LASER_ERROR].nRet == 1;
+            return ReadNode[(int)csReadCOH.ERROR_STATUS].nRet == 1;
         }
 
         public bool GetExternalActivation()
@@ -935,7 +934,7 @@ namespace AuroraLaser.Coherent.Arm
         {
             lock (readNodeLock)
             {
-                return WriteNode[(int)csWriteNode.CNODE_WRITE_LASER_ON].nRet == 1;
+                return WriteNode[(int)csWriteCOH.LASER_START].nRet == 1;
             }
         }
 
@@ -951,13 +950,13 @@ namespace AuroraLaser.Coherent.Arm
         {
             lock (readNodeLock)
             {
-                return ReadNode[(int)csReadNode.CNODE_LASER_IS_ON].nRet == 1;
+                return ReadNode[(int)csReadCOH.EMS_STATUS].nRet == 1;
             }
         }
 
         public bool GetProgramActive()
         {
-            return ReadNode[(int)csReadNode.CNODE_PILOT_LASER].nRet == 1;
+            return ReadNode[(int)csReadCOH.PILOT_LASER_STATE].nRet == 1;
         }
 
         public bool GetProgramCompleted()
@@ -1006,15 +1005,15 @@ namespace AuroraLaser.Coherent.Arm
 
         public int SetLaserOn(bool bOn)
         {
-            WriteNode[(int)csWriteNode.CNODE_WRITE_LASER_ON].nSettingValue = bOn ? 1 : 0;
-            string sData = WriteNode[(int)csWriteNode.CNODE_WRITE_LASER_ON].strNodeName + (bOn ? "1" : "0") + CRLF;
+            WriteNode[(int)csWriteCOH.LASER_START].nSettingValue = bOn ? 1 : 0;
+            string sData = WriteNode[(int)csWriteCOH.LASER_START].strNodeName + (bOn ? "1" : "0") + CRLF;
             return Send(sData, 1, CmdType.Write);
         }
 
         public int SetLaserStart(bool bOn)
         {
-            WriteNode[(int)csWriteNode.CNODE_WRITE_LASER_START].nSettingValue = bOn ? 1 : 0;
-            string sData = WriteNode[(int)csWriteNode.CNODE_WRITE_LASER_START].strNodeName + (bOn ? "1" : "0") + CRLF;
+            WriteNode[(int)csWriteCOH.SYSTEM_START].nSettingValue = bOn ? 1 : 0;
+            string sData = WriteNode[(int)csWriteCOH.SYSTEM_START].strNodeName + (bOn ? "1" : "0") + CRLF;
             return Send(sData, 0, CmdType.Write);
         }
 
@@ -1040,27 +1039,27 @@ namespace AuroraLaser.Coherent.Arm
 
         public bool GetInitCommunication()
         {
-            return ReadNode[(int)csReadNode.CNODE_INIT_COMM].nRet == 1;
+            return ReadNode[(int)csReadCOH.INIT_COMMUNICATION].nRet == 1;
         }
 
         public bool GetEmissionStatus()
         {
-            return ReadNode[(int)csReadNode.CNODE_LASER_IS_ON].nRet == 1;
+            return ReadNode[(int)csReadCOH.EMS_STATUS].nRet == 1;
         }
 
         public bool GetWarningStatus()
         {
-            return ReadNode[(int)csReadNode.CNODE_WARNING].nRet == 1;
+            return ReadNode[(int)csReadCOH.WARNING_STATUS].nRet == 1;
         }
 
         public bool GetMainsStatus()
         {
-            return ReadNode[(int)csReadNode.CNODE_MAIN_SUPPLY_CARD].nRet == 1;
+            return ReadNode[(int)csReadCOH.MAINS_STATUS].nRet == 1;
         }
 
         public bool GetPilotLaserStatus()
         {
-            return ReadNode[(int)csReadNode.CNODE_PILOT_LASER].nRet == 1;
+            return ReadNode[(int)csReadCOH.PILOT_LASER_STATE].nRet == 1;
         }
 
         public string GetControlMode()
@@ -1070,12 +1069,12 @@ namespace AuroraLaser.Coherent.Arm
 
         public string GetPowerCenter()
         {
-            return ReadNode[(int)csReadNode.CNODE_LASER_POWER_CENTER].strRet;
+            return ReadNode[(int)csReadCOH.LASER_POWER_CENTER].strRet;
         }
 
         public string GetPowerRing()
         {
-            return ReadNode[(int)csReadNode.CNODE_LASER_POWER_RING].strRet;
+            return ReadNode[(int)csReadCOH.LASER_POWER_RING].strRet;
         }
 
         public int SetPowerLevel(double dPowerLevel)
@@ -1084,27 +1083,27 @@ namespace AuroraLaser.Coherent.Arm
             // 12.37 sends 123.
             int input = (int)(dPowerLevel * 10); //소수점 아래 한자리까지 허용
             // No CRLF is appended here, unlike the on/off commands.
-            return Send(WriteNode[(int)csWriteNode.CNODE_WRITE_POWER_MAIN].strNodeName + input.ToString(), 6, CmdType.Write);
+            return Send(WriteNode[(int)csWriteCOH.POWER_LEVEL].strNodeName + input.ToString(), 6, CmdType.Write);
         }
 
         public int SetPowerCenter(int nCenterPower)
         {
-            return Send(WriteNode[(int)csWriteNode.CNODE_WRITE_POWER_CENTER].strNodeName + nCenterPower.ToString(), 7, CmdType.Write);
+            return Send(WriteNode[(int)csWriteCOH.POWER_CENTER].strNodeName + nCenterPower.ToString(), 7, CmdType.Write);
         }
 
         public int SetPowerRing(int nRingPower)
         {
-            return Send(WriteNode[(int)csWriteNode.CNODE_WRITE_POWER_RING].strNodeName + nRingPower.ToString(), 8, CmdType.Write);
+            return Send(WriteNode[(int)csWriteCOH.POWER_RING].strNodeName + nRingPower.ToString(), 8, CmdType.Write);
         }
 
         public int ResetLaser()
         {
-            return Send(WriteNode[(int)csWriteNode.CNODE_WRITE_LASER_RESET].strNodeName, 3, CmdType.Write);
+            return Send(WriteNode[(int)csWriteCOH.LASER_RESET].strNodeName, 3, CmdType.Write);
         }
 
         public int ClearFault()
         {
-            return Send(WriteNode[(int)csWriteNode.CNODE_WRITE_CLEAR_FAULT].strNodeName, 5, CmdType.Write);
+            return Send(WriteNode[(int)csWriteCOH.CLEAR_FAULT].strNodeName, 5, CmdType.Write);
         }
 
         public bool GetProgramInterrupted()
@@ -1139,24 +1138,24 @@ namespace AuroraLaser.Coherent.Arm
         public bool GetLaserStartSetBitStatus()
         {
             // Init_Comm - Command            
-            return WriteNode[(int)csWriteNode.CNODE_WRITE_LASER_ON].nSettingValue == 1;
+            return WriteNode[(int)csWriteCOH.LASER_START].nSettingValue == 1;
         }
 
         public bool GetPilotLaserSetBitStatus()
         {
             // Init_Key - Status
-            return ReadNode[(int)csReadNode.CNODE_PILOT_LASER].nRet == 1;
+            return ReadNode[(int)csReadCOH.PILOT_LASER_STATE].nRet == 1;
 
         }
 
         public bool GetLaserResetSetBitStatus()
         {
-            return WriteNode[(int)csWriteNode.CNODE_WRITE_LASER_RESET].nSettingValue == 1;
+            return WriteNode[(int)csWriteCOH.LASER_RESET].nSettingValue == 1;
         }
 
         public bool GetControlModeSetStatus()
         {
-            return WriteNode[(int)csWriteNode.CNODE_WRITE_CONTROL_MODE].nSettingValue == 1;
+            return WriteNode[(int)csWriteCOH.CONTROL_MODE].nSettingValue == 1;
         }
 
     }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using AuroraLaser.Coherent.RapidLX;
 
 namespace AuroraLaser.Coherent.Arm
 {

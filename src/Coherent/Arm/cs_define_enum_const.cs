@@ -44,4 +44,11 @@ namespace AuroraLaser.Coherent.Arm
         public const int POWER_RING = 8;
         public const int MAX = 9;
     }
+
+    public enum eLaserRet
+    {
+        Success = 0,
+        ErrorNoExisted,
+        ErrorCommunication,
+    }
 }

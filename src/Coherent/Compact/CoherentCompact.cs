@@ -1,8 +1,6 @@
 using Aurora;
-using AuroraDevice.Common;
 using AuroraLaser.Coherent.Compact.Views;
 using AuroraPowerMeter;
-using AuroraPowerMeter.CustomControl;
 using MathNet.Numerics;
 using System.Collections.Generic;
 using System.Linq;

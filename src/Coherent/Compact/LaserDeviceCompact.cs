@@ -10,6 +10,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
+using AuroraLaser.Coherent.RapidLX;
 
 namespace AuroraLaser.Coherent.Compact
 {

@@ -1,10 +1,7 @@
 using Aurora;
-using Aurora.Views;
-using AuroraDevice.Common;
 using AuroraLaser.Coherent.Compact;
 using AuroraLaser.Coherent.Compact.Views;
 using AuroraLaser.IPG.YLPP;
-using AuroraPowerMeter.CustomControl;
 using System.Collections.Concurrent;
 
 namespace AuroraLaser.Coherent.HyperRapid

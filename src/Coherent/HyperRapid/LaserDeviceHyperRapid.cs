@@ -1,10 +1,9 @@
 using Aurora.Api;
 using Aurora.Api.Devices;
-using Aurora.Api.Log;
 using Aurora;
-using AuroraLaser.Coherent.Chameleon;
 using System.Collections.Generic;
 using System;
+using AuroraLaser.Coherent.RapidLX;
 
 namespace AuroraLaser.Coherent.HyperRapid
 {

@@ -1,5 +1,5 @@
 using Aurora.Api;
-using PropertyTools;
+using DataAnnotations = PropertyTools.DataAnnotations;
 using System;
 using System.Data;
 using System.Text;

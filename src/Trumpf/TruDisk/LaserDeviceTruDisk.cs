@@ -1,6 +1,5 @@
 using Aurora.Api;
 using Aurora.Api.Devices;
-using Aurora.DataAnnotations;
 using System;
 
 namespace AuroraLaser.Trumpf.TruDisk

@@ -1,8 +1,5 @@
 using Aurora.Api;
-using Aurora.Api.Data;
 using Aurora.Api.Devices;
-using Aurora.Api.Services;
-using Aurora.Core.Task;
 using PropertyTools.DataAnnotations;
 using System;
 using System.Collections.Generic;

@@ -6,21 +6,11 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Xml.Serialization;
-using SOLDAVIK.HRD;
-using SOLDAVIK.Core;
 using System.Windows.Threading;
 
 using Aurora;
 using Aurora.Api;
-using Aurora.Api.Configuration;
 using Aurora.Api.Manager;
-using Aurora.Api.Vision;
-using Aurora.Api.Logging;
-using Aurora.Api.Log;
-using Aurora.Api.Devices.Camera;
-using OpcUaAutomation;
-using Aurora.Api.Devices.Laser;
-using Aurora.Software.CommonModule.OpcUaController;
 using Aurora.View;
 
 namespace AuroraLaser.Amplitude.Satsuma.Views

@@ -8,21 +8,9 @@ using System.Windows.Input;
 using Aurora;
 using Aurora.Api;
 using Aurora.Api.Manager;
-using Aurora.Api.Vision;
-using OpcUaAutomation;
 using MahApps.Metro.Controls;
-using MahApps.Metro.Controls.Dialogs;
-using Aurora.Api.Logging;
-using Aurora.Api.Devices.Laser;
-using Aurora.Software.View.Model.Recipe;
-using AuroraLaser.Software.Amplitude.Satsuma;
-using Aurora.Software.CommonModule.OpcUaController;
-using Aurora.Api.Log;
-using AuroraLightDSP2.Common;
-using Aurora.Lamp.Satsuma;
 using System.Windows.Threading;
 using Aurora.View;
-using SOLDAVIK.Core;
 
 namespace AuroraLaser.Amplitude.Satsuma.Views
 {

@@ -2,9 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 
 using Aurora;
-using Aurora.ViewModel;
 using Aurora.View;
-using Aurora.View.Converter;
 
 namespace AuroraLaser.Coherent.Compact.Views
 {

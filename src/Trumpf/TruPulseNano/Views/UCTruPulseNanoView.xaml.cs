@@ -1,4 +1,3 @@
-using AuroraLaser.Laser.ALL;
 using System.Windows;
 using System.Windows.Controls;
 

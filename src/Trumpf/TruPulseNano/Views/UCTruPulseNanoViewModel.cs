@@ -1,8 +1,5 @@
 using Aurora;
-using Aurora.GUI;
-using Aurora.Loader;
 using Aurora.View;
-using LaserApplication;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;

@@ -1,0 +1,16 @@
+namespace AuroraLaser.Amplitude
+{
+    public interface ILaserDeviceAmplitude
+    {
+        int LaserOn();
+        int LaserOff();
+        int PilotLaserOn();
+        int PilotLaserOff();
+        bool GetPilotLaserStatus();
+        bool GetLaserReady();
+        bool GetPilotLaserSetBitStatus();
+        bool GetConnected();
+        int SetData(int nTarget, int value);
+        int ResetLaser();
+    }
+}

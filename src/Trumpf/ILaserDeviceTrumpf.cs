@@ -1,0 +1,16 @@
+namespace AuroraLaser.Trumpf
+{
+    public interface ILaserDeviceTrumpf
+    {
+        int LaserOn();
+        int LaserOff();
+        int PilotLaserOn();
+        int PilotLaserOff();
+        bool GetPilotLaserStatus();
+        bool GetLaserReady();
+        bool GetPilotLaserSetBitStatus();
+        bool GetConnected();
+        int SetData(int nTarget, int value);
+        int ResetLaser();
+    }
+}
