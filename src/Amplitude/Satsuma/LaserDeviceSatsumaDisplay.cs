@@ -175,7 +175,7 @@ namespace AuroraLaser.Amplitude.Satsuma
             {
                 // The loop exits for good on a comm error; nothing here restarts it, so a new
                 // RunMonitor call is needed.
-                while (IsActivated == true && IsRunning == true && IsCommError == false)
+                while ((IsActivated == true || IsActivated_InAllLaserDevice == true) && IsRunning == true && IsCommError == false)
                 {
                     // A bitwise OR is used instead of ||, so the write runs even when the read
                     // fails; any nonzero result counts as a failed scan.
@@ -294,7 +294,7 @@ namespace AuroraLaser.Amplitude.Satsuma
         public void SetPulsePickerAlignment(eLaserAlignment eAlignment)
         {
             //장비 업체 문의 결과 : external 일때 1, internal 일때 0 로 받아야 함.
-            CoilInputs_For_Write[((int)e_COIL_INPUT.e_PULSE_PICKER_ALIGNMENT_SYNC)] = ((eAlignment == eLaserAlignment.INTERNAL) ? 0 : 1);
+            CoilInputs_For_Write[((int)e_COIL_INPUT.e_PULSE_PICKER_ALIGNMENT_SYNC)] = ((eAlignment == eLaserAlignment.NO) ? 0 : 1);
         }
         public void SetTrigger(eLaserTrigger eTrigger)
         {
@@ -313,7 +313,7 @@ namespace AuroraLaser.Amplitude.Satsuma
         public void SetAlignment(eLaserAlignment eAlignment)
         {
             //장비 업체 문의 결과 : external 일때 1, internal 일때 0
-            CoilInputs_For_Write[((int)e_COIL_INPUT.e_EXTERNAL_MODULATOR_ALIGNMENT_SYNC)] = ((eAlignment == eLaserAlignment.INTERNAL) ? 0 : 1);
+            CoilInputs_For_Write[((int)e_COIL_INPUT.e_EXTERNAL_MODULATOR_ALIGNMENT_SYNC)] = ((eAlignment == eLaserAlignment.NO) ? 0 : 1);
         }
         /// <summary>
         /// The value is only queued and the write happens on the next scan; 1 is always returned,
@@ -418,6 +418,168 @@ namespace AuroraLaser.Amplitude.Satsuma
         {
             int Step = ((int)e_HOLDING_REGISTER.e_EXTERNAL_MODULATOR_EFFICIENCY);
             return HoldingRegisteres[Step];
+        }
+
+        //---------------------------------ILaserDevice-----------------------------------
+        /// <summary>
+        /// True when either activation flag is set; the ILaserDevice calls below return -1000000 or
+        /// false otherwise.
+        /// </summary>
+        bool CanCallLaserFunction()
+        {
+            if (IsActivated_InAllLaserDevice == false && IsActivated == false)
+                return false;
+
+            return true;
+        }
+        /// <summary>
+        /// Like the setters above, LaserOn, LaserOff and ResetLaser only queue; the next scan writes.
+        /// </summary>
+        public int LaserOn()
+        {
+            if (IsSimul == true)
+                return 0;
+
+            if (!CanCallLaserFunction())
+                return -1000000;
+
+            CoilInputs_For_Write[((int)e_COIL_INPUT.e_LASER_ON_STANDBY)] = 1;
+            return 0;
+        }
+        public int LaserOff()
+        {
+            if (IsSimul == true)
+                return 0;
+
+            if (!CanCallLaserFunction())
+                return -1000000;
+
+            CoilInputs_For_Write[((int)e_COIL_INPUT.e_LASER_ON_STANDBY)] = 0;
+            return 0;
+        }
+        public int ResetLaser()
+        {
+            if (IsSimul == true)
+                return 0;
+
+            if (!CanCallLaserFunction())
+                return -1000000;
+
+            HoldingRegisteres_For_Write[((int)e_HOLDING_REGISTER.e_RESET)] = 1;
+            return 0;
+        }
+        public bool GetLaserReady()
+        {
+            if (IsSimul == true)
+                return true;
+
+            if (!CanCallLaserFunction())
+                return false;
+
+            return DiscreteInputs[((int)e_DISCRETE_INPUT.e_OSCILLATOR_READY)];
+        }
+        public bool GetConnected()
+        {
+            if (IsSimul == true)
+                return true;
+
+            if (!CanCallLaserFunction())
+                return false;
+
+            return IsCommError == false;
+        }
+        public bool GetEmissionStatus()
+        {
+            if (IsSimul == true)
+                return true;
+
+            if (!CanCallLaserFunction())
+                return false;
+
+            return CoilInputs[((int)e_COIL_INPUT.e_LASER_ON_STANDBY)];
+        }
+
+        /// <summary>
+        /// This laser has no pilot laser and no SetData target: these report success without
+        /// sending anything, as the other lasers without them do.
+        /// </summary>
+        public int PilotLaserOn()
+        {
+            return 1;
+        }
+        public int PilotLaserOff()
+        {
+            return 1;
+        }
+        public bool GetPilotLaserStatus()
+        {
+            return true;
+        }
+        public bool GetPilotLaserSetBitStatus()
+        {
+            return true;
+        }
+        public int SetData(int nTarget, int value)
+        {
+            return 1;
+        }
+
+        /// <summary>
+        /// The members below have no counterpart on this laser and throw if called.
+        /// </summary>
+        public string GetControlMode()
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool GetControlModeSetStatus()
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool GetEStop()
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool GetInitCommunication()
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool GetLaserError()
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool GetLaserResetSetBitStatus()
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool GetLaserStartSetBitStatus()
+        {
+            throw new NotImplementedException();
+        }
+
+        public string GetPowerCenter()
+        {
+            throw new NotImplementedException();
+        }
+
+        public string GetPowerRing()
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool GetStartLaserSetBitStatus()
+        {
+            throw new NotImplementedException();
+        }
+
+        public bool GetWarningStatus()
+        {
+            throw new NotImplementedException();
         }
     }
 
