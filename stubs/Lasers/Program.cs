@@ -12,6 +12,8 @@ namespace StandIn
     {
         private static readonly Dictionary<string, Func<int, IDisposable>> Modes = new Dictionary<string, Func<int, IDisposable>>(StringComparer.OrdinalIgnoreCase)
         {
+            { "satsuma", port => new SatsumaLaser(port) },
+            { "arm", port => new ArmLaser(port) },
         };
 
         public static int Main(string[] args)

@@ -268,10 +268,7 @@ namespace AuroraLaser.Amplitude.Satsuma
             {
                 if (CoilInputs_For_Write[i] != -1)
                 {
-                    if (CoilInputs_For_Write[i] == 0)
-                    {
-                        nRet |= WriteBit((ushort)i, CoilInputs_For_Write[i] == 1);
-                    }
+                    nRet |= WriteBit((ushort)i, CoilInputs_For_Write[i] == 1);
                 }
                 CoilInputs_For_Write[i] = -1;
             }
