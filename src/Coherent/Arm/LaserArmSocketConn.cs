@@ -582,11 +582,22 @@ namespace AuroraLaser.Coherent.Arm
         }
 
         /// <summary>
-        /// Queues every defined read command and sends one every 100 ms, so a full pass of 12
-        /// commands takes about 1.2 s.
+        /// First sends a write that SetData left pending, then queues every defined read command
+        /// and sends one every 100 ms, so a full pass of 12 commands takes about 1.2 s.
         /// </summary>
         public void RefreshAllLaserState_UDP()
         {
+            if (nWriteCmd != 0)
+            {
+                // In the form of that node's other writes: a name ending in a space takes the
+                // value, with CRLF except for the power nodes; any other name goes alone.
+                string sData = WriteNode[nWriteCmd].strNodeName;
+                if (sData.EndsWith(" "))
+                    sData += WriteNode[nWriteCmd].nSettingValue + (nWriteCmd < csWriteCOH.POWER_LEVEL ? CRLF : "");
+                Send(sData, nWriteCmd, CmdType.Write);
+                nWriteCmd = 0;
+            }
+
             // 큐가 비어있거나 필요시 새로 구성
             if (_refreshTimer != null && _refreshTimer.Enabled)
             {
@@ -810,8 +821,8 @@ namespace AuroraLaser.Coherent.Arm
 
 
         /// <summary>
-        /// Only records the target and value; nothing is sent here. Once nWriteCmd is nonzero,
-        /// every later call is refused.
+        /// Only records the target and value; the next status poll sends them and clears nWriteCmd.
+        /// While nWriteCmd is nonzero, a later call is refused.
         /// </summary>
         public int SetData(int nTarget, int value)
         {
@@ -827,9 +838,9 @@ namespace AuroraLaser.Coherent.Arm
 
             try
             {
-                nWriteCmd = WriteNode[nTarget].nKey;
-
                 WriteNode[nTarget].nSettingValue = value;
+
+                nWriteCmd = WriteNode[nTarget].nKey;
             }
             catch (Exception e)
             {

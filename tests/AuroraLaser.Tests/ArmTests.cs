@@ -1,0 +1,102 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Aurora.Api.Devices;
+using Aurora.Api.Manager;
+using AuroraLaser.Coherent.Arm;
+using Xunit;
+
+namespace AuroraLaser.Tests
+{
+    /// <summary>
+    /// The Arm driver binds local UDP port = device port, so its stand-in runs in a network namespace
+    /// (10.231.0.2, reached over a veth pair from 10.231.0.1) as a separate process.
+    /// </summary>
+    public sealed class ArmLaserNamespace : IDisposable
+    {
+        public const string Address = "10.231.0.2";
+        public const int Port = 5022;
+        private readonly Process _standIn;
+
+        public ArmLaserNamespace()
+        {
+            TearDown();
+            Ip("netns add laserarm");
+            Ip("link add h1arm0 type veth peer name h1arm1");
+            Ip("link set h1arm1 netns laserarm");
+            Ip("addr add 10.231.0.1/24 dev h1arm0");
+            Ip("link set h1arm0 up");
+            Ip("netns exec laserarm ip addr add 10.231.0.2/24 dev h1arm1");
+            Ip("netns exec laserarm ip link set h1arm1 up");
+            Ip("netns exec laserarm ip link set lo up");
+            var dll = typeof(StandIn.ArmLaser).Assembly.Location;
+            _standIn = Process.Start(new ProcessStartInfo("ip", $"netns exec laserarm dotnet {dll} arm {Port}") { RedirectStandardOutput = true, UseShellExecute = false });
+            _standIn.StandardOutput.ReadLine(); // "arm stand-in on port 5022" once it listens
+        }
+
+        private static int Ip(string args)
+        {
+            var p = Process.Start(new ProcessStartInfo("ip", args) { RedirectStandardError = true, UseShellExecute = false });
+            p.StandardError.ReadToEnd();
+            p.WaitForExit();
+            return p.ExitCode;
+        }
+
+        private static void TearDown()
+        {
+            Ip("netns del laserarm");
+            Ip("link del h1arm0");
+        }
+
+        public void Dispose()
+        {
+            if (!_standIn.HasExited) _standIn.Kill(true);
+            _standIn.WaitForExit();
+            TearDown();
+        }
+    }
+
+    /// <summary>Every test here uses UDP port 5022, so they stay in this one class (run one after another).</summary>
+    public class ArmTests : IClassFixture<ArmLaserNamespace>
+    {
+        private static LaserDeviceArm Activate(string id)
+        {
+            var config = new LaserArmConfig();
+            ((SocketConnConfig)config.ConnConfig).Address.IpAddress = ArmLaserNamespace.Address;
+            ((SocketConnConfig)config.ConnConfig).Address.PortNumber = ArmLaserNamespace.Port;
+            var laser = new LaserDeviceArm(id);
+            new DeviceManager(Path.GetTempPath()).Register(laser, config);
+            Assert.Equal(0, laser.Activate());
+            return laser;
+        }
+
+        [Fact]
+        public void EmsReplySetsEmissionStatus()
+        {
+            var laser = Activate("arm-ems");
+            try
+            {
+                Assert.True(SatsumaTests.WaitFor(() => laser.GetConnected()));
+                Assert.True(laser.LaserOn() > 0); // bytes sent
+                Assert.True(SatsumaTests.WaitFor(() => laser.GetEmissionStatus()));
+                Assert.True(laser.LaserOff() > 0);
+                Assert.True(SatsumaTests.WaitFor(() => !laser.GetEmissionStatus()));
+            }
+            finally { laser.Deactivate(); }
+        }
+
+        [Fact]
+        public void SetDataIsSentByTheStatusPollAndFreesTheSlot()
+        {
+            var laser = Activate("arm-setdata");
+            try
+            {
+                Assert.Equal(0, laser.SetData(csWriteCOH.POWER_CENTER, 55));
+                Assert.True(SatsumaTests.WaitFor(() => laser.GetPowerCenter() == "55"));
+                Assert.Equal(0, laser.SetData(csWriteCOH.POWER_RING, 7));
+                Assert.True(SatsumaTests.WaitFor(() => laser.GetPowerRing() == "7"));
+            }
+            finally { laser.Deactivate(); }
+        }
+    }
+}
