@@ -174,8 +174,9 @@ namespace AuroraLaser.Amplitude.Satsuma
             Task.Run(() =>
             {
                 // The loop exits for good on a comm error; nothing here restarts it, so a new
-                // RunMonitor call is needed.
-                while ((IsActivated == true || IsActivated_InAllLaserDevice == true) && IsRunning == true && IsCommError == false)
+                // RunMonitor call is needed. IsRunning, not an activation flag, gates it: the
+                // caller sets its activation flag only after ActivateDevice has returned.
+                while (IsRunning == true && IsCommError == false)
                 {
                     // A bitwise OR is used instead of ||, so the write runs even when the read
                     // fails; any nonzero result counts as a failed scan.
