@@ -36,7 +36,7 @@ namespace AuroraLaser.Tests
         }
 
         [Fact]
-        public void QueuedLaserOnAndOffAreWrittenToTheCoilOnTheNextScan()
+        public void QueuedLaserOnOffAndResetAreWrittenOnTheNextScan()
         {
             using var standIn = new SatsumaLaser(0);
             Assert.Equal(-1000000, new LaserDeviceSatsumaDisplay("satsuma-off").LaserOn());
@@ -50,6 +50,8 @@ namespace AuroraLaser.Tests
 
                 Assert.Equal(0, laser.LaserOff());
                 Assert.True(WaitFor(() => !standIn.Coils[(int)LaserDeviceSatsumaDisplay.e_COIL_INPUT.e_LASER_ON_STANDBY]));
+                Assert.Equal(0, laser.ResetLaser());
+                Assert.True(WaitFor(() => standIn.HoldingRegisters[(int)LaserDeviceSatsumaDisplay.e_HOLDING_REGISTER.e_RESET] == 1));
             }
             finally { laser.Deactivate(); }
         }
