@@ -25,7 +25,7 @@ namespace AuroraLaser.Coherent.Compact
         void ErrorReset();
         bool SetOutputPower(double powerPerc);
         void LoadLaserCalibrationData();
-        List<(double powerPerc, double watt)> GetPowerCalData();
+        List<(double PowerPerc, double PowerWatt)> GetPowerCalData();
         /// <summary>
         /// The overload without a model type uses the current calibration method, so its result
         /// changes when that method is changed.
@@ -146,5 +146,32 @@ namespace AuroraLaser.Coherent.Compact
         LUT = 0,
         Lin1Seg = 1,
         Lin2Seg = 2,
+    }
+
+    /// <summary>
+    /// ERR_SUCCESS is 0, the same value Connect returns on success.
+    /// </summary>
+    internal enum ERROR_CODE
+    {
+        ERR_SUCCESS = 0,
+        LASER_NOT_CONNECTED,
+    }
+
+    /// <summary>
+    /// Kinds of alarm this device raises; each is the last two digits of an alarm code (see
+    /// CreateEigenAlarmCode), so the values stay below 100.
+    /// </summary>
+    internal enum EN_ALARM_ERROR
+    {
+        LASER_NETWORK_ERROR = 1,
+        LASER_NETWORK_NOTCONNECT = 2,
+        LASER_STATUS_ERROR = 3,
+        LASER_STATUS_FATALERR = 4,
+    }
+
+    internal enum eLaserControlType
+    {
+        Internal = 0,
+        External,
     }
 }

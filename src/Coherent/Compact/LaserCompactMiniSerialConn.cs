@@ -50,10 +50,9 @@ namespace AuroraLaser.Coherent.Compact
         #region Local Info
         public CLASS_REGISTER m_Register = new CLASS_REGISTER();
         /// <summary>
-        /// Each entry holds the percent parsed from the config key in item.watt and the measured
-        /// watts in item.power. Watt2PowerLogic reads them in exactly this order.
+        /// Each entry holds the percent parsed from the config key and the measured watts.
         /// </summary>
-        public List<(double watt, double power)> _powerCalData = new List<(double, double)>();
+        public List<(double PowerPerc, double PowerWatt)> _powerCalData = new List<(double, double)>();
 
         #endregion
         #region Contructor
@@ -331,7 +330,7 @@ namespace AuroraLaser.Coherent.Compact
         /// Return Calibration data for test device power calib inverse function
         /// </summary>
         /// <returns></returns>
-        public List<(double watt, double power)> GetPowerCalData()
+        public List<(double PowerPerc, double PowerWatt)> GetPowerCalData()
         {
             return _powerCalData;
         }
@@ -422,11 +421,11 @@ namespace AuroraLaser.Coherent.Compact
 
                         foreach (var item in _powerCalData)
                         {
-                            wattErr = Math.Abs(item.power - watt);
+                            wattErr = Math.Abs(item.PowerWatt - watt);
 
                             if (wattErr < tempError)
                             {
-                                powerPerc = item.watt;
+                                powerPerc = item.PowerPerc;
                                 tempError = wattErr;
                             }
                         }

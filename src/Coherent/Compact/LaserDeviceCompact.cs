@@ -255,7 +255,7 @@ namespace AuroraLaser.Coherent.Compact
             return (int)ERROR_CODE.ERR_SUCCESS;
         }
 
-        public List<(double Power, double Watt)> GetPowerCalData()
+        public List<(double PowerPerc, double PowerWatt)> GetPowerCalData()
         {
             return _laserCompactMiniSerialConn?.GetPowerCalData();
         }
@@ -425,6 +425,66 @@ namespace AuroraLaser.Coherent.Compact
         public int ResetLaser()
         {
             return (int)ERROR_CODE.ERR_SUCCESS;
+        }
+
+        public bool GetInitCommunication()
+        {
+            return IsConnected();
+        }
+
+        public bool GetEmissionStatus()
+        {
+            return GetLaserStatusInfo().bEmission;
+        }
+
+        public bool GetLaserError()
+        {
+            return IsLaserError();
+        }
+
+        public bool GetStartLaserSetBitStatus()
+        {
+            return true;
+        }
+
+        public bool GetLaserStartSetBitStatus()
+        {
+            return true;
+        }
+
+        public bool GetLaserResetSetBitStatus()
+        {
+            return true;
+        }
+
+        public bool GetWarningStatus()
+        {
+            return true;
+        }
+
+        public string GetControlMode()
+        {
+            return string.Empty;
+        }
+
+        public bool GetControlModeSetStatus()
+        {
+            return true;
+        }
+
+        public string GetPowerCenter()
+        {
+            return string.Empty;
+        }
+
+        public string GetPowerRing()
+        {
+            return string.Empty;
+        }
+
+        public bool GetEStop()
+        {
+            return true;
         }
     }
 }

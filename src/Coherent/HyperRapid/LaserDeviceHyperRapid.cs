@@ -984,5 +984,54 @@ namespace AuroraLaser.Coherent.HyperRapid
         {
             return 0;
         }
+
+        public bool GetInitCommunication()
+        {
+            return true;
+        }
+        public bool GetEmissionStatus()
+        {
+            return GetLaserState() == (int)_tagLaserState.LASER_STATE_ON;
+        }
+        public bool GetLaserError()
+        {
+            return GetLaserState() == (int)_tagLaserState.LASER_STATE_FAULT;
+        }
+        public bool GetStartLaserSetBitStatus()
+        {
+            return true;
+        }
+        public bool GetLaserStartSetBitStatus()
+        {
+            return true;
+        }
+        public bool GetLaserResetSetBitStatus()
+        {
+            return true;
+        }
+        public bool GetWarningStatus()
+        {
+            return true;
+        }
+        public string GetControlMode()
+        {
+            return string.Empty;
+        }
+        public bool GetControlModeSetStatus()
+        {
+            return true;
+        }
+        public string GetPowerCenter()
+        {
+            return string.Empty;
+        }
+        public string GetPowerRing()
+        {
+            return string.Empty;
+        }
+        public bool GetEStop()
+        {
+            return true;
+        }
     }
 }

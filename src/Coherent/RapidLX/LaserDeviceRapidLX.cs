@@ -25,7 +25,7 @@ namespace AuroraLaser.Coherent.RapidLX
     /// Device wrapper for the RapidLX laser over TCP; in simulation the setters only store the
     /// value locally.
     /// </summary>
-    public class LaserDeviceRapidLX : Device, ILaserDeviceCoherent
+    public class LaserDeviceRapidLX : Device, ILaserDeviceCoherent, ILaserDevice
     {
         //연결자
         LaserRapidLXSocketConn _LaserRapidLXSocketConn;
@@ -317,6 +317,34 @@ namespace AuroraLaser.Coherent.RapidLX
         public int SetData(int nTarget, int value) => 1;
 
         public int ResetLaser() => 0;
+
+        public bool GetInitCommunication() => IsConnected();
+
+        public bool GetEmissionStatus() => State;
+
+        /// <summary>
+        /// Fault and Warning hold the codes of the last UpdateStatus; none read yet or "0" counts
+        /// as no fault or warning.
+        /// </summary>
+        public bool GetLaserError() => !string.IsNullOrEmpty(Fault) && Fault != "0";
+
+        public bool GetWarningStatus() => !string.IsNullOrEmpty(Warning) && Warning != "0";
+
+        public bool GetStartLaserSetBitStatus() => true;
+
+        public bool GetLaserStartSetBitStatus() => true;
+
+        public bool GetLaserResetSetBitStatus() => true;
+
+        public string GetControlMode() => string.Empty;
+
+        public bool GetControlModeSetStatus() => true;
+
+        public string GetPowerCenter() => string.Empty;
+
+        public string GetPowerRing() => string.Empty;
+
+        public bool GetEStop() => true;
     }
     public class LaserRapidLXConfig : IDeviceConfig
     {
