@@ -149,7 +149,7 @@ namespace AuroraLaser.Coherent.Compact
 
         public bool IsConnected()
         {
-            if (!IsActivated)
+            if (!CanCallLaserFunction())
                 return false;
 
             // Also refreshes IsCommError as a side effect.
@@ -301,7 +301,7 @@ namespace AuroraLaser.Coherent.Compact
 
         public void Update()
         {
-            if (!this.IsActivated)
+            if (!CanCallLaserFunction())
             {
                 return;
             }
@@ -324,7 +324,7 @@ namespace AuroraLaser.Coherent.Compact
 
         public override void ClearAlarms()
         {
-            if (this.IsActivated)
+            if (CanCallLaserFunction())
             {
                 lock (_alarmObject)
                 {

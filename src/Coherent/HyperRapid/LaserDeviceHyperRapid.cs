@@ -615,7 +615,7 @@ namespace AuroraLaser.Coherent.HyperRapid
         /// </summary>
         public bool UpdateMonitoringValue()
         {
-            if (IsActivated == false)
+            if (!CanCallLaserFunction())
                 return false;
 
             if (GetLaserState() == (int)_tagLaserState.LASER_STATE_ON)
@@ -759,7 +759,7 @@ namespace AuroraLaser.Coherent.HyperRapid
         /// </summary>
         private string SendCMD(string strCMD)
         {
-            if (IsActivated == false)
+            if (!CanCallLaserFunction())
                 return null;
             if (IsPortOpen() == false)
                 return null;
@@ -912,7 +912,7 @@ namespace AuroraLaser.Coherent.HyperRapid
         /// </summary>
         public List<int> GetAlarms()
         {
-            if (IsActivated == false)
+            if (!CanCallLaserFunction())
                 return new List<int>() { _SEQ_M1_LASER_POWER_OFF_ALARM };
             if (_LaserState != (int)_tagLaserState.LASER_STATE_ON)
                 return new List<int>() { _SEQ_M1_LASER_POWER_OFF_ALARM };

@@ -81,7 +81,7 @@ namespace AuroraLaser.Coherent.RapidLX
         }
         public bool IsConnected()
         {
-            if (!IsActivated)
+            if (!CanCallLaserFunction())
                 return false;
             // Refreshes IsCommError from the connection flag, which the close and error events
             // set.
@@ -91,7 +91,7 @@ namespace AuroraLaser.Coherent.RapidLX
         public int SetAlarmReset()
         {
             // -17000 is the result for any call made while the device is not activated.
-            if (!IsActivated)
+            if (!CanCallLaserFunction())
                 return -17000;
             if (IsSimul)
                 return 0;
@@ -99,7 +99,7 @@ namespace AuroraLaser.Coherent.RapidLX
         }
         public int SetEmission(bool bEmission)
         {
-            if (!IsActivated)
+            if (!CanCallLaserFunction())
                 return -17000;
             if (IsSimul)
             {
@@ -110,7 +110,7 @@ namespace AuroraLaser.Coherent.RapidLX
         }
         public int SetPower(double dPower)
         {
-            if (!IsActivated)
+            if (!CanCallLaserFunction())
                 return -17000;
             if (IsSimul)
             {
@@ -121,7 +121,7 @@ namespace AuroraLaser.Coherent.RapidLX
         }
         public int SetRepRate(int iRepRate)
         {
-            if (!IsActivated)
+            if (!CanCallLaserFunction())
                 return -17000;
             if (IsSimul)
             {
@@ -132,7 +132,7 @@ namespace AuroraLaser.Coherent.RapidLX
         }
         public int SetBurst(int iBurst)
         {
-            if (!IsActivated)
+            if (!CanCallLaserFunction())
                 return -17000;
             if (IsSimul)
             {
@@ -143,7 +143,7 @@ namespace AuroraLaser.Coherent.RapidLX
         }
         public int SetTrigger(int iTrigger)
         {
-            if (!IsActivated)
+            if (!CanCallLaserFunction())
                 return -17000;
             if (IsSimul)
             {
@@ -158,7 +158,7 @@ namespace AuroraLaser.Coherent.RapidLX
         /// </summary>
         public void UpdateStatus()
         {
-            if (!IsActivated)
+            if (!CanCallLaserFunction())
                 return;
             string szData = _LaserRapidLXSocketConn.GetStatus();
             if (szData == null)
