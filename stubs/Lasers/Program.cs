@@ -12,6 +12,9 @@ namespace StandIn
     {
         private static readonly Dictionary<string, Func<int, IDisposable>> Modes = new Dictionary<string, Func<int, IDisposable>>(StringComparer.OrdinalIgnoreCase)
         {
+            { "compact", port => new CompactLaser(port) },
+            { "hyperrapid", port => new HyperRapidLaser(port) },
+            { "rapidlx", port => new RapidLXLaser(port) },
         };
 
         public static int Main(string[] args)

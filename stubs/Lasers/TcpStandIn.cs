@@ -21,7 +21,41 @@ namespace StandIn
             new Thread(AcceptLoop) { IsBackground = true }.Start();
         }
 
-        public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
+        /// <summary>Connects out to 127.0.0.1:port instead, retrying until it gets in (again after each close).</summary>
+        protected TcpStandIn(int port, bool connectOut)
+        {
+            _outPort = port;
+            new Thread(ConnectLoop) { IsBackground = true }.Start();
+        }
+
+        private readonly int _outPort;
+        private TcpClient _outClient;
+
+        public int Port => _listener == null ? _outPort : ((IPEndPoint)_listener.LocalEndpoint).Port;
+
+        /// <summary>Connect-out mode: whether it is in.</summary>
+        public bool Connected => _outClient != null;
+
+        private void ConnectLoop()
+        {
+            while (!_stopped)
+            {
+                var client = new TcpClient();
+                try
+                {
+                    client.Connect(IPAddress.Loopback, _outPort);
+                }
+                catch (SocketException)
+                {
+                    client.Dispose();
+                    Thread.Sleep(50);
+                    continue;
+                }
+                _outClient = client;
+                Serve(client);
+                _outClient = null;
+            }
+        }
 
         private void AcceptLoop()
         {
@@ -65,7 +99,8 @@ namespace StandIn
         public virtual void Dispose()
         {
             _stopped = true;
-            _listener.Stop();
+            _listener?.Stop();
+            _outClient?.Dispose();
         }
     }
 }
