@@ -102,6 +102,8 @@ namespace AuroraLaser.Coherent.Compact
 
                 if (Open(_connConfig) == 0)
                 {
+                    // A newly opened port starts clean, so LaserInit judges only its own reads.
+                    IsNetworkError = false;
                     string strData = Laser_CMD_Send(CMD_GetSerialNumber);
 
                     // With no stored serial number, the unit's reply is adopted and NeedConfigSave
@@ -213,7 +215,7 @@ namespace AuroraLaser.Coherent.Compact
 
         /// <summary>
         /// Appends CR and reads up to the next CR. Any failed read sets IsNetworkError, which only
-        /// a successful ConnectAndInit clears.
+        /// ConnectAndInit clears.
         /// </summary>
         private string Laser_CMD_Send(string strCMD)
         {
