@@ -14,6 +14,9 @@ namespace StandIn
         {
             { "satsuma", port => new SatsumaLaser(port) },
             { "arm", port => new ArmLaser(port) },
+            { "compact", port => new CompactLaser(port) },
+            { "hyperrapid", port => new HyperRapidLaser(port) },
+            { "rapidlx", port => new RapidLXLaser(port) },
         };
 
         public static int Main(string[] args)

@@ -50,10 +50,9 @@ namespace AuroraLaser.Coherent.Compact
         #region Local Info
         public CLASS_REGISTER m_Register = new CLASS_REGISTER();
         /// <summary>
-        /// Each entry holds the percent parsed from the config key in item.watt and the measured
-        /// watts in item.power. Watt2PowerLogic reads them in exactly this order.
+        /// Each entry holds the percent parsed from the config key and the measured watts.
         /// </summary>
-        public List<(double watt, double power)> _powerCalData = new List<(double, double)>();
+        public List<(double PowerPerc, double PowerWatt)> _powerCalData = new List<(double, double)>();
 
         #endregion
         #region Contructor
@@ -103,6 +102,8 @@ namespace AuroraLaser.Coherent.Compact
 
                 if (Open(_connConfig) == 0)
                 {
+                    // A newly opened port starts clean, so LaserInit judges only its own reads.
+                    IsNetworkError = false;
                     string strData = Laser_CMD_Send(CMD_GetSerialNumber);
 
                     // With no stored serial number, the unit's reply is adopted and NeedConfigSave
@@ -214,7 +215,7 @@ namespace AuroraLaser.Coherent.Compact
 
         /// <summary>
         /// Appends CR and reads up to the next CR. Any failed read sets IsNetworkError, which only
-        /// a successful ConnectAndInit clears.
+        /// ConnectAndInit clears.
         /// </summary>
         private string Laser_CMD_Send(string strCMD)
         {
@@ -331,7 +332,7 @@ namespace AuroraLaser.Coherent.Compact
         /// Return Calibration data for test device power calib inverse function
         /// </summary>
         /// <returns></returns>
-        public List<(double watt, double power)> GetPowerCalData()
+        public List<(double PowerPerc, double PowerWatt)> GetPowerCalData()
         {
             return _powerCalData;
         }
@@ -422,11 +423,11 @@ namespace AuroraLaser.Coherent.Compact
 
                         foreach (var item in _powerCalData)
                         {
-                            wattErr = Math.Abs(item.power - watt);
+                            wattErr = Math.Abs(item.PowerWatt - watt);
 
                             if (wattErr < tempError)
                             {
-                                powerPerc = item.watt;
+                                powerPerc = item.PowerPerc;
                                 tempError = wattErr;
                             }
                         }

@@ -615,7 +615,7 @@ namespace AuroraLaser.Coherent.HyperRapid
         /// </summary>
         public bool UpdateMonitoringValue()
         {
-            if (IsActivated == false)
+            if (!CanCallLaserFunction())
                 return false;
 
             if (GetLaserState() == (int)_tagLaserState.LASER_STATE_ON)
@@ -759,7 +759,7 @@ namespace AuroraLaser.Coherent.HyperRapid
         /// </summary>
         private string SendCMD(string strCMD)
         {
-            if (IsActivated == false)
+            if (!CanCallLaserFunction())
                 return null;
             if (IsPortOpen() == false)
                 return null;
@@ -912,7 +912,7 @@ namespace AuroraLaser.Coherent.HyperRapid
         /// </summary>
         public List<int> GetAlarms()
         {
-            if (IsActivated == false)
+            if (!CanCallLaserFunction())
                 return new List<int>() { _SEQ_M1_LASER_POWER_OFF_ALARM };
             if (_LaserState != (int)_tagLaserState.LASER_STATE_ON)
                 return new List<int>() { _SEQ_M1_LASER_POWER_OFF_ALARM };
@@ -983,6 +983,55 @@ namespace AuroraLaser.Coherent.HyperRapid
         public int ResetLaser()
         {
             return 0;
+        }
+
+        public bool GetInitCommunication()
+        {
+            return true;
+        }
+        public bool GetEmissionStatus()
+        {
+            return GetLaserState() == (int)_tagLaserState.LASER_STATE_ON;
+        }
+        public bool GetLaserError()
+        {
+            return GetLaserState() == (int)_tagLaserState.LASER_STATE_FAULT;
+        }
+        public bool GetStartLaserSetBitStatus()
+        {
+            return true;
+        }
+        public bool GetLaserStartSetBitStatus()
+        {
+            return true;
+        }
+        public bool GetLaserResetSetBitStatus()
+        {
+            return true;
+        }
+        public bool GetWarningStatus()
+        {
+            return true;
+        }
+        public string GetControlMode()
+        {
+            return string.Empty;
+        }
+        public bool GetControlModeSetStatus()
+        {
+            return true;
+        }
+        public string GetPowerCenter()
+        {
+            return string.Empty;
+        }
+        public string GetPowerRing()
+        {
+            return string.Empty;
+        }
+        public bool GetEStop()
+        {
+            return true;
         }
     }
 }
