@@ -11,17 +11,6 @@ using AuroraLaser.Ekspla.NL202;
 namespace AuroraLaser.Ekspla
 {
     /// <summary>
-    /// Device models a config can name. UNKNOWN is the default from the config constructor, and
-    /// GetDefaultConfig treats it as the NL202 case.
-    /// </summary>
-    public enum eLaserEksplaDeviceType
-    {
-        UNKNOWN = 0,
-        MODEL_AXCEL,
-        MODEL_LDPS_AMP,
-    }
-
-    /// <summary>
     /// Settings handed to DoActivate. The device expects this type; any other IDeviceConfig becomes
     /// a null Config through the "as" cast.
     /// </summary>
@@ -100,9 +89,9 @@ namespace AuroraLaser.Ekspla
                 RtsEnable = true,
             };
 
-            // Only UNKNOWN turns on the NL202 section and loads its defaults. MODEL_AXCEL and
-            // MODEL_LDPS_AMP keep IsNL202 false and the constructor's NL202Config.
-            if (type == eLaserEksplaDeviceType.UNKNOWN)
+            // Only NL202 turns on the NL202 section and loads its defaults. The other types keep
+            // IsNL202 false and the constructor's NL202Config.
+            if (type == eLaserEksplaDeviceType.NL202)
             {
                 config.IsNL202 = true;
                 config.NL202Config = LaserNL202Config.GetDefaultConfig();

@@ -16,5 +16,7 @@ namespace AuroraLaser.Ekspla
     {
         UNKNOWN = -1,
         NL202 = 0,
+        MODEL_AXCEL,
+        MODEL_LDPS_AMP,
     }
 }

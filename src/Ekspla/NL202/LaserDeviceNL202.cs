@@ -13,7 +13,7 @@ namespace AuroraLaser.Ekspla.NL202 {
     /// NL202 settings held inside LaserEksplaConfig.NL202Config. Activation reads
     /// LaserEksplaConfig, not this type.
     /// </summary>
-    public class LaserNL202Config : IDeviceConfig
+    public partial class LaserNL202Config : IDeviceConfig
     {
         [SortIndex(0)]
         [Category("Common")]
@@ -46,11 +46,22 @@ namespace AuroraLaser.Ekspla.NL202 {
         }
 
         /// <summary>
-        /// Unlike the constructor, which leaves UNKNOWN, this sets the type to MODEL_AXCEL.
+        /// Unlike the constructor, which leaves UNKNOWN, this sets the type to MODEL_AXCEL. The
+        /// laser parameter defaults are plain numbers. Nothing in this class applies or checks them.
         /// </summary>
         public static LaserNL202Config GetDefaultConfig()
         {
-            LaserNL202Config config = new LaserNL202Config();
+            LaserNL202Config config = new LaserNL202Config()
+            {
+                PUMP_LEVEL = 1,
+                BURST_COUNT = 1,
+                BURST_MODE = 1,
+                REPETITION_RATE = 0.4,
+                ENERGY_LEVEL = 1,
+                WAVE_LENGTH = 10,
+                ATTEN = 2,
+                SYNC_MODE = 2
+            };
 
             config.LaserType = eLaserEksplaDeviceType.MODEL_AXCEL;
             config.ConnConfig = new SerialConnConfig()

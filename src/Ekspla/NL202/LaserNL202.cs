@@ -664,7 +664,7 @@ namespace AuroraLaser.Ekspla.NL202
         #endregion
     }
 
-    public class LaserNL202Config
+    public partial class LaserNL202Config
     {
         [DataAnnotations.SortIndex(1)]
         [DataAnnotations.Category("Laser Parameter")]
@@ -683,23 +683,5 @@ namespace AuroraLaser.Ekspla.NL202
         public double ATTEN { get; set; }
     
         public double SYNC_MODE { get; set; }
-
-        /// <summary>
-        /// These defaults are plain numbers. Nothing in this class applies or checks them.
-        /// </summary>
-        public static LaserNL202Config GetDefaultConfig()
-        {
-            return new LaserNL202Config()
-            {
-                PUMP_LEVEL = 1,
-                BURST_COUNT = 1,
-                BURST_MODE = 1,
-                REPETITION_RATE = 0.4,
-                ENERGY_LEVEL = 1,
-                WAVE_LENGTH = 10,
-                ATTEN = 2,
-                SYNC_MODE = 2
-            };
-        }
     }
 }

@@ -55,6 +55,10 @@ namespace AuroraLaser.Ekspla.NL202
             NL202_Set_RepetitionRate,
             NL202_Set_MaxCnt,
         }
+        public enum IntensityLevel_Diode : int { IntensityLevel_Diode_0, IntensityLevel_Diode_1 }
+        public enum EnergyLevel : int { EnergyLevel_Off, EnergyLevel_Adjustment, EnergyLevel_Max }
+        public enum BurstMode : int { BurstMode_Off, BurstMode_On }
+        public enum SyncMode : int { SyncMode_Internal, SyncMode_External }
         public LaserNL202SerialConn(string deviceId, LaserEksplaConfig config, bool isSimul = false) : base(deviceId, isSimul)
         {
             _config = config;
