@@ -12,6 +12,7 @@ namespace StandIn
     {
         private static readonly Dictionary<string, Func<int, IDisposable>> Modes = new Dictionary<string, Func<int, IDisposable>>(StringComparer.OrdinalIgnoreCase)
         {
+            { "nl202", port => new NL202Laser(port) },
         };
 
         public static int Main(string[] args)
