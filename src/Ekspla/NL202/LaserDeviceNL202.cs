@@ -388,8 +388,8 @@ namespace AuroraLaser.Ekspla.NL202
         #region Laser device functions
 
         /// <summary>
-        /// Returns true when either IsActivated_InAllLaserDevice or IsActivated is true. None of
-        /// the methods shown call it.
+        /// Returns true when either IsActivated_InAllLaserDevice or IsActivated is true. GetConnected
+        /// calls it, so it also answers when the LaserDevice facade activated this driver.
         /// </summary>
         private bool CanCallLaserFunction()
         {
@@ -438,7 +438,7 @@ namespace AuroraLaser.Ekspla.NL202
         /// </summary>
         public bool GetConnected()
         {
-            if (!IsActivated)
+            if (!CanCallLaserFunction())
                 return false;
             return _laserNL202.GetConnected();
         }

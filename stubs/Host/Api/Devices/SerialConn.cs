@@ -29,11 +29,15 @@ namespace Aurora.Api.Devices
                     ReadTimeout = config.ReadTimeout > 0 ? config.ReadTimeout : 1000,
                     WriteTimeout = 1000,
                     NewLine = string.IsNullOrEmpty(config.NewLine) ? "\r" : config.NewLine,
-                    DtrEnable = config.DtrEnable,
-                    RtsEnable = config.RtsEnable,
                     Encoding = Encoding.ASCII,
                 };
                 _port.Open();
+                try
+                {
+                    _port.DtrEnable = config.DtrEnable;
+                    _port.RtsEnable = config.RtsEnable;
+                }
+                catch (System.IO.IOException) { } // a pty (the stand-in's link) has no modem lines
                 return 0;
             }
             catch (Exception e)
