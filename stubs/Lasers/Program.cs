@@ -17,6 +17,7 @@ namespace StandIn
             { "compact", port => new CompactLaser(port) },
             { "hyperrapid", port => new HyperRapidLaser(port) },
             { "rapidlx", port => new RapidLXLaser(port) },
+            { "nl202", port => new NL202Laser(port) },
         };
 
         public static int Main(string[] args)
