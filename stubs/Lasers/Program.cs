@@ -12,6 +12,8 @@ namespace StandIn
     {
         private static readonly Dictionary<string, Func<int, IDisposable>> Modes = new Dictionary<string, Func<int, IDisposable>>(StringComparer.OrdinalIgnoreCase)
         {
+            { "ylpp", port => new YlppLaser(port) },
+            { "yls", port => new YlsLaser(port) },
         };
 
         public static int Main(string[] args)
