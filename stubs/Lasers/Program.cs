@@ -18,6 +18,8 @@ namespace StandIn
             { "hyperrapid", port => new HyperRapidLaser(port) },
             { "rapidlx", port => new RapidLXLaser(port) },
             { "nl202", port => new NL202Laser(port) },
+            { "ylpp", port => new YlppLaser(port) },
+            { "yls", port => new YlsLaser(port) },
         };
 
         public static int Main(string[] args)
