@@ -8,7 +8,7 @@ namespace AuroraLaser.Trumpf.TruDisk
     /// Socket-linked disk-laser driver. In simulation every call returns success without touching
     /// the link.
     /// </summary>
-    public class LaserDeviceTruDisk : Device, ILaserDeviceTrumpf
+    public class LaserDeviceTruDisk : Device, ILaserDeviceTrumpf, ILaserDevice
     {
         private LaserTruDiskSocketConn _laserTruDiskSocketConn;
         /// <summary>
