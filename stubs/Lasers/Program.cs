@@ -12,6 +12,9 @@ namespace StandIn
     {
         private static readonly Dictionary<string, Func<int, IDisposable>> Modes = new Dictionary<string, Func<int, IDisposable>>(StringComparer.OrdinalIgnoreCase)
         {
+            { "ylpn", port => new YlpnLaser(port) },
+            { "trudisk", port => new TruDiskLaser(port) },
+            { "trupulsenano", port => new TruPulseNanoLaser(port) },
         };
 
         public static int Main(string[] args)

@@ -151,7 +151,8 @@ namespace AuroraLaser.IPG.YLPN
             if (CanCallLaserFunction() == false)
                 return false;
 
-            return false;
+            _laserYLPNSerialConn.UpdateStatus();
+            return _laserYLPNSerialConn.IsEmissionReady;
         }
         public bool GetPilotLaserSetBitStatus()
         {
@@ -202,8 +203,7 @@ namespace AuroraLaser.IPG.YLPN
             if (CanCallLaserFunction() == false)
                 return -1000000;
 
-            // Past the gate this returns 0 without sending anything to the laser.
-            return 0;
+            return _laserYLPNSerialConn.ResetAlarm();
         }
 
 

@@ -142,7 +142,7 @@ namespace AuroraLaser.IPG.YLPN
         public bool IsEmissionReady { get; set; }
         public bool HasAlarm { get; set; }
 
-        internal bool IsCommError => IsConnected();
+        internal bool IsCommError => !IsConnected();
 
         public bool GetInitCommunication() { return false; }
         public bool GetEmissionStatus() { return false; }

@@ -320,9 +320,6 @@ namespace AuroraLaser.Trumpf.TruDisk
             return _laserTruDiskSocketConn.SetData(nTarget, value);
         }
             
-        /// <summary>
-        /// After the guards this reports success without sending anything to the laser.
-        /// </summary>
         public int ResetLaser()                              // communication BIT Set
         {
             if (IsSimul)
@@ -334,6 +331,10 @@ namespace AuroraLaser.Trumpf.TruDisk
                 return -1000000;
             }
 
+            if (_laserTruDiskSocketConn.SetData(csWriteNodeNo.LASER_RESET, 1) != 1)
+            {
+                return -1000000;
+            }
             return ErrorCode.NORMAL;
         }
     }

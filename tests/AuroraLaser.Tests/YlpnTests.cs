@@ -1,0 +1,91 @@
+using System;
+using System.IO;
+using System.Text;
+using Aurora.Api.Devices;
+using Aurora.Api.Manager;
+using AuroraLaser.IPG.YLPN;
+using StandIn;
+using Xunit;
+
+namespace AuroraLaser.Tests
+{
+    /// <summary>IPG YLPN on COM9, linked by socat to the stand-in.</summary>
+    public class YlpnTests : IDisposable
+    {
+        private const int PortNum = 9;
+        private readonly string _dir = Directory.CreateTempSubdirectory("ylpn").FullName;
+        private YlpnLaser _laser;
+        private SerialLink _link;
+        private LaserDeviceYLPN _device;
+
+        private LaserDeviceYLPN Activate(YlpnLaser laser)
+        {
+            _laser = laser;
+            _link = new SerialLink(PortNum, laser.Port);
+            _device = new LaserDeviceYLPN("ylpn");
+            var config = new LaserYLPNConfig { ConnConfig = new SerialConnConfig { PortNum = PortNum, BaudRate = 19200, NewLine = "\r\n" } };
+            new DeviceManager(_dir).Register(_device, config);
+            Assert.Equal(0, _device.Activate());
+            return _device;
+        }
+
+        public void Dispose()
+        {
+            _device?.Deactivate();
+            _link?.Dispose();
+            _laser?.Dispose();
+            Directory.Delete(_dir, true);
+        }
+
+        [Fact]
+        public void EmissionPowerAndReadyReachTheLaser()
+        {
+            var device = Activate(new YlpnLaser(0));
+
+            Assert.Equal(0, device.LaserOn());
+            Assert.Equal(0, device.SetData((int)LaserYLPNSerialConn.eSetCommand.OperatingPower, 40));
+            Assert.True(device.GetLaserReady());
+            Assert.Equal(40f, _laser.Power);
+            Assert.Equal(0, device.LaserOff());
+            Assert.False(device.GetLaserReady());
+        }
+
+        [Fact]
+        public void ResetLaserClearsTheAlarmSoTheLaserIsReady()
+        {
+            var device = Activate(new YlpnLaser(0) { Alarm = true });
+
+            Assert.Equal(0, device.LaserOn());
+            Assert.False(device.GetLaserReady());
+            Assert.Equal(0, device.ResetLaser());
+            Assert.True(device.GetLaserReady());
+        }
+
+        [Fact]
+        public void RefusedCallsAndRepliesToAnotherCommand()
+        {
+            var idle = new LaserDeviceYLPN("idle");
+            Assert.Equal(-1000000, idle.LaserOn());
+            Assert.Equal(-1000000, idle.ResetLaser());
+            Assert.False(idle.GetLaserReady());
+
+            // a status reply carrying another command's code is not taken as the status
+            var device = Activate(new OtherCodeLaser());
+            Assert.Equal(0, device.LaserOn());
+            Assert.False(device.GetLaserReady());
+        }
+
+        /// <summary>Answers every read with the code one above the one asked.</summary>
+        private class OtherCodeLaser : YlpnLaser
+        {
+            public OtherCodeLaser() : base(0) { }
+
+            protected override byte[] OnReceive(byte[] received)
+            {
+                var reply = Encoding.ASCII.GetString(base.OnReceive(received));
+                int sep = reply.IndexOfAny(new[] { ';', '\r' });
+                return sep < 0 ? new byte[0] : Encoding.ASCII.GetBytes((int.Parse(reply.Substring(0, sep)) + 1) + reply.Substring(sep));
+            }
+        }
+    }
+}
