@@ -20,6 +20,9 @@ namespace StandIn
             { "nl202", port => new NL202Laser(port) },
             { "ylpp", port => new YlppLaser(port) },
             { "yls", port => new YlsLaser(port) },
+            { "ylpn", port => new YlpnLaser(port) },
+            { "trudisk", port => new TruDiskLaser(port) },
+            { "trupulsenano", port => new TruPulseNanoLaser(port) },
         };
 
         public static int Main(string[] args)
