@@ -10,12 +10,13 @@ namespace AuroraLaser
     public partial class UCLaserDevice : UserControl
     {
         /// <summary>
-        /// All UI state and commands come from UCLaserDeviceViewModel; this constructor only builds
-        /// the visual tree.
+        /// All UI state and commands come from UCLaserDeviceViewModel; this constructor builds the
+        /// visual tree and passes visibility changes to the view model.
         /// </summary>
         public UCLaserDevice()
         {
             InitializeComponent();
+            IsVisibleChanged += (s, e) => (DataContext as UCLaserDeviceViewModel)?.CMD_VisibleChanged.Execute(e.NewValue);
         }
     }
 }

@@ -272,8 +272,8 @@ namespace AuroraLaser
             }
             else
             {
-                // Once the device is deactivated, polling stops and only restarts on the next
-                // visibility change to true; connecting alone does not restart it.
+                // Once the device is deactivated, polling stops until the next visibility change
+                // to true or the next connect.
                 _CurrentStatusUpdateTimer?.Stop();
                 Log.D($"[OuCurrentStatusUpdateTimer]Check Scanner device Connect",System.Reflection.MethodBase.GetCurrentMethod().Name);
             }
@@ -283,12 +283,13 @@ namespace AuroraLaser
 
         private void Connect(object obj)
         {
-            _Laser?.ActivateDevice();
+            _Laser?.Activate();
+            _CurrentStatusUpdateTimer?.Start();
         }
 
         private void DisConnect(object obj)
         {
-            _Laser?.DeactivateDevice();
+            _Laser?.Deactivate();
         }
         
         private void LaserON(object obj)

@@ -297,7 +297,7 @@ namespace AuroraLaser.Amplitude.Satsuma.Views
 
                 //transmission
                 m_WriteTransmissionPercent = (ushort)(m_LaserDevice.GetTransmissionPercent() / 100);
-                OnPropertyChanged("WriteTransmissionPercent");
+                OnPropertyChanged(nameof(WritTransmissionPercent));
 
 
             }
@@ -305,11 +305,7 @@ namespace AuroraLaser.Amplitude.Satsuma.Views
 
         protected void OnPropertyChanged(string propertyName)
         {
-            switch (propertyName)
-            {
-                case "Trigger":
-                    break;
-            }
+            NotifyPropertyChanged(propertyName);
         }
 
         /// <summary>

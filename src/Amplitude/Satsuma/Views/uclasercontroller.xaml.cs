@@ -14,6 +14,7 @@ namespace AuroraLaser.Amplitude.Satsuma.Views
             InitializeComponent();
             m_ViewModel = new UCLaserControllerViewModel(auroraEnv, deviceId, recipeId);
             this.DataContext = m_ViewModel;
+            IsVisibleChanged += (s, e) => m_ViewModel.CMD_VisibleChanged.Execute(e.NewValue);
         }
 
         /// <summary>

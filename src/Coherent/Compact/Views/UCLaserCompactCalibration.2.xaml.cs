@@ -20,6 +20,7 @@ using System.Data;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading;
 using System.Threading.Tasks;
@@ -748,6 +749,66 @@ namespace AuroraLaser.Coherent.Compact.Views
     #endregion
     #endregion
     #endregion
+    #region Constructor
+    /// <summary>Shows the first laser of laserIds (IsLaser1) with the power meter powerMeterId.</summary>
+    public UCLaserCompactCalibrationViewModel(IAuroraEnvironment aurora, List<string> laserIds, string powerMeterId)
+    {
+      _aurora = aurora;
+      laserIDs = laserIds;
+      _laser = aurora.DeviceManager.GetDevice(laserIDs[0]) as LaserDeviceCompact;
+      _pm30 = aurora.DeviceManager.GetDevice(powerMeterId) as PowerMeter;
+
+      CMD_PowerMeterSetZero = new DelegateCommand(PowerMeterSetZero);
+      CMD_CopyFromCurernt2New = new DelegateCommand(CopyFromCurrent2New);
+      CMD_SaveAsCSV = new DelegateCommand(SaveAsCSV);
+      CMD_SaveApply = new DelegateCommand(SaveApply);
+      CMD_SetROI = new DelegateCommand(SetROI);
+      CMD_LaserTargetPowerWattSet = new DelegateCommand(LaserTargetPowerWattSet);
+      CMD_LaserTargetPowerSet = new DelegateCommand(LaserTargetPowerSet);
+      CMD_AxesSwitch = new DelegateCommand(PlotAxesSwitch);
+      CMD_PlotZoomReset = new DelegateCommand(PlotZoomReset);
+      CMD_LaserPowerMeasureStart = new DelegateCommand(LaserPowerMeasureStart);
+      CMD_LaserPowerMeasureStop = new DelegateCommand(LaserPowerMeasureStop);
+      CMD_VisibleChanged = new DelegateCommand(VisibleChanged);
+      CMD_SolveModel = new DelegateCommand(SolveModel);
+
+      CurrentCalibData = new ObservableCollection<PowerCalibData>();
+      NewCalibData = new ObservableCollection<PowerCalibData>();
+      observableValuesCurrent = new ObservableCollection<ObservablePoint>();
+      observableValuesNew = new ObservableCollection<ObservablePoint>();
+      observableValuesPreProcessing = new ObservableCollection<ObservablePoint>();
+      observableValuesEstimatedModel = new ObservableCollection<ObservablePoint>();
+
+      // PlotList indexes follow this order: 0 Current, 1 New, 2 ROI, 3 Model.
+      Series = new ObservableCollection<ISeries>
+      {
+        new ScatterSeries<ObservablePoint> { Name = "Current", Values = observableValuesCurrent },
+        new ScatterSeries<ObservablePoint> { Name = "New", Values = observableValuesNew },
+        new ScatterSeries<ObservablePoint> { Name = "ROI", Values = observableValuesPreProcessing },
+        new LineSeries<ObservablePoint> { Name = "Model", Values = observableValuesEstimatedModel },
+      };
+      XAxes = new[] { new Axis { Name = AxisXLabel } };
+      YAxes = new[] { new Axis { Name = AxisYLabel } };
+      PlotList = Series.Select((series, i) => new PlotCheckBox(i, series.Name, series)).ToList();
+      CalibModelList = new List<CalibRadioButton> { new CalibRadioButton("LUT"), new CalibRadioButton("Lin1Seg"), new CalibRadioButton("Lin2Seg") };
+
+      _swMonitor = new Stopwatch();
+      _swTest = new Stopwatch();
+      delayForTimer = 100;
+      MonitorTimer = new DispatcherTimer();
+      MonitorTimer.Interval = TimeSpan.FromMilliseconds(delayForTimer);
+      MonitorTimer.Tick += OnMonitoring;
+
+      aurora.EventObservable.AsObservable("AURORA_SYS_DEVICE_ACTIVATED").Merge(aurora.EventObservable.AsObservable("AURORA_SYS_DEVICE_DEACTIVATED"))
+        .Where(x => (x.Param as string) == _laser?.DeviceId)
+        .ObserveOnDispatcher()
+        .Subscribe(x => OnLaserDeviceActiveChanged());
+      aurora.EventObservable.AsObservable("AURORA_SYS_DEVICE_ACTIVATED").Merge(aurora.EventObservable.AsObservable("AURORA_SYS_DEVICE_DEACTIVATED"))
+        .Where(x => (x.Param as string) == _pm30?.DeviceId)
+        .ObserveOnDispatcher()
+        .Subscribe(x => OnPowerMeterDeviceActiveChanged());
+    }
+    #endregion
     #region Function
 
     #region UI Interaction 관련
@@ -1344,7 +1405,7 @@ namespace AuroraLaser.Coherent.Compact.Views
     {
       // CalibRadioButton shares one static laser reference; it is pointed at this laser before the
       // radios read the calibration method.
-      if (!string.Equals(CalibRadioButton._laser.DeviceId, _laser.DeviceId))
+      if (!string.Equals(CalibRadioButton._laser?.DeviceId, _laser.DeviceId))
         CalibRadioButton._laser = _laser;
 
       string curBehavior = _laser.GetLaserPowerCalibMethod();

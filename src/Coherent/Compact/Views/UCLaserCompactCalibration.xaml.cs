@@ -11,6 +11,7 @@ namespace AuroraLaser.Coherent.Compact.Views
         public UCLaserCompactCalibration()
         {
             InitializeComponent();
+            IsVisibleChanged += (s, e) => (DataContext as UCLaserCompactCalibrationViewModel)?.CMD_VisibleChanged.Execute(e.NewValue);
         }
 
         /// <summary>

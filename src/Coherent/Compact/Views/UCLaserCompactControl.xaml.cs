@@ -14,7 +14,7 @@ namespace AuroraLaser.Coherent.Compact.Views
     /// </summary>
     public partial class UCLaserCompactControl : UserControl
     {
-        public UCLaserCompactControl() { InitializeComponent(); }
+        public UCLaserCompactControl() { InitializeComponent(); IsVisibleChanged += (s, e) => (DataContext as UCLaserCompactControlViewModel)?.CMD_VisibleChanged.Execute(e.NewValue); }
     }
     /// <summary>
     /// View model for the power panel. It reads only actual power from the device and writes the

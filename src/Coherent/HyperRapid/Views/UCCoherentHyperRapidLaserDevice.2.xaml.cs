@@ -154,19 +154,19 @@ namespace AuroraLaser.Coherent.HyperRapid.Views
             else LaserConnect = "Disconnected";
 
              int state = laser.GetLaserState();
-            // STATE_FAULT leaves IsSystemActivated at its previous value; any unlisted state
+            // LASER_STATE_FAULT leaves IsSystemActivated at its previous value; any unlisted state
             // changes nothing.
             switch (state)
             {
-                case (int)STATES.STATE_BOOT:
+                case (int)LaserDeviceHyperRapid._tagLaserState.LASER_STATE_BOOT:
                     IsSystemActivated = false;
                     curSystemStatus = "Boot";
                     break;
-                case (int)STATES.STATE_READY:
+                case (int)LaserDeviceHyperRapid._tagLaserState.LASER_STATE_READY:
                     IsSystemActivated = false;
                     curSystemStatus = "Ready";
                     break;
-                case (int)STATES.STATE_ON:
+                case (int)LaserDeviceHyperRapid._tagLaserState.LASER_STATE_ON:
                     IsSystemActivated = true;
                     curSystemStatus = "On";
                     // While the laser is on, the PM value is forced to 2 on every tick if it
@@ -176,7 +176,7 @@ namespace AuroraLaser.Coherent.HyperRapid.Views
                         laser.SetPM(2);
                     }
                     break;
-                case (int)STATES.STATE_FAULT:
+                case (int)LaserDeviceHyperRapid._tagLaserState.LASER_STATE_FAULT:
                     curSystemStatus = "Fault";
                     break;
             }
@@ -307,6 +307,7 @@ namespace AuroraLaser.Coherent.HyperRapid.Views
         public UCCoherentHyperRapidResourceMonitoring()
         {
             InitializeComponent();
+            IsVisibleChanged += (s, e) => (DataContext as UCCoherentHyperRapidResourceMonitoringViewModel)?.CMD_VisibleChanged.Execute(e.NewValue);
         }
     }
 

@@ -9,7 +9,7 @@ namespace AuroraLaser.Trumpf.TruPulseNano.Views
     public partial class UCTruPulseNanoView : UserControl
     {
         /// <summary>
-        /// View with no content. Everything in it comes from InitializeComponent.
+        /// Everything in the view comes from InitializeComponent; the host sets its DataContext.
         /// </summary>
         public UCTruPulseNanoView()
         {
