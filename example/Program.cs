@@ -37,14 +37,26 @@ public static class Program
                     i += 2;
                     break;
                 case "status":
-                    Console.WriteLine($"connected={laser.GetConnected()} ready={laser.GetLaserReady()} emission={laser.GetEmissionStatus()} " +
-                        $"error={laser.GetLaserError()} warning={laser.GetWarningStatus()} pilot={laser.GetPilotLaserStatus()} " +
-                        $"mode={laser.GetControlMode()} center={laser.GetPowerCenter()} ring={laser.GetPowerRing()}");
+                    Console.WriteLine($"connected={Ask(laser.GetConnected)} ready={Ask(laser.GetLaserReady)} emission={Ask(laser.GetEmissionStatus)} " +
+                        $"error={Ask(laser.GetLaserError)} warning={Ask(laser.GetWarningStatus)} pilot={Ask(laser.GetPilotLaserStatus)}");
                     break;
                 case "deactivate": Console.WriteLine($"deactivate: {laser.Deactivate()}"); break;
                 default: Console.Error.WriteLine($"unknown command {args[i]}"); return 2;
             }
         }
         return 0;
+    }
+
+    /// <summary>A driver that has no such state throws NotImplementedException: shown as "-".</summary>
+    private static string Ask(Func<bool> query)
+    {
+        try
+        {
+            return query().ToString();
+        }
+        catch (NotImplementedException)
+        {
+            return "-";
+        }
     }
 }
