@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using Aurora.Api.Devices;
 using Aurora.Api.Manager;
 using AuroraLaser.Coherent.Arm;
@@ -9,6 +10,26 @@ using Xunit;
 namespace AuroraLaser.Tests
 {
     /// <summary>
+    /// Holds a lock file while a fixed port or name is in use, so that test runs of several worktrees
+    /// on one machine take turns.
+    /// </summary>
+    internal sealed class MachineLock : IDisposable
+    {
+        private readonly FileStream _file;
+
+        public MachineLock(string name)
+        {
+            while (_file == null)
+            {
+                try { _file = new FileStream(Path.Combine(Path.GetTempPath(), name + ".lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None); }
+                catch (IOException) { Thread.Sleep(200); }
+            }
+        }
+
+        public void Dispose() => _file.Dispose();
+    }
+
+    /// <summary>
     /// The Arm driver binds local UDP port = device port, so its stand-in runs in a network namespace
     /// (10.231.0.2, reached over a veth pair from 10.231.0.1) as a separate process.
     /// </summary>
@@ -16,6 +37,7 @@ namespace AuroraLaser.Tests
     {
         public const string Address = "10.231.0.2";
         public const int Port = 5022;
+        private readonly MachineLock _turn = new MachineLock("laserarm");
         private readonly Process _standIn;
 
         public ArmLaserNamespace()
@@ -53,6 +75,7 @@ namespace AuroraLaser.Tests
             if (!_standIn.HasExited) _standIn.Kill(true);
             _standIn.WaitForExit();
             TearDown();
+            _turn.Dispose();
         }
     }
 
@@ -81,6 +104,25 @@ namespace AuroraLaser.Tests
                 Assert.True(SatsumaTests.WaitFor(() => laser.GetEmissionStatus()));
                 Assert.True(laser.LaserOff() > 0);
                 Assert.True(SatsumaTests.WaitFor(() => !laser.GetEmissionStatus()));
+            }
+            finally { laser.Deactivate(); }
+        }
+
+        [Fact]
+        public void FacadeSwitchesTheLaserOnThroughTheStandIn()
+        {
+            var config = new LaserConfig { LaserType = eLaserType.Coherent_Arm_Laser };
+            config.SocketConfig.Address.IpAddress = ArmLaserNamespace.Address;
+            config.SocketConfig.Address.PortNumber = ArmLaserNamespace.Port;
+            var laser = new LaserDevice("arm-facade", null);
+            new DeviceManager(Path.GetTempPath()).Register(laser, config);
+            Assert.Equal(0, laser.Activate());
+            try
+            {
+                Assert.True(SatsumaTests.WaitFor(() => laser.GetConnected()));
+                Assert.True(laser.LaserOn() > 0);
+                Assert.True(SatsumaTests.WaitFor(() => laser.GetEmissionStatus()));
+                Assert.Empty(laser.AlarmString()); // the Arm's own (empty) error list, not null
             }
             finally { laser.Deactivate(); }
         }

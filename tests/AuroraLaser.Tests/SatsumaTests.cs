@@ -57,6 +57,24 @@ namespace AuroraLaser.Tests
         }
 
         [Fact]
+        public void FacadeSwitchesTheLaserOnThroughTheStandIn()
+        {
+            using var turn = new MachineLock("modbus502");
+            using var standIn = new SatsumaLaser(502); // the facade keeps Satsuma's default 127.0.0.1:502
+            var laser = new LaserDevice("satsuma-facade", null);
+            new DeviceManager(Path.GetTempPath()).Register(laser, new LaserConfig { LaserType = eLaserType.Amplitude_Satsuma_Laser });
+            Assert.Equal(0, laser.Activate());
+            try
+            {
+                Assert.Equal(0, laser.LaserOn());
+                Assert.True(WaitFor(() => standIn.Coils[(int)LaserDeviceSatsumaDisplay.e_COIL_INPUT.e_LASER_ON_STANDBY]));
+                Assert.True(WaitFor(() => laser.GetEmissionStatus()));
+                Assert.True(laser.GetConnected());
+            }
+            finally { laser.Deactivate(); }
+        }
+
+        [Fact]
         public void ConnectionIsLostAfterMoreFailedScansThanRetryCount()
         {
             var standIn = new SatsumaLaser(0);
