@@ -56,12 +56,11 @@ namespace AuroraLaser.Tests
             _standIn.StandardOutput.ReadLine(); // "arm stand-in on port 5022" once it listens
         }
 
-        private static int Ip(string args)
+        private static void Ip(string args)
         {
             var p = Process.Start(new ProcessStartInfo("ip", args) { RedirectStandardError = true, UseShellExecute = false });
             p.StandardError.ReadToEnd();
             p.WaitForExit();
-            return p.ExitCode;
         }
 
         private static void TearDown()
