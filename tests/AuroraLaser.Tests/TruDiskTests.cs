@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Aurora.Api;
 using Aurora.Api.Devices;
 using Aurora.Api.Manager;
 using AuroraLaser.Trumpf.TruDisk;
@@ -13,18 +14,25 @@ namespace AuroraLaser.Tests
     {
         private readonly string _dir = Directory.CreateTempSubdirectory("trudisk").FullName;
         private TruDiskLaser _laser;
-        private LaserDeviceTruDisk _device;
+        private Device _device;
 
-        private LaserDeviceTruDisk Activate(TruDiskLaser laser)
+        private T Activate<T>(T device, IDeviceConfig config, TruDiskLaser laser) where T : Device
         {
             _laser = laser;
-            _device = new LaserDeviceTruDisk("trudisk");
-            var config = new LaserTruDiskConfig();
-            ((SocketConnConfig)config.ConnConfig).Address.PortNumber = laser.Port;
-            new DeviceManager(_dir).Register(_device, config);
-            Assert.Equal(0, _device.Activate());
-            return _device;
+            _device = device;
+            new DeviceManager(_dir).Register(device, config);
+            Assert.Equal(0, device.Activate());
+            return device;
         }
+
+        private static SocketConnConfig Socket(int port)
+        {
+            var config = new SocketConnConfig();
+            config.Address.PortNumber = port;
+            return config;
+        }
+
+        private LaserDeviceTruDisk Activate(TruDiskLaser laser) => Activate(new LaserDeviceTruDisk("trudisk"), new LaserTruDiskConfig { ConnConfig = Socket(laser.Port) }, laser);
 
         public void Dispose()
         {
@@ -34,9 +42,10 @@ namespace AuroraLaser.Tests
         }
 
         [Fact]
-        public void LaserPilotAndDataSignalsReachTheLaser()
+        public void LaserPilotAndDataSignalsReachTheLaserThroughTheFacade()
         {
-            var device = Activate(new TruDiskLaser(0));
+            var laser = new TruDiskLaser(0);
+            var device = Activate(new LaserDevice("trudisk", null), new LaserConfig { LaserType = eLaserType.Trumpf_TruDisk_Laser, SocketConfig = Socket(laser.Port) }, laser);
 
             Assert.True(device.GetConnected());
             Assert.True(device.GetLaserReady());

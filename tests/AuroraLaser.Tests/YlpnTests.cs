@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using Aurora.Api;
 using Aurora.Api.Devices;
 using Aurora.Api.Manager;
 using AuroraLaser.IPG.YLPN;
@@ -16,18 +17,21 @@ namespace AuroraLaser.Tests
         private readonly string _dir = Directory.CreateTempSubdirectory("ylpn").FullName;
         private YlpnLaser _laser;
         private SerialLink _link;
-        private LaserDeviceYLPN _device;
+        private Device _device;
 
-        private LaserDeviceYLPN Activate(YlpnLaser laser)
+        private static SerialConnConfig Serial => new SerialConnConfig { PortNum = PortNum, BaudRate = 19200, NewLine = "\r\n" };
+
+        private T Activate<T>(T device, IDeviceConfig config, YlpnLaser laser) where T : Device
         {
             _laser = laser;
             _link = new SerialLink(PortNum, laser.Port);
-            _device = new LaserDeviceYLPN("ylpn");
-            var config = new LaserYLPNConfig { ConnConfig = new SerialConnConfig { PortNum = PortNum, BaudRate = 19200, NewLine = "\r\n" } };
-            new DeviceManager(_dir).Register(_device, config);
-            Assert.Equal(0, _device.Activate());
-            return _device;
+            _device = device;
+            new DeviceManager(_dir).Register(device, config);
+            Assert.Equal(0, device.Activate());
+            return device;
         }
+
+        private LaserDeviceYLPN Activate(YlpnLaser laser) => Activate(new LaserDeviceYLPN("ylpn"), new LaserYLPNConfig { ConnConfig = Serial }, laser);
 
         public void Dispose()
         {
@@ -38,9 +42,9 @@ namespace AuroraLaser.Tests
         }
 
         [Fact]
-        public void EmissionPowerAndReadyReachTheLaser()
+        public void EmissionPowerAndReadyReachTheLaserThroughTheFacade()
         {
-            var device = Activate(new YlpnLaser(0));
+            var device = Activate(new LaserDevice("ylpn", null), new LaserConfig { LaserType = eLaserType.IPG_YLPN_Laser, SerialConfig = Serial }, new YlpnLaser(0));
 
             Assert.Equal(0, device.LaserOn());
             Assert.Equal(0, device.SetData((int)LaserYLPNSerialConn.eSetCommand.OperatingPower, 40));
