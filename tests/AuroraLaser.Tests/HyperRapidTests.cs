@@ -35,6 +35,22 @@ namespace AuroraLaser.Tests
         }
 
         [Fact]
+        public void FacadeReadsEmissionAndFaultFromTheLaser()
+        {
+            var device = new LaserDevice("hr-facade", null);
+            new DeviceManager(_dir).Register(device, new LaserConfig { LaserType = eLaserType.Coherent_HyperRapid_Laser, SerialConfig = Serial() });
+            Assert.Equal(0, device.Activate());
+
+            Assert.False(device.GetEmissionStatus());
+            _laser.State = 1;
+            Assert.True(device.GetEmissionStatus());
+            Assert.False(device.GetLaserError());
+            _laser.State = 2;
+            Assert.True(device.GetLaserError());
+            Assert.Equal(0, device.Deactivate());
+        }
+
+        [Fact]
         public void LaserOnAndAomPowerReachTheLaser()
         {
             var device = ActivatedDriver();

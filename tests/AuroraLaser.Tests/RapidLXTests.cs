@@ -14,9 +14,14 @@ namespace AuroraLaser.Tests
     public class RapidLXTests : IDisposable
     {
         private const int Port = 47100;
+        private readonly MachineLock _turn = new MachineLock("rapidlx47100");
         private readonly string _dir = Directory.CreateTempSubdirectory("rapidlx").FullName;
 
-        public void Dispose() => Directory.Delete(_dir, true);
+        public void Dispose()
+        {
+            Directory.Delete(_dir, true);
+            _turn.Dispose();
+        }
 
         private static SocketConnConfig Socket() => new SocketConnConfig
         {
@@ -30,6 +35,21 @@ namespace AuroraLaser.Tests
             new DeviceManager(_dir).Register(device, new LaserRapidLXConfig { ConnConfig = Socket() });
             Assert.Equal(0, device.Activate());
             return device;
+        }
+
+        [Fact]
+        public void FacadeTakesTheLaserConnectionAndReleasesIt()
+        {
+            var device = new LaserDevice("lx-facade", null);
+            new DeviceManager(_dir).Register(device, new LaserConfig { LaserType = eLaserType.Coherent_RapidLX_Laser, SocketConfig = Socket() });
+            Assert.Equal(0, device.Activate());
+            using var laser = new RapidLXLaser(Port);
+
+            Assert.True(SpinWait.SpinUntil(() => laser.Connected, 5000));
+            Assert.True(device.GetInitCommunication());
+            Assert.False(device.GetEmissionStatus());
+            Assert.Equal(0, device.Deactivate());
+            Assert.True(SpinWait.SpinUntil(() => !laser.Connected, 5000));
         }
 
         [Fact]
