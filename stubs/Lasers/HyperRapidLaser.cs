@@ -23,11 +23,6 @@ namespace StandIn
             set { lock (_values) _values["STATE"] = value.ToString(); }
         }
 
-        public string this[string key]
-        {
-            get { lock (_values) return _values.TryGetValue(key, out var v) ? v : null; }
-        }
-
         protected override byte[] OnReceive(byte[] received)
         {
             var reply = new StringBuilder();
