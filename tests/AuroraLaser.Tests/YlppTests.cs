@@ -1,6 +1,6 @@
 using System.IO;
 using System.Text;
-using Aurora.Api.Devices;
+using Aurora.Api.DataType;
 using Aurora.Api.Manager;
 using AuroraLaser.IPG.YLPP;
 using StandIn;
@@ -10,11 +10,11 @@ namespace AuroraLaser.Tests
 {
     public class YlppTests
     {
-        private static LaserDeviceYLPP Activate(YlppLaser standIn)
+        private static LaserDevice Activate(YlppLaser standIn)
         {
-            var laser = new LaserDeviceYLPP("ylpp");
-            var config = LaserYLPPConfig.GetDefaultConfig();
-            ((SocketConnConfig)config.ConnConfig).Address.PortNumber = standIn.Port;
+            var laser = new LaserDevice("ylpp", null);
+            var config = new LaserConfig { LaserType = eLaserType.IPG_YLPP_Laser };
+            config.SocketConfig.Address = new SocketAddress { IpAddress = "127.0.0.1", PortNumber = standIn.Port };
             new DeviceManager(Path.GetTempPath()).Register(laser, config);
             Assert.Equal(0, laser.Activate());
             return laser;

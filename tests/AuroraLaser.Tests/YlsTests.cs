@@ -1,5 +1,5 @@
 using System.IO;
-using Aurora.Api.Devices;
+using Aurora.Api.DataType;
 using Aurora.Api.Manager;
 using AuroraLaser.IPG.YLS;
 using StandIn;
@@ -9,11 +9,11 @@ namespace AuroraLaser.Tests
 {
     public class YlsTests
     {
-        private static LaserDeviceYLS Activate(YlsLaser standIn)
+        private static LaserDevice Activate(YlsLaser standIn)
         {
-            var laser = new LaserDeviceYLS("yls");
-            var config = LaserYLSConfig.GetDefaultConfig();
-            ((SocketConnConfig)config.ConnConfig).Address.PortNumber = standIn.Port;
+            var laser = new LaserDevice("yls", null);
+            var config = new LaserConfig { LaserType = eLaserType.IPG_YLS_Laser };
+            config.SocketConfig.Address = new SocketAddress { IpAddress = "127.0.0.1", PortNumber = standIn.Port };
             new DeviceManager(Path.GetTempPath()).Register(laser, config);
             Assert.Equal(0, laser.Activate());
             return laser;
