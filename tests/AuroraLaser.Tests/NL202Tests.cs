@@ -63,6 +63,22 @@ namespace AuroraLaser.Tests
         }
 
         [Fact]
+        public void Facade_ActivatesTheNL202OnItsLink_AndForwards()
+        {
+            using var laser = new NL202Laser(0);
+            using var link = new SerialLink(7, laser.Port);
+            var facade = new LaserDevice("nl202-facade", null);
+            Manager().Register(facade, new LaserConfig { LaserType = eLaserType.Ekspla_NL202_Laser, SerialConfig = Config(7).ConnConfig as SerialConnConfig });
+            Assert.Equal(0, facade.Activate());
+            Assert.True(facade.GetConnected());
+            // the NL202 driver answers these without a command to the laser
+            Assert.Equal(1, facade.LaserOn());
+            Assert.Equal(0, facade.ResetLaser());
+            Assert.Equal(0, facade.Deactivate());
+            Assert.False(facade.GetConnected());
+        }
+
+        [Fact]
         public void EksplaDevice_SetsParameters_RunsTheLaser_AndReadsThemBack()
         {
             using var laser = new NL202Laser(0);
