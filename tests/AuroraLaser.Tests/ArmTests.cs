@@ -44,12 +44,12 @@ namespace AuroraLaser.Tests
         {
             TearDown();
             Ip("netns add laserarm");
-            Ip("link add h1arm0 type veth peer name h1arm1");
-            Ip("link set h1arm1 netns laserarm");
-            Ip("addr add 10.231.0.1/24 dev h1arm0");
-            Ip("link set h1arm0 up");
-            Ip("netns exec laserarm ip addr add 10.231.0.2/24 dev h1arm1");
-            Ip("netns exec laserarm ip link set h1arm1 up");
+            Ip("link add armveth0 type veth peer name armveth1");
+            Ip("link set armveth1 netns laserarm");
+            Ip("addr add 10.231.0.1/24 dev armveth0");
+            Ip("link set armveth0 up");
+            Ip("netns exec laserarm ip addr add 10.231.0.2/24 dev armveth1");
+            Ip("netns exec laserarm ip link set armveth1 up");
             Ip("netns exec laserarm ip link set lo up");
             var dll = typeof(StandIn.ArmLaser).Assembly.Location;
             _standIn = Process.Start(new ProcessStartInfo("ip", $"netns exec laserarm dotnet {dll} arm {Port}") { RedirectStandardOutput = true, UseShellExecute = false });
@@ -66,7 +66,7 @@ namespace AuroraLaser.Tests
         private static void TearDown()
         {
             Ip("netns del laserarm");
-            Ip("link del h1arm0");
+            Ip("link del armveth0");
         }
 
         public void Dispose()
