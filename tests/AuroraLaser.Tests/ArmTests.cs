@@ -10,8 +10,8 @@ using Xunit;
 namespace AuroraLaser.Tests
 {
     /// <summary>
-    /// Holds a lock file while a fixed port or name is in use, so that test runs of several worktrees
-    /// on one machine take turns.
+    /// Holds a lock file while a fixed port or name is in use, so that test runs on one machine take
+    /// turns.
     /// </summary>
     internal sealed class MachineLock : IDisposable
     {
