@@ -24,14 +24,7 @@ namespace Aurora.Api.Devices
             try
             {
                 DoDeactivate();
-                var client = new TcpClient { ReceiveTimeout = 1000, SendTimeout = 1000 };
-                if (!client.ConnectAsync(conn.Address.IpAddress, conn.Address.PortNumber).Wait(1000))
-                {
-                    client.Dispose();
-                    IsCommError = true;
-                    return -17000;
-                }
-                _client = client;
+                _client = new TcpClient(conn.Address.IpAddress, conn.Address.PortNumber) { ReceiveTimeout = 1000, SendTimeout = 1000 };
                 _slave = conn.Slave;
                 IsCommError = false;
                 return 0;

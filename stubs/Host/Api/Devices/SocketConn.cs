@@ -45,7 +45,7 @@ namespace Aurora.Api.Devices
         }
 
         /// <summary>
-        /// Client: connects to the address within ResponseTimeMS. Server: listens on the address and
+        /// Client: connects to the address. Server: listens on the address and
         /// accepts the peer (again after each disconnect) in the background.
         /// </summary>
         public int Connect(SocketConnConfig config)
@@ -63,11 +63,7 @@ namespace Aurora.Api.Devices
                     return 0;
                 }
                 var client = new TcpClient();
-                if (!client.ConnectAsync(ep.Address, ep.Port).Wait(Math.Max(config.ResponseTimeMS, 100)))
-                {
-                    client.Dispose();
-                    return -1;
-                }
+                client.Connect(ep);
                 _client = client;
                 return 0;
             }
