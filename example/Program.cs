@@ -47,14 +47,14 @@ public static class Program
         return 0;
     }
 
-    /// <summary>A driver that has no such state throws NotImplementedException: shown as "-".</summary>
+    /// <summary>A driver that has no such state throws NotImplementedException or NotSupportedException: shown as "-".</summary>
     private static string Ask(Func<bool> query)
     {
         try
         {
             return query().ToString();
         }
-        catch (NotImplementedException)
+        catch (Exception e) when (e is NotImplementedException || e is NotSupportedException)
         {
             return "-";
         }

@@ -23,6 +23,13 @@ namespace StandIn
             set { lock (_values) _values["STATE"] = value.ToString(); }
         }
 
+        /// <summary>The warning code "?W" answers; "0" is none.</summary>
+        public string Warning
+        {
+            get { lock (_values) return _values["W"]; }
+            set { lock (_values) _values["W"] = value; }
+        }
+
         protected override byte[] OnReceive(byte[] received)
         {
             var reply = new StringBuilder();

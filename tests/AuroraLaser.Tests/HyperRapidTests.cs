@@ -35,7 +35,7 @@ namespace AuroraLaser.Tests
         }
 
         [Fact]
-        public void FacadeReadsEmissionAndFaultFromTheLaser()
+        public void FacadeReadsEmissionFaultAndWarningFromTheLaser()
         {
             var device = new LaserDevice("hr-facade", null);
             new DeviceManager(_dir).Register(device, new LaserConfig { LaserType = eLaserType.Coherent_HyperRapid_Laser, SerialConfig = Serial() });
@@ -47,6 +47,9 @@ namespace AuroraLaser.Tests
             Assert.False(device.GetLaserError());
             _laser.State = 2;
             Assert.True(device.GetLaserError());
+            Assert.False(device.GetWarningStatus());
+            _laser.Warning = "12";
+            Assert.True(device.GetWarningStatus());
             Assert.Equal(0, device.Deactivate());
         }
 

@@ -459,7 +459,7 @@ namespace AuroraLaser.Coherent.Compact
 
         public bool GetWarningStatus()
         {
-            return true;
+            return false;
         }
 
         public string GetControlMode()
@@ -484,7 +484,7 @@ namespace AuroraLaser.Coherent.Compact
 
         public bool GetEStop()
         {
-            return true;
+            return false;
         }
     }
 }

@@ -987,7 +987,7 @@ namespace AuroraLaser.Coherent.HyperRapid
 
         public bool GetInitCommunication()
         {
-            return true;
+            return IsPortOpen();
         }
         public bool GetEmissionStatus()
         {
@@ -1009,9 +1009,11 @@ namespace AuroraLaser.Coherent.HyperRapid
         {
             return true;
         }
+        /// <summary>"?W" answers "0" or nothing while no warning stands.</summary>
         public bool GetWarningStatus()
         {
-            return true;
+            string warning = GetSystemWarning();
+            return !string.IsNullOrEmpty(warning) && warning != "0";
         }
         public string GetControlMode()
         {
@@ -1031,7 +1033,7 @@ namespace AuroraLaser.Coherent.HyperRapid
         }
         public bool GetEStop()
         {
-            return true;
+            return false;
         }
     }
 }

@@ -344,7 +344,7 @@ namespace AuroraLaser.Coherent.RapidLX
 
         public string GetPowerRing() => string.Empty;
 
-        public bool GetEStop() => true;
+        public bool GetEStop() => false;
     }
     public class LaserRapidLXConfig : IDeviceConfig
     {

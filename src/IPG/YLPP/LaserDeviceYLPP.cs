@@ -124,7 +124,7 @@ namespace AuroraLaser.IPG.YLPP
             if (CanCallLaserFunction() == false)
                 return false;
 
-            // Past the gate this always returns false, whatever the hardware state.
+            // The YLPP has no guide-laser command, so no pilot state can be read.
             return false;
         }
         public bool GetLaserReady()

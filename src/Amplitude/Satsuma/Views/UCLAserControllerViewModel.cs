@@ -201,12 +201,18 @@ namespace AuroraLaser.Amplitude.Satsuma.Views
 
         private void LaserOnOff(object obj)
         {
-            // Exact text match: any status other than "Laser On" switches to on. Only the label
-            // changes; no device call is made.
+            // Exact text match: any status other than "Laser On" switches to on. The label then
+            // says what was asked of the laser.
             if (LaserStatus == "Laser On")
+            {
+                m_LaserDevice.LaserOff();
                 LaserStatus = "Laser Off";
+            }
             else
+            {
+                m_LaserDevice.LaserOn();
                 LaserStatus = "Laser On";
+            }
         }
 
         private void ShowSettingView(object obj)

@@ -90,21 +90,15 @@ namespace AuroraLaser.Coherent.Compact.Views
           {
             Log.V($"IsLaser1: {value}, MonitorTimer is enabled");
             MonitorTimer.Stop();
-            if (!value)
-            {
-              // Only the switch away from laser 1 replaces _laser here, and it uses laserIDs[0].
-              _laser = _aurora.DeviceManager.GetDevice(laserIDs[0]) as LaserDeviceCompact;
-            }
+            // Checked selects laser 1 (laserIDs[0]), unchecked the second laser (laserIDs[1]).
+            _laser = _aurora.DeviceManager.GetDevice(laserIDs[value ? 0 : 1]) as LaserDeviceCompact;
             InitByLaserChange();
             MonitorTimer.Start();
           }
           else
           {
             Log.V($"IsLaser1: {value}, MonitorTimer is disabled");
-            if (!value)
-            {
-              _laser = _aurora.DeviceManager.GetDevice(laserIDs[0]) as LaserDeviceCompact;
-            }
+            _laser = _aurora.DeviceManager.GetDevice(laserIDs[value ? 0 : 1]) as LaserDeviceCompact;
             InitByLaserChange();
           }
           // The backing field is set only after reinitialisation, so code run by InitByLaserChange
@@ -854,6 +848,7 @@ namespace AuroraLaser.Coherent.Compact.Views
     private void OnMonitoring(object sender, EventArgs e)
     {
       if (!_laser.IsActivated) return;
+      _laser.Update();
       UpdateActualLaserPower();
       UpdatePowerMeter();
 

@@ -106,6 +106,7 @@ namespace AuroraLaser.Coherent.Compact.Views
             if (!this._laser.IsActivated)
                 return;
             
+            this._laser.Update();
             var info = this._laser.GetLaserStatusInfo();
             // PowerValue is scaled by 0.1, so a raw 523 is shown as 52.3.
             var fPower = info.PowerValue * 0.1;

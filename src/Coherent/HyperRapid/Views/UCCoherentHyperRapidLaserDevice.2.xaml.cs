@@ -147,6 +147,7 @@ namespace AuroraLaser.Coherent.HyperRapid.Views
             if (_Device.IsActivated == false) return;
 
             LaserDeviceHyperRapid laser = this._Device as LaserDeviceHyperRapid;
+            laser.UpdateMonitoringValue();
 
             // Always true past the guard above, so "Disconnected" is never set from here.
             IsConnection = this._Device.IsActivated;
@@ -368,6 +369,7 @@ namespace AuroraLaser.Coherent.HyperRapid.Views
         private void OnMonitoring(object sender, EventArgs e)
         {
             if (_Device.IsActivated == false) return;
+            (this._Device as LaserDeviceHyperRapid).UpdateMonitoringValue();
             UpdateElapsedTimes();
         }
     }
