@@ -104,9 +104,10 @@ namespace Aurora.Api.Devices
             return 0;
         }
 
+        /// <summary>A server counts as connected while it listens, with or without a peer.</summary>
         public bool IsConnected()
         {
-            lock (_lock) return _client != null && _client.Connected;
+            lock (_lock) return _listener != null || (_client != null && _client.Connected);
         }
 
         public int SendAndRecieve(string text, out byte[] reply, int timeoutMs)
