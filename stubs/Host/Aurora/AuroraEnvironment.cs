@@ -1,6 +1,5 @@
 // Replacement for the host application's environment (Aurora.IAuroraEnvironment, ApplicationExt,
 // recipe and sequence contracts): what the host hands its panels.
-using System.Collections.Generic;
 using System.Windows;
 using Aurora.Api;
 using Aurora.Api.Manager;
@@ -15,18 +14,6 @@ namespace Aurora.Api.Manager
     }
 
     public interface ISequence { }
-
-    /// <summary>The host's recipes by id.</summary>
-    public class RecipeManager : IRecipeManager
-    {
-        private readonly Dictionary<string, IRecipeItem> _items = new Dictionary<string, IRecipeItem>();
-
-        public IRecipeItem this[string id]
-        {
-            get => id != null && _items.TryGetValue(id, out var item) ? item : null;
-            set => _items[id] = value;
-        }
-    }
 }
 
 namespace Aurora
@@ -37,20 +24,6 @@ namespace Aurora
         IRecipeManager RecipeManager { get; }
         EventBus EventObservable { get; }
         EventBus EventPublisher { get; }
-    }
-
-    public class AuroraEnvironment : IAuroraEnvironment
-    {
-        public IDeviceManager DeviceManager { get; }
-        public IRecipeManager RecipeManager { get; }
-        public EventBus EventObservable => EventBus.Default;
-        public EventBus EventPublisher => EventBus.Default;
-
-        public AuroraEnvironment(IDeviceManager deviceManager, IRecipeManager recipeManager)
-        {
-            DeviceManager = deviceManager;
-            RecipeManager = recipeManager;
-        }
     }
 
     public static class ApplicationExt
