@@ -125,10 +125,12 @@ namespace AuroraLaser
         /// <summary>
         /// Solves fc = fa + slope * (x - a) for x, where slope = (fb - fa) / (b - a). With a=10,
         /// b=20, fa=20, fb=40 and fc=30, the slope is 2 and the result is 15. When fb equals fa the
-        /// slope is zero and the double division gives infinity or NaN instead of throwing.
+        /// slope is zero and the double division gives infinity or NaN instead of throwing. When b
+        /// equals a (a flat segment of the calibrated power) the result is a.
         /// </summary>
         public double LinearInterpolation(double a, double b, double fa, double fb, double fc)
         {
+            if (b == a) return a;
             double value = (fb - fa) / (b - a);
             
             return (fc - fa + value * a) / value;

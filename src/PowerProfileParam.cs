@@ -100,11 +100,12 @@ namespace AuroraLaser
         }
 
         /// <summary>
-        /// Appends deep copies of the source steps after any steps already held, so copying twice
-        /// doubles the list. An empty source leaves this profile unchanged.
+        /// Replaces the steps held with deep copies of the source steps. An empty source leaves this
+        /// profile with no steps.
         /// </summary>
         public void Copy(PowerProfile acopy)
         {
+            m_powerProfileParams.Clear();
             for (int i = 0; i < acopy.m_powerProfileParams.Count; i++)
             {
                 m_powerProfileParams.Add(new PowerProfileParam());

@@ -38,6 +38,18 @@ namespace AuroraLaser.Tests
         }
 
         [Fact]
+        public void FlatSegmentBelowTheLasingThresholdGivesItsPower()
+        {
+            var center = Path.Combine(_dir, "threshold.csv");
+            File.WriteAllLines(center, new[] { "Index\tDesiredPower\tCalibratedPower", "0\t0\t0", "10\t20\t0", "100\t200\t180" });
+            var calib = new LaserPowerCalibrationParam();
+            calib.Initialize(center, WriteTable("ring.csv", 100));
+
+            Assert.Equal(0, calib.CalibratePercentToWatt(5));
+            Assert.Equal(90, calib.CalibratePercentToWatt(55), 9);
+        }
+
+        [Fact]
         public void SaveTableOverwritesTheLoadedFile()
         {
             var calib = new LaserPowerCalibrationParam();
