@@ -302,8 +302,8 @@ namespace AuroraLaser.Trumpf.TruDisk
         #endregion
 
         /// <summary>
-        /// Simulation returns 1, the connection's success value; a failed guard returns NORMAL, not
-        /// a failure code.
+        /// Simulation returns 1, the connection's success value; a failed guard returns -1000000,
+        /// as the other commands do.
         /// </summary>
         public int SetData(int nTarget, int value)             // step에서 사용하는 함수 - 일부 
         {
@@ -314,7 +314,7 @@ namespace AuroraLaser.Trumpf.TruDisk
 
             if (CanCallLaserFunction() == false)
             {
-                return ErrorCode.NORMAL;
+                return -1000000;
             }
 
             return _laserTruDiskSocketConn.SetData(nTarget, value);

@@ -467,7 +467,9 @@ namespace AuroraLaser.Trumpf.TruPulseNano
                 return (hOmegaStatus, null, commandError);
             }
 
-            if (frameNr == 9 && responseCheck == 0)
+            // Byte 3 holds a code only in a frame-0 reply, so a frame-9 reply is normal whatever
+            // it holds there.
+            if (frameNr == 9)
             {
                
                 // The payload runs from index 5 up to, but not including, CR. Its length is the

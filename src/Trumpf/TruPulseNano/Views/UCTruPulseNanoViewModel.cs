@@ -145,7 +145,7 @@ namespace AuroraLaser.Trumpf.TruPulseNano.Views
 
         /// <summary>
         /// Async void because it is bound as a command handler; an exception from packet creation
-        /// or the send is not caught here.
+        /// or the send is shown as the parsed result, as a parse error is.
         /// </summary>
         private async void SendCommand(object obj)
         {
@@ -153,13 +153,23 @@ namespace AuroraLaser.Trumpf.TruPulseNano.Views
             // left to the packet builder.
             string[] args = Arguments.Select(a => a.Value).ToArray();
 
-            //1. Creare Packet
-            var packet = _trupulsenano.CreateCommandPacket(SelectedCommand, args);
-            // Shows each byte as two-digit hex, e.g. bytes 2 and 255 display as "0x02 0xFF".
-            Sent = string.Join(" ", packet.Select(x => $"0x{x:X2}"));
+            byte[] response;
+            try
+            {
+                //1. Creare Packet
+                var packet = _trupulsenano.CreateCommandPacket(SelectedCommand, args);
+                // Shows each byte as two-digit hex, e.g. bytes 2 and 255 display as "0x02 0xFF".
+                Sent = string.Join(" ", packet.Select(x => $"0x{x:X2}"));
 
-            //2. Send packet and receive response
-            var response = await _trupulsenano.SendandReceiveAsync(packet);
+                //2. Send packet and receive response
+                response = await _trupulsenano.SendandReceiveAsync(packet);
+            }
+            catch (Exception ex)
+            {
+                LastPacket.Command = $"[Send Error] {ex.Message}";
+                LastPacket.Arguments.Clear();
+                return;
+            }
 
             //3. Check response
             if (response != null)
