@@ -58,6 +58,7 @@ namespace StandIn
                     return Reply(code, status.ToString(CultureInfo.InvariantCulture));
                 case 0x22: return Reply(code, Power.ToString(CultureInfo.InvariantCulture));
                 case 0x1D: return Reply(code, RepetitionRate.ToString(CultureInfo.InvariantCulture));
+                case 0x12: return Reply(code, "1.5;100"); // the PRR range in kHz, min;max
                 default: return IsSetCode(code) ? "" : Reply(code, null);
             }
         }

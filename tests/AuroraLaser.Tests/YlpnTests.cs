@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using Aurora.Api;
@@ -63,6 +64,30 @@ namespace AuroraLaser.Tests
             Assert.False(device.GetLaserReady());
             Assert.Equal(0, device.ResetLaser());
             Assert.True(device.GetLaserReady());
+        }
+
+        [Fact]
+        public void PowerAndRangeKeepTheirDotDecimalsOnACommaCulture()
+        {
+            _laser = new YlpnLaser(0);
+            _link = new SerialLink(PortNum, _laser.Port);
+            var conn = new LaserYLPNSerialConn("ylpn-conn", false);
+            Assert.Equal(0, conn.Open(Serial));
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(0, conn.SetPower(37.5));
+                Assert.Equal(37.5, conn.GetPower());
+                Assert.Equal(37.5f, _laser.Power);
+                Assert.True(conn.GetPRRRange(out float min, out float max));
+                Assert.Equal((1.5f, 100f), (min, max));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+                conn.DisConnect();
+            }
         }
 
         [Fact]

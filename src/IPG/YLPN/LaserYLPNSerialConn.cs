@@ -1,6 +1,8 @@
 namespace AuroraLaser.IPG.YLPN
 {
     using Aurora.Api.Devices;
+    using System;
+    using System.Globalization;
 
     public class LaserYLPNSerialConn : SerialConn
     {
@@ -165,7 +167,7 @@ namespace AuroraLaser.IPG.YLPN
         /// </summary>
         public void UpdateStatus()
         {
-            if (_IsSimul && IsCommError)
+            if (_IsSimul || IsCommError)
                 return;
 
             GetDeviceStatus(out _Status);
@@ -433,7 +435,7 @@ namespace AuroraLaser.IPG.YLPN
         }
         /// <summary>
         /// Same rule as the short wrapper, but the reply is parsed as a float. The text is parsed
-        /// with the current culture's number format.
+        /// with the invariant number format, as the laser writes a dot decimal.
         /// </summary>
         private bool SendNReceive(eReadCommand cmd, out float retValue)
         {
@@ -443,7 +445,7 @@ namespace AuroraLaser.IPG.YLPN
             if (!SendNReceive(cmd, out strResult))
                 return false;
 
-            if (!float.TryParse(strResult, out retValue))
+            if (!float.TryParse(strResult, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out retValue))
                 return false;
 
             return true;
@@ -475,9 +477,9 @@ namespace AuroraLaser.IPG.YLPN
             if (string.IsNullOrEmpty( receive))
                 return false;
 
-            // Only the first two fields are used. Anything after a second ';' is dropped from
-            // returnStr.
-            var items = receive.Split(';');
+            // Everything after the first ';' is returnStr, so a reply of several fields, such as
+            // the PRR range's min;max, stays whole.
+            var items = receive.Split(new[] { ';' }, 2);
 
             // 맨앞의 숫자가 command와 같지 않으면
             int compareCode = -1;
@@ -538,11 +540,11 @@ namespace AuroraLaser.IPG.YLPN
         private string GetCommand(int cmdCode, float value, int digitsAfterPoint = 1)
         {
             if (digitsAfterPoint == 1)
-                return $"${cmdCode};{value:0.0}\r";
+                return FormattableString.Invariant($"${cmdCode};{value:0.0}\r");
             else if (digitsAfterPoint == 2)
-                return $"${cmdCode};{value:0.00}\r";
+                return FormattableString.Invariant($"${cmdCode};{value:0.00}\r");
             else
-                return $"${cmdCode};{value}\r";
+                return FormattableString.Invariant($"${cmdCode};{value}\r");
         }
         /// <summary>
         /// Integer parameter frame. For example, OperatingMode (0x18) with 5 becomes "$24;5\r".
@@ -689,13 +691,13 @@ namespace AuroraLaser.IPG.YLPN
         }
 
         /// <summary>
-        /// Read Operating Power (W)
+        /// Read Operating Power (%)
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>
         internal bool GetOperatingPowerInPercent(out float value)
         {
-            return SendNReceive(eReadCommand.OperatingPowerWatt, out value);
+            return SendNReceive(eReadCommand.OperatingPowerPercent, out value);
         }
 
         /// <summary>
@@ -747,10 +749,10 @@ namespace AuroraLaser.IPG.YLPN
             if (items.Length < 2)
                 return false;
 
-            if (!float.TryParse(items[0], out min))
+            if (!float.TryParse(items[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out min))
                 return false;
 
-            if (!float.TryParse(items[1], out max))
+            if (!float.TryParse(items[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out max))
                 return false;
 
             return true;
@@ -845,10 +847,10 @@ namespace AuroraLaser.IPG.YLPN
             if (items.Length < 2)
                 return false;
 
-            if (!float.TryParse(items[0], out min))
+            if (!float.TryParse(items[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out min))
                 return false;
 
-            if (!float.TryParse(items[1], out max))
+            if (!float.TryParse(items[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out max))
                 return false;
 
             return true;
@@ -1082,10 +1084,9 @@ namespace AuroraLaser.IPG.YLPN
         /// Reset Critical Error Alarm
         /// </summary>
         /// <param name="code"></param>
-        internal void ResetCriticalErrorAlarms(int code)
+        internal bool ResetCriticalErrorAlarms(int code)
         {
-            // The result of the write is discarded, so the caller gets no indication of failure.
-            SendCommand(eSetCommand.ResetCriticalErrorAlarms, code);
+            return SendCommand(eSetCommand.ResetCriticalErrorAlarms, code);
         }
     }
 }
