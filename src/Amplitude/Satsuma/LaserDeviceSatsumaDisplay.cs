@@ -1,6 +1,7 @@
 using Aurora.Api;
 using Aurora.Api.Devices;
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using static AuroraLaser.Amplitude.Satsuma.LaserDeviceSatsumaDisplay;
 
@@ -264,24 +265,23 @@ namespace AuroraLaser.Amplitude.Satsuma
         private int ModbusTcpMasterWrite()
         {
             int nRet = 0;
-            // Each pending slot is reset to -1 after the scan whether it was written or not.
+            // Each pending slot is taken and reset to -1 in one step, so a value queued during the
+            // scan waits for the next one; a failed write is not retried.
             for (int i = (int)e_COIL_INPUT.e_SYSTEM_STOP; i < (int)e_COIL_INPUT.e_MAX; i++)
             {
-                if (CoilInputs_For_Write[i] != -1)
+                int nValue = Interlocked.Exchange(ref CoilInputs_For_Write[i], -1);
+                if (nValue != -1)
                 {
-                    nRet |= WriteBit((ushort)i, CoilInputs_For_Write[i] == 1);
+                    nRet |= WriteBit((ushort)i, nValue == 1);
                 }
-                CoilInputs_For_Write[i] = -1;
             }
 
             for (int i = (int)e_HOLDING_REGISTER.e_RESET; i < (int)e_HOLDING_REGISTER.e_MAX; i++)
             {
-                if (HoldingRegisteres_For_Write[i] != -1)
+                short sValue = Interlocked.Exchange(ref HoldingRegisteres_For_Write[i], (short)-1);
+                if (sValue != -1)
                 {
-                    // A register is cleared only after its write is attempted, so a failed write
-                    // is not retried.
-                    nRet |= WriteWord((ushort)i, HoldingRegisteres_For_Write[i]);
-                    HoldingRegisteres_For_Write[i] = -1;
+                    nRet |= WriteWord((ushort)i, sValue);
                 }
             }
 

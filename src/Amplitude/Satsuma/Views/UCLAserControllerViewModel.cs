@@ -73,8 +73,7 @@ namespace AuroraLaser.Amplitude.Satsuma.Views
             get => isActivated;
             // A change from the UI drives the device first. The backing field is then replaced
             // with what the device reports, so a failed activate or deactivate shows the real
-            // state. Changes that arrive through OnActiveChanged also pass through here and repeat
-            // the call for the state the device already has.
+            // state. Changes that arrive through OnActiveChanged bypass this setter.
             set
             {
                 if (isActivated != value)
@@ -320,9 +319,10 @@ namespace AuroraLaser.Amplitude.Satsuma.Views
 
         private void OnActiveChanged()
         {
-            // Runs on the dispatcher. Assigning the property rather than the field routes the
-            // device state through the setter, which raises the change notification.
-            IsActivated = m_LaserDevice.IsActivated;
+            // Runs on the dispatcher. Assigns the field, not the property, so the device is not
+            // activated or deactivated again for the state it already has.
+            isActivated = m_LaserDevice.IsActivated;
+            NotifyPropertyChanged(nameof(IsActivated));
         }
     }
 }

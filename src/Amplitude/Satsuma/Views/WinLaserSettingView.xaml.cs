@@ -27,6 +27,8 @@ namespace AuroraLaser.Amplitude.Satsuma.Views
 
             m_ViewModel = new WinLaserSettingViewModel(auroraEnv, deviceId);
             DataContext = m_ViewModel;
+            // A closed window cannot be shown again, so its view model stops listening for good.
+            Closed += (s, e) => m_ViewModel.m_DeviceEventSubscription.Dispose();
         }
     }
 
@@ -41,6 +43,7 @@ namespace AuroraLaser.Amplitude.Satsuma.Views
         bool IsActivated;
         IAuroraEnvironment m_AuroraEnv;
         private readonly LaserDeviceSatsumaDisplay m_LaserDevice;
+        internal readonly IDisposable m_DeviceEventSubscription;
 
         short m_WritePulsePickerFrequency;
         ushort m_WriteTransmissionPercent;
@@ -179,6 +182,7 @@ namespace AuroraLaser.Amplitude.Satsuma.Views
             CMD_SetWidth = new DelegateCommand(SetWidth);
             CMD_SetDelay = new DelegateCommand(SetDelay);
             CMD_SetFrequency = new DelegateCommand(SetFrequency);
+            CMD_SetFrequencyMin = new DelegateCommand(SetFrequencyMin);
             CMD_SetBurstMode = new DelegateCommand(SetBurstMode);
 
             Init_PulsePickerTriggerList();
@@ -191,8 +195,9 @@ namespace AuroraLaser.Amplitude.Satsuma.Views
             Init_PowerTransmissionList();
 
             // Activation and deactivation both reload. On deactivation the active check skips the
-            // reads, so the fields keep their last values.
-            Observable.Merge(aurora.EventObservable.AsObservable("AURORA_SYS_DEVICE_ACTIVATED"), aurora.EventObservable.AsObservable("AURORA_SYS_DEVICE_DEACTIVATED"))
+            // reads, so the fields keep their last values. The window disposes the subscription
+            // when it closes.
+            m_DeviceEventSubscription = Observable.Merge(aurora.EventObservable.AsObservable("AURORA_SYS_DEVICE_ACTIVATED"), aurora.EventObservable.AsObservable("AURORA_SYS_DEVICE_DEACTIVATED"))
                 .Select(msg => msg.Param as string)
                 .Where((x) => x == m_LaserDevice?.DeviceId)
                 .ObserveOnDispatcher()
@@ -341,7 +346,7 @@ namespace AuroraLaser.Amplitude.Satsuma.Views
 
         private void SetFrequencyMin(object obj)
         {
-            m_LaserDevice.SetPulsePickerFrequency(WriteFrequency);
+            m_LaserDevice.SetPulsePickerFrequencyMin(WriteFrequencyMin);
         }
 
         private void SetBurstMode(object obj)
