@@ -38,17 +38,21 @@ namespace StandIn
                 {
                     var from = new IPEndPoint(IPAddress.Any, 0);
                     var reply = Encoding.ASCII.GetBytes(Answer(Encoding.ASCII.GetString(_udp.Receive(ref from))));
-                    _udp.Send(reply, reply.Length, from);
+                    if (reply.Length > 0) _udp.Send(reply, reply.Length, from);
                 }
             }
             catch (SocketException) { }
             catch (ObjectDisposedException) { }
         }
 
-        /// <summary>The datagram's first word is the node, the next (on the same or the next line) the value.</summary>
+        /// <summary>
+        /// A command is a line: its first word is the node, the next word on that line the value (a write
+        /// without one sets "1"). A datagram without a line end runs nothing.
+        /// </summary>
         private string Answer(string datagram)
         {
-            var words = datagram.Split(new[] { ' ', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            if (!datagram.EndsWith("\n")) return "";
+            var words = datagram.Split('\r', '\n')[0].Split(' ', StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0) return "";
             string node = words[0].Substring(1);
             if (words[0][0] == '?')
@@ -56,7 +60,7 @@ namespace StandIn
                 _nodes.TryGetValue(ReadOf.TryGetValue(node, out var other) ? other : node, out var value);
                 return $"MDM> {words[0]}> {value}\r\n";
             }
-            _nodes[node] = words.Length > 1 ? words[1] : "";
+            _nodes[node] = words.Length > 1 ? words[1] : "1";
             return $"CMD> {words[0]}> {_nodes[node]}\r\n";
         }
 

@@ -81,13 +81,18 @@ namespace AuroraLaser.Tests
     /// <summary>Every test here uses UDP port 5022, so they stay in this one class (run one after another).</summary>
     public class ArmTests : IClassFixture<ArmLaserNamespace>
     {
-        private static LaserDeviceArm Activate(string id)
+        private static LaserArmConfig Config()
         {
             var config = new LaserArmConfig();
             ((SocketConnConfig)config.ConnConfig).Address.IpAddress = ArmLaserNamespace.Address;
             ((SocketConnConfig)config.ConnConfig).Address.PortNumber = ArmLaserNamespace.Port;
+            return config;
+        }
+
+        private static LaserDeviceArm Activate(string id)
+        {
             var laser = new LaserDeviceArm(id);
-            new DeviceManager(Path.GetTempPath()).Register(laser, config);
+            new DeviceManager(Path.GetTempPath()).Register(laser, Config());
             Assert.Equal(0, laser.Activate());
             return laser;
         }
@@ -138,6 +143,26 @@ namespace AuroraLaser.Tests
                 Assert.True(SatsumaTests.WaitFor(() => laser.GetPowerRing() == "7"));
             }
             finally { laser.Deactivate(); }
+        }
+
+        [Fact]
+        public void PowerSettersReachTheLaserAndItsPowerIsReadBack()
+        {
+            var conn = new LaserArmSocketConn("arm-power", false, SocketProtocol.UDP);
+            conn.Open(Config());
+            try
+            {
+                Assert.True(conn.SetPowerCenter(55) > 0);
+                Assert.True(conn.SetPowerRing(7) > 0);
+                Assert.True(SatsumaTests.WaitFor(() => { conn.GetLaserPower(out double center, out double ring); return center == 55 && ring == 7; }));
+            }
+            finally { conn.DisConnect(); }
+        }
+
+        [Fact]
+        public void StatusBeforeActivationIsFalse()
+        {
+            Assert.False(new LaserDeviceArm("arm-idle").GetEStop());
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -386,7 +387,7 @@ namespace AuroraLaser.Coherent.Arm
                                     ReadNode[targetIdx].nRet = payload.Contains("1") ? 1 : 0;
                                     Logger.I($"Coherent Receive {ReadNode[targetIdx].strNodeName}-{payload}");
                                 }
-                                else if (nTargetCommand == 7)
+                                else if (targetIdx == 7)
                                 {
                                     ReadNode[targetIdx].strRet = ParseErrorMessage(payload);
                                     Logger.I($"Coherent Receive {ReadNode[targetIdx].strNodeName}-{ReadNode[targetIdx].strRet}");
@@ -394,6 +395,7 @@ namespace AuroraLaser.Coherent.Arm
                                 else
                                 {
                                     ReadNode[targetIdx].strRet = payload;
+                                    double.TryParse(payload, NumberStyles.Float, CultureInfo.InvariantCulture, out ReadNode[targetIdx].dRet);
                                     Logger.I($"Coherent Receive {ReadNode[targetIdx].strNodeName}-{payload}");
                                 }
 
@@ -437,11 +439,9 @@ namespace AuroraLaser.Coherent.Arm
 
                                     int targetIdx = cmd.TargetCmd;
                                     string nodeName = ReadNode[targetIdx].strNodeName.TrimEnd('\r', '\n');
-                                    // Uses the whole datagram rather than the split line, so a
-                                    // datagram holding several lines is stored as one value.
-                                    string TrimResult = rawMessage.TrimEnd('\r', '\n');
-                                    // Throws on text shorter than two characters; the empty catch
-                                    // swallows it and the finally still re-arms the receive.
+                                    string TrimResult = splitMessages[i].TrimEnd('\r', '\n');
+                                    // Throws on text shorter than two characters; the catch drops
+                                    // the buffer and the finally still re-arms the receive.
                                     ReadNode[targetIdx].strRet = TrimResult.Substring(2);
 
                                     if (ReadNode[targetIdx].nNodeType == 7)
@@ -450,11 +450,11 @@ namespace AuroraLaser.Coherent.Arm
                                     }
                                     else
                                     {
-                                        if (nTargetCommand == 7)
+                                        if (targetIdx == 7)
                                         {
                                             ErrorMessage = ParseBracketMessages(ReadNode[targetIdx].strRet);
                                         }
-                                        else if (nTargetCommand == 12)
+                                        else if (targetIdx == 12)
                                         {
                                             WarningMessage = ParseBracketMessages(ReadNode[targetIdx].strRet);
                                         }
@@ -476,6 +476,8 @@ namespace AuroraLaser.Coherent.Arm
             }
             catch
             {
+                // Drop what was read, so lines already handled are not handled again.
+                _messageBuffer.Clear();
             }
             finally
             {
@@ -590,37 +592,40 @@ namespace AuroraLaser.Coherent.Arm
             if (nWriteCmd != 0)
             {
                 // In the form of that node's other writes: a name ending in a space takes the
-                // value, with CRLF except for the power nodes; any other name goes alone.
+                // value and CRLF; any other name goes alone.
                 string sData = WriteNode[nWriteCmd].strNodeName;
                 if (sData.EndsWith(" "))
-                    sData += WriteNode[nWriteCmd].nSettingValue + (nWriteCmd < csWriteCOH.POWER_LEVEL ? CRLF : "");
+                    sData += WriteNode[nWriteCmd].nSettingValue + CRLF;
                 Send(sData, nWriteCmd, CmdType.Write);
                 nWriteCmd = 0;
             }
 
-            // 큐가 비어있거나 필요시 새로 구성
-            if (_refreshTimer != null && _refreshTimer.Enabled)
+            lock (_refreshQueue)
             {
-                // 이미 갱신 중이라면 새로 시작하지 않음
-                return;
-            }
-
-            _refreshQueue.Clear();
-            for (int i = 0; i < ReadNode.Length; i++)
-            {
-                if (ReadNode[i].nExist == 1 && !string.IsNullOrEmpty(ReadNode[i].strNodeName))
+                // 큐가 비어있거나 필요시 새로 구성
+                if (_refreshTimer != null && _refreshTimer.Enabled)
                 {
-                    _refreshQueue.Enqueue(i);
+                    // 이미 갱신 중이라면 새로 시작하지 않음
+                    return;
                 }
-            }
 
-            _refreshTimer = new System.Timers.Timer(100); // 0.1초 주기
-            _refreshTimer.Elapsed += (s, e) =>
-            {
-                RefreshSendNext(); // 다음 커맨드 전송
-            };
-            _refreshTimer.AutoReset = true;
-            _refreshTimer.Start();
+                _refreshQueue.Clear();
+                for (int i = 0; i < ReadNode.Length; i++)
+                {
+                    if (ReadNode[i].nExist == 1 && !string.IsNullOrEmpty(ReadNode[i].strNodeName))
+                    {
+                        _refreshQueue.Enqueue(i);
+                    }
+                }
+
+                _refreshTimer = new System.Timers.Timer(100); // 0.1초 주기
+                _refreshTimer.Elapsed += (s, e) =>
+                {
+                    RefreshSendNext(); // 다음 커맨드 전송
+                };
+                _refreshTimer.AutoReset = true;
+                _refreshTimer.Start();
+            }
 
             // 첫 번째 명령 즉시 전송
             RefreshSendNext();
@@ -669,8 +674,8 @@ namespace AuroraLaser.Coherent.Arm
                         Type = cmdType
                     });
 
-                    // Recorded for the receive side, which uses it to decide how to parse message
-                    // replies.
+                    // Recorded as the last command sent; the receive side parses each reply by
+                    // its own queued entry.
                     nTargetCommand = nTargetCmd;
 
                     return udp.Send(sendBytes, sendBytes.Length, Port);
@@ -760,7 +765,7 @@ namespace AuroraLaser.Coherent.Arm
         public int SetControlModeToRemote()
         {
             // The value 2 is what this code sends for remote mode; GetControlModeSetStatus checks
-            // for 1, so it does not report this setting as set.
+            // for it.
             WriteNode[4].nSettingValue = 2;
             string sData = WriteNode[4].strNodeName + "2" + CRLF;
 
@@ -1024,8 +1029,9 @@ namespace AuroraLaser.Coherent.Arm
         public int SetLaserStart(bool bOn)
         {
             WriteNode[(int)csWriteCOH.SYSTEM_START].nSettingValue = bOn ? 1 : 0;
-            string sData = WriteNode[(int)csWriteCOH.SYSTEM_START].strNodeName + (bOn ? "1" : "0") + CRLF;
-            return Send(sData, 0, CmdType.Write);
+            if (!bOn)
+                return 0;
+            return Send(WriteNode[(int)csWriteCOH.SYSTEM_START].strNodeName, 0, CmdType.Write);
         }
 
         public int SetRequestLaser(bool bOn)
@@ -1093,18 +1099,17 @@ namespace AuroraLaser.Coherent.Arm
             // Sends tenths of a unit as an integer, cut off rather than rounded. For example,
             // 12.37 sends 123.
             int input = (int)(dPowerLevel * 10); //소수점 아래 한자리까지 허용
-            // No CRLF is appended here, unlike the on/off commands.
-            return Send(WriteNode[(int)csWriteCOH.POWER_LEVEL].strNodeName + input.ToString(), 6, CmdType.Write);
+            return Send(WriteNode[(int)csWriteCOH.POWER_LEVEL].strNodeName + input.ToString() + CRLF, 6, CmdType.Write);
         }
 
         public int SetPowerCenter(int nCenterPower)
         {
-            return Send(WriteNode[(int)csWriteCOH.POWER_CENTER].strNodeName + nCenterPower.ToString(), 7, CmdType.Write);
+            return Send(WriteNode[(int)csWriteCOH.POWER_CENTER].strNodeName + nCenterPower.ToString() + CRLF, 7, CmdType.Write);
         }
 
         public int SetPowerRing(int nRingPower)
         {
-            return Send(WriteNode[(int)csWriteCOH.POWER_RING].strNodeName + nRingPower.ToString(), 8, CmdType.Write);
+            return Send(WriteNode[(int)csWriteCOH.POWER_RING].strNodeName + nRingPower.ToString() + CRLF, 8, CmdType.Write);
         }
 
         public int ResetLaser()
@@ -1166,7 +1171,7 @@ namespace AuroraLaser.Coherent.Arm
 
         public bool GetControlModeSetStatus()
         {
-            return WriteNode[(int)csWriteCOH.CONTROL_MODE].nSettingValue == 1;
+            return WriteNode[(int)csWriteCOH.CONTROL_MODE].nSettingValue == 2;
         }
 
     }

@@ -189,16 +189,15 @@ namespace AuroraLaser.Coherent.Arm
 
             return _laserArmSocktConn.GetConnected();
         }
-        /// <summary>
-        /// From here on several getters skip the activation check, so they need the connection to
-        /// exist before they are called.
-        /// </summary>
         public string GetControlMode()
         {
             if (IsSimul == true)
             {
                 return "";
             }
+
+            if (!CanCallLaserFunction())
+                return "";
            
             return _laserArmSocktConn.GetControlMode();
         }
@@ -208,6 +207,9 @@ namespace AuroraLaser.Coherent.Arm
             {
                 return true;
             }
+
+            if (!CanCallLaserFunction())
+                return false;
             
             return _laserArmSocktConn.GetControlModeSetStatus();
         }
@@ -217,6 +219,9 @@ namespace AuroraLaser.Coherent.Arm
             {
                 return true;
             }
+
+            if (!CanCallLaserFunction())
+                return false;
             
             return _laserArmSocktConn.GetEmissionStatus();
         }
@@ -227,6 +232,9 @@ namespace AuroraLaser.Coherent.Arm
                 return true;
             }
 
+            if (!CanCallLaserFunction())
+                return false;
+
             return _laserArmSocktConn.GetEStop();
         }
         public bool GetInitCommunication()
@@ -235,6 +243,9 @@ namespace AuroraLaser.Coherent.Arm
             {
                 return true;
             }
+
+            if (!CanCallLaserFunction())
+                return false;
 
             return _laserArmSocktConn.GetInitCommunication();
         }
@@ -245,6 +256,9 @@ namespace AuroraLaser.Coherent.Arm
                 return false;
             }
 
+            if (!CanCallLaserFunction())
+                return false;
+
             return _laserArmSocktConn.GetLaserError();
         }
         public bool GetLaserResetSetBitStatus()
@@ -253,6 +267,9 @@ namespace AuroraLaser.Coherent.Arm
             {
                 return false;
             }
+
+            if (!CanCallLaserFunction())
+                return false;
 
             return _laserArmSocktConn.GetLaserResetSetBitStatus();
         }
@@ -263,6 +280,9 @@ namespace AuroraLaser.Coherent.Arm
                 return false;
             }
 
+            if (!CanCallLaserFunction())
+                return false;
+
             return _laserArmSocktConn.GetLaserStartSetBitStatus();
         }
         public string GetPowerCenter()
@@ -271,6 +291,9 @@ namespace AuroraLaser.Coherent.Arm
             {
                 return "";
             }
+
+            if (!CanCallLaserFunction())
+                return "";
 
             return _laserArmSocktConn.GetPowerCenter();
         }
@@ -281,6 +304,9 @@ namespace AuroraLaser.Coherent.Arm
                 return "";
             }
 
+            if (!CanCallLaserFunction())
+                return "";
+
             return _laserArmSocktConn.GetPowerRing();
         }
         public bool GetStartLaserSetBitStatus()
@@ -290,6 +316,9 @@ namespace AuroraLaser.Coherent.Arm
                 return false;
             }
 
+            if (!CanCallLaserFunction())
+                return false;
+
             return _laserArmSocktConn.GetStartLaserSetBitStatus();
         }
         public bool GetWarningStatus()
@@ -298,6 +327,9 @@ namespace AuroraLaser.Coherent.Arm
             {
                 return false;
             }
+
+            if (!CanCallLaserFunction())
+                return false;
 
             return _laserArmSocktConn.GetWarningStatus();
         }
@@ -339,8 +371,8 @@ namespace AuroraLaser.Coherent.Arm
         }
 
         /// <summary>
-        /// In simulation this returns null rather than an empty list, so callers must check for
-        /// null.
+        /// In simulation or before activation this returns null rather than an empty list, so
+        /// callers must check for null.
         /// </summary>
         public List<string> GetErrorMessages()
         {
@@ -348,6 +380,9 @@ namespace AuroraLaser.Coherent.Arm
             {
                 return null;
             }
+
+            if (!CanCallLaserFunction())
+                return null;
 
             return _laserArmSocktConn.GetErrorMessages();
         }
