@@ -37,6 +37,8 @@ namespace AuroraLaser.Tests
             Assert.Equal(457, laser.SetPower);
 
             conn.Update();
+            // the connect puts laser control on the internal source
+            Assert.False(conn.GetLaserModeInfo().bLaser_Control_External);
             Assert.True(conn.IsLaserError);
             Assert.True(conn.GetLaserStatusInfo().bErrorStatus);
             Assert.Equal(2, conn.GetLaserErrMsgInfo().ErrMsg.Split("\r\n").Length);

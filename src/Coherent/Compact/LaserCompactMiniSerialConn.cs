@@ -245,7 +245,7 @@ namespace AuroraLaser.Coherent.Compact
             Laser_CMD_Send(CMD_SetVT100ModeOff);
 
             // laser control by mode
-            if (mode != (int)eLaserControlType.Internal)
+            if (mode == (int)eLaserControlType.Internal)
             {
                 Laser_CMD_Send(CMD_SourceForLaserControlByInternal);
             }

@@ -3,6 +3,7 @@ using Aurora.Api.Devices;
 using Aurora;
 using System.Collections.Generic;
 using System;
+using System.Globalization;
 using AuroraLaser.Coherent.RapidLX;
 
 namespace AuroraLaser.Coherent.HyperRapid
@@ -690,7 +691,7 @@ namespace AuroraLaser.Coherent.HyperRapid
                 return -100;
 
             double res;
-            if (double.TryParse(sRes, out res))
+            if (double.TryParse(sRes, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out res))
             {
                 return res;
             }
@@ -749,9 +750,9 @@ namespace AuroraLaser.Coherent.HyperRapid
         }
         private string SendCMD(string strCMD, double dVal)
         {
-            // Always sends three decimals, e.g. 12.5 becomes "RL=12.500". The digit separator
-            // follows the current culture.
-            return SendCMD(string.Format("{0}={1:0.000}", strCMD, dVal));
+            // Always sends three decimals with a dot, e.g. 12.5 becomes "RL=12.500", whatever the
+            // current culture.
+            return SendCMD(string.Format(CultureInfo.InvariantCulture, "{0}={1:0.000}", strCMD, dVal));
         }
         /// <summary>
         /// Returns null when not activated, the port is closed, or the command is empty. Otherwise

@@ -3,6 +3,7 @@ using Aurora.Api.Devices;
 using Aurora.Api.Utils;
 using MathNet.Numerics.Statistics;
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Net.Sockets;
 
@@ -182,10 +183,9 @@ namespace AuroraLaser.Coherent.RapidLX
                 }
                 string szType = command[0];
                 string szValue = command[1];
-                // A value over 20 characters stops the whole parse, so the following fields keep
-                // their previous values.
+                // A value over 20 characters is skipped; the following fields are still parsed.
                 if (szValue.Length > 20)
-                    return;
+                    continue;
                 switch (szType)
                 {
                     case "\nSTATE":
@@ -217,28 +217,28 @@ namespace AuroraLaser.Coherent.RapidLX
                         }
                     case "\nWF":
                         {
-                            if (!double.TryParse(szValue, out dTemp))
+                            if (!double.TryParse(szValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out dTemp))
                                 continue;
                             Temp = dTemp;
                             break;
                         }
                     case "\nSH":
                         {
-                            if (!double.TryParse(szValue, out dTemp))
+                            if (!double.TryParse(szValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out dTemp))
                                 continue;
                             SeederTime = dTemp;
                             break;
                         }
                     case "\nHH":
                         {
-                            if (!double.TryParse(szValue, out dTemp))
+                            if (!double.TryParse(szValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out dTemp))
                                 continue;
                             HeadTime = dTemp;
                             break;
                         }
                     case "\nRL":
                         {
-                            if (!double.TryParse(szValue, out dTemp))
+                            if (!double.TryParse(szValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out dTemp))
                                 continue;
                             // The power readback overwrites Power, the same property the simulated
                             // SetPower writes.
@@ -247,14 +247,14 @@ namespace AuroraLaser.Coherent.RapidLX
                         }
                     case "\nPD4P":
                         {
-                            if (!double.TryParse(szValue, out dTemp))
+                            if (!double.TryParse(szValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out dTemp))
                                 continue;
                             MonitorSeed = dTemp;
                             break;
                         }
                     case "\nPOUT":
                         {
-                            if (!double.TryParse(szValue, out dTemp))
+                            if (!double.TryParse(szValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out dTemp))
                                 continue;
                             MonitorPower = dTemp;
                             break;
@@ -447,9 +447,9 @@ namespace AuroraLaser.Coherent.RapidLX
             if (_IsCommError)
                 return -17000;
             byte[] readBytes;
-            // Power is rounded to one decimal, e.g. 12.34 becomes RL=12.3; the current culture
-            // decides the decimal separator.
-            return SendAndRecieve($"RL={dPower:0.0}", out readBytes, 2000);
+            // Power is rounded to one decimal with a dot, e.g. 12.34 becomes RL=12.3, whatever the
+            // current culture.
+            return SendAndRecieve($"RL={dPower.ToString("0.0", CultureInfo.InvariantCulture)}", out readBytes, 2000);
         }
         internal int SetTrigger(int iTrigger)
         {

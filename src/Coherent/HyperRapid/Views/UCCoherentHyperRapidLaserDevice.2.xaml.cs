@@ -74,7 +74,9 @@ namespace AuroraLaser.Coherent.HyperRapid.Views
             _ExternalShot = externalShot;
 
             CMD_Connect = new DelegateCommand(Connect);
-            CMD_SetShutter = new DelegateCommand(SetShutter);
+            // Without an external shutter the shutter command stays null, so the box sends nothing.
+            if (_ExternalShutter != null)
+                CMD_SetShutter = new DelegateCommand(SetShutter);
             CMD_SetInternalShutter = new DelegateCommand(SetInternalShutter);
             CMD_StartSystem = new DelegateCommand(StartSystem);
             CMD_StopSystem = new DelegateCommand(StopSystem);
@@ -142,14 +144,19 @@ namespace AuroraLaser.Coherent.HyperRapid.Views
         }
         private void OnMonitoring(object sender, EventArgs e)
         {
-            // Skips the whole poll while the device is not activated, so the connection fields
-            // keep their last values rather than showing disconnected.
-            if (_Device.IsActivated == false) return;
+            // Skips the rest of the poll while the device is not activated (also after it
+            // deactivates itself on repeated read failures) and shows it disconnected.
+            if (_Device.IsActivated == false)
+            {
+                IsConnection = false;
+                LaserConnect = "Disconnected";
+                return;
+            }
 
             LaserDeviceHyperRapid laser = this._Device as LaserDeviceHyperRapid;
             laser.UpdateMonitoringValue();
 
-            // Always true past the guard above, so "Disconnected" is never set from here.
+            // Always true past the guard above; the guard shows "Disconnected".
             IsConnection = this._Device.IsActivated;
             if (IsConnection) LaserConnect = "Connected";
             else LaserConnect = "Disconnected";
@@ -229,7 +236,7 @@ namespace AuroraLaser.Coherent.HyperRapid.Views
         }
         /// <summary>
         /// Sends the currently bound IsShutterOpened value, which the toggle is expected to have
-        /// already flipped; throws if no external shutter was supplied.
+        /// already flipped; bound only when an external shutter was supplied.
         /// </summary>
         private void SetShutter(object obj)
         {
