@@ -165,13 +165,14 @@ namespace AuroraLaser.Ekspla
         }
 
         /// <summary>
-        /// Creates a new LaserNL202 on every call and replaces any earlier one without
-        /// disconnecting it first. IsSimul goes to the object, which decides whether to simulate.
+        /// Creates a new LaserNL202 on every call and replaces any earlier one after
+        /// disconnecting it. IsSimul goes to the object, which decides whether to simulate.
         /// </summary>
         public int ActivateDevice()
         {
             LOG.I(GetFuncName() + " enter", "ActivateDevice");
 
+            _laserObj?.Disconnect();
             _laserObj = new NL202.LaserNL202(DeviceId, Config, IsSimul);
             _laserObj.Connect();
 

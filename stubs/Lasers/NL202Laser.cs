@@ -12,7 +12,7 @@ namespace StandIn
         private readonly StringBuilder _line = new StringBuilder();
         private readonly Dictionary<string, string> _vars = new Dictionary<string, string>
         {
-            ["State"] = "Idle", ["FaultCode"] = "0", ["FaultMsg"] = "None", ["PumpLevel"] = "0",
+            ["State"] = "Idle", ["FaultCode"] = "0", ["FaultMsg"] = "None", ["PumpLevel"] = "0.0",
             ["Wavelength"] = "1064nm", ["EnergyLevel"] = "OFF", ["Temperature_TTec1"] = "25.0",
             ["BurstMode"] = "OFF", ["QSWAdjDelay"] = "0", ["BurstLength"] = "1", ["SyncMode"] = "Internal",
             ["SH1Temp"] = "40.0", ["AttenTrans"] = "1.00", ["RepetitionRate"] = "10", ["TotalOpticalShots"] = "0",
@@ -80,7 +80,8 @@ namespace StandIn
             else if (p[2] == "TriggerBurst" && _vars["State"] == "Running")
                 _vars["TotalOpticalShots"] = (int.Parse(_vars["TotalOpticalShots"]) + int.Parse(_vars["BurstLength"])).ToString();
             else if (p.Length > 3 && Setters.TryGetValue(p[2], out var name))
-                _vars[name] = p[3];
+                // the pump level is answered with one decimal, like the temperatures
+                _vars[name] = name == "PumpLevel" ? p[3] + ".0" : p[3];
             return "";
         }
 

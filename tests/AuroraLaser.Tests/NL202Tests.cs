@@ -1,7 +1,11 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Aurora.Api;
 using Aurora.Api.Devices;
 using Aurora.Api.Manager;
@@ -108,6 +112,76 @@ namespace AuroraLaser.Tests
             Assert.True(device.GetLaserParam((int)LaserNL202SerialConn.ReadParam.NL202_Get_State));
             Assert.Equal((int)LaserNL202.State.LASER_IDLE, device.GetState());
             Assert.Equal(0, device.Deactivate());
+        }
+
+        [Fact]
+        public void Replies_LongOrFractional_AreRead_AndAReplyThatFailsToParseFreesTheLaser()
+        {
+            using var laser = new NL202Laser(0);
+            using var link = new SerialLink(5, laser.Port);
+            var device = new LaserDeviceNL202("nl202-replies");
+            Manager().Register(device, Config(5));
+            Assert.Equal(0, device.Activate());
+            string message = "Pump diode temperature out of range, check the chiller";
+            laser.Fault(3, message);
+            Assert.True(device.SetPumpLevel(45));
+            Assert.True(device.GetLaserParam((int)LaserNL202SerialConn.ReadParam.NL202_Get_FaultMsg));
+            Assert.True(device.GetLaserParam((int)LaserNL202SerialConn.ReadParam.NL202_Get_PumpLevel));
+            int code = 0;
+            string msg = "";
+            Assert.True(device.GetLastError(ref code, ref msg));
+            Assert.Equal(message, msg);
+            Assert.Equal(45, device.GetPumpLevel());
+
+            // a non-numeric delay reaches the driver's integer parse; the next query must not wait forever
+            using (var raw = new TcpClient("127.0.0.1", laser.Port))
+                raw.GetStream().Write(Encoding.ASCII.GetBytes("/?EXE/SetAdjDelay/none\r\n"));
+            Assert.Throws<FormatException>(() => device.GetLaserParam((int)LaserNL202SerialConn.ReadParam.NL202_Get_QSWAdjDelay));
+            Assert.True(Task.Run(() => device.GetLaserParam((int)LaserNL202SerialConn.ReadParam.NL202_Get_State)).Wait(5000));
+            Assert.Equal(0, device.Deactivate());
+        }
+
+        [Fact]
+        public void Values_UnderACommaCulture_GoToTheLaserAndComeBackWithAPoint()
+        {
+            using var laser = new NL202Laser(0);
+            using var link = new SerialLink(6, laser.Port);
+            var device = new LaserDeviceNL202("nl202-culture");
+            Manager().Register(device, Config(6));
+            Assert.Equal(0, device.Activate());
+            var culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                Assert.True(device.SetAttenuator(0.5));
+                Assert.True(device.GetLaserParam((int)LaserNL202SerialConn.ReadParam.NL202_Get_AttnTrans));
+                Assert.True(device.GetLaserParam((int)LaserNL202SerialConn.ReadParam.NL202_Get_TTec1));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+            Assert.Equal(0.5, device.GetAttTrans());
+            Assert.Equal(25.0, device.GetTemperature(0));
+            Assert.Equal(0, device.Deactivate());
+        }
+
+        [Fact]
+        public void ActivatingAgain_ThenDeactivating_LeavesThePortClosed()
+        {
+            using var laser = new NL202Laser(0);
+            using var link = new SerialLink(7, laser.Port);
+            string pty = new FileInfo("COM7").LinkTarget;
+            var dm = Manager();
+            foreach (Device device in new Device[] { new LaserDeviceNL202("nl202-again"), new LaserDeviceEkspla("ekspla-again", eLaserEksplaDeviceType.NL202) })
+            {
+                dm.Register(device, Config(7));
+                Assert.Equal(0, device.Activate());
+                Assert.Equal(0, device.Activate());
+                Assert.Equal(0, device.Deactivate());
+                // no file descriptor of this process still holds the laser's port
+                Assert.DoesNotContain(Directory.GetFiles("/proc/self/fd"), fd => new FileInfo(fd).LinkTarget == pty);
+            }
         }
 
         [Fact]

@@ -144,13 +144,14 @@ namespace AuroraLaser.Ekspla.NL202
         }
 
         /// <summary>
-        /// Builds a new LaserNL202 on every activation and replaces the earlier one without
+        /// Builds a new LaserNL202 on every activation and replaces the earlier one after
         /// disconnecting it.
         /// </summary>
         public int ActivateDevice()
         {
             LOG.I(GetFuncName() + " enter", "ActivateDevice");
 
+            _laserNL202?.Disconnect();
             _laserNL202 = new NL202.LaserNL202(DeviceId, Config, IsSimul);
             _laserNL202.Connect();
 

@@ -1,5 +1,7 @@
 using Aurora.Api;
 using Aurora.Api.Devices;
+using System;
+using System.Globalization;
 using System.IO.Ports;
 using System.Text;
 
@@ -75,11 +77,14 @@ namespace AuroraLaser.Ekspla.NL202
             return Open(config);
         }
         /// <summary>
-        /// The size argument is ignored; Read fills as much of readBuff as it reads.
+        /// Reads at most size bytes into the start of readBuff.
         /// </summary>
         public int RS232_ReadBytes(ref byte[] readBuff, int size)
         {
-            return Read(readBuff);
+            byte[] buff = new byte[size];
+            int nRead = Read(buff);
+            Array.Copy(buff, readBuff, nRead);
+            return nRead;
         }
         /// <summary>
         /// Returns 0 when Write reports success and -1 otherwise, whatever the length.
@@ -224,9 +229,9 @@ namespace AuroraLaser.Ekspla.NL202
                     }
                 case SendParam.NL202_Set_AttnTrans:
                     {
-                        // Sent with two decimals, e.g. 0.5 becomes 0.50; the current culture may
-                        // write the decimal separator as a comma.
-                        return "/?EXE/SetAttnTrans" + "/" + dValue.ToString("F2") + "\r\n";
+                        // Sent with two decimals and a decimal point whatever the culture, e.g. 0.5
+                        // becomes 0.50.
+                        return "/?EXE/SetAttnTrans" + "/" + dValue.ToString("F2", CultureInfo.InvariantCulture) + "\r\n";
                     }
                 case SendParam.NL202_Set_RepetitionRate:
                     {
