@@ -115,7 +115,7 @@ namespace AuroraLaser.Tests
         }
 
         [Fact]
-        public void Replies_LongOrFractional_AreRead_AndAReplyThatFailsToParseFreesTheLaser()
+        public async Task Replies_LongOrFractional_AreRead_AndAReplyThatFailsToParseFreesTheLaser()
         {
             using var laser = new NL202Laser(0);
             using var link = new SerialLink(5, laser.Port);
@@ -137,7 +137,8 @@ namespace AuroraLaser.Tests
             using (var raw = new TcpClient("127.0.0.1", laser.Port))
                 raw.GetStream().Write(Encoding.ASCII.GetBytes("/?EXE/SetAdjDelay/none\r\n"));
             Assert.Throws<FormatException>(() => device.GetLaserParam((int)LaserNL202SerialConn.ReadParam.NL202_Get_QSWAdjDelay));
-            Assert.True(Task.Run(() => device.GetLaserParam((int)LaserNL202SerialConn.ReadParam.NL202_Get_State)).Wait(5000));
+            var query = Task.Run(() => device.GetLaserParam((int)LaserNL202SerialConn.ReadParam.NL202_Get_State));
+            Assert.Same(query, await Task.WhenAny(query, Task.Delay(5000)));
             Assert.Equal(0, device.Deactivate());
         }
 
