@@ -13,7 +13,9 @@ namespace StandIn
         public bool EmissionEnabled { get; private set; }
         public bool EmissionOn { get; private set; }
         public bool GuideLaserOn { get; private set; }
+        /// <summary>The operating power set, in percent of the nominal average power (W); it is read back in watts.</summary>
         public float Power { get; private set; }
+        private const float NominalPower = 50;
         public float RepetitionRate { get; private set; }
         /// <summary>A system alarm (status bit 3); cleared by the reset-alarms command.</summary>
         public bool Alarm { get; set; }
@@ -56,7 +58,8 @@ namespace StandIn
                 case 0x04:
                     int status = (Alarm ? 1 << 3 : 0) | (EmissionEnabled && !Alarm ? 1 << 6 : 0);
                     return Reply(code, status.ToString(CultureInfo.InvariantCulture));
-                case 0x22: return Reply(code, Power.ToString(CultureInfo.InvariantCulture));
+                case 0x0E: return Reply(code, NominalPower.ToString(CultureInfo.InvariantCulture));
+                case 0x22: return Reply(code, (Power * NominalPower / 100).ToString(CultureInfo.InvariantCulture));
                 case 0x1D: return Reply(code, RepetitionRate.ToString(CultureInfo.InvariantCulture));
                 case 0x12: return Reply(code, "1.5;100"); // the PRR range in kHz, min;max
                 default: return IsSetCode(code) ? "" : Reply(code, null);

@@ -67,7 +67,7 @@ namespace AuroraLaser.Tests
         }
 
         [Fact]
-        public void PowerAndRangeKeepTheirDotDecimalsOnACommaCulture()
+        public void PowerAndRangeAreReadInTheirUnitsWithDotDecimalsOnACommaCulture()
         {
             _laser = new YlpnLaser(0);
             _link = new SerialLink(PortNum, _laser.Port);

@@ -691,13 +691,19 @@ namespace AuroraLaser.IPG.YLPN
         }
 
         /// <summary>
-        /// Read Operating Power (%)
+        /// Read Operating Power (%): the laser reports watts only, so they are taken as a percent
+        /// of the nominal average power, the unit SetOperatingPower sends.
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>
         internal bool GetOperatingPowerInPercent(out float value)
         {
-            return SendNReceive(eReadCommand.OperatingPowerPercent, out value);
+            float watt, nominal;
+            value = 0;
+            if (!GetOperatingPowerInWatt(out watt) || !GetNominalAveragePower(out nominal))
+                return false;
+            value = watt * 100 / nominal;
+            return true;
         }
 
         /// <summary>
