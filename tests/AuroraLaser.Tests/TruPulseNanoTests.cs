@@ -51,6 +51,16 @@ namespace AuroraLaser.Tests
         }
 
         [Fact]
+        public void AReplyCarryingItsCommandInByte3IsNormal()
+        {
+            // in simulation the request comes back as the reply, with the command in byte 3
+            var simul = new LaserDeviceTruPulseNano("trupulsenano-simul") { IsSimul = true };
+            var reply = simul.ParseResponse(simul.SendandReceive(simul.CreateCommandPacket(TrupulseNanoCommand.SetControlMode, new[] { "1" })));
+            Assert.Null(reply.Error);
+            Assert.Empty(reply.Arguments);
+        }
+
+        [Fact]
         public void ErrorFramesAndBrokenFramesGiveTheirErrorNames()
         {
             Activate();
