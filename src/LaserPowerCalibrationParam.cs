@@ -72,13 +72,11 @@ namespace AuroraLaser
             for(; i < 100; i+= interval)
             {
                 var dr = table.NewRow();
-                var rowCnt = table.Rows.Count;
                 dr.ItemArray = new object[] { i, maxPower * i / 100, maxPower * i / 100 };
                 table.Rows.Add(dr);
             }
             // The 100% row is always added last, because the steps may not land exactly on 100.
             var lastDr = table.NewRow();
-            var lastRowCnt = table.Rows.Count;
             lastDr.ItemArray = new object[] { 100, maxPower, maxPower };
             table.Rows.Add(lastDr);
             i += interval;
