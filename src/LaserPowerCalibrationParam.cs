@@ -105,14 +105,14 @@ namespace AuroraLaser
         /// </summary>
         public void SaveTable(DataTable dataTable, UInt32 beam = (UInt32)beamMode.Center)
         {
-            if (beam == 1)
+            if (beam == (UInt32)beamMode.Center)
             {
                 string path = CenterBeamPath;
                 CenterCalibrationTable = dataTable;
                 ExcelManagementUnit.ExportToCSV(path, CenterCalibrationTable, "\t", true);
             }
 
-            if (beam == 2)
+            if (beam == (UInt32)beamMode.Ring)
             {
                 string path = RingBeamPath;
                 RingCalibrationTable = dataTable;
@@ -138,7 +138,7 @@ namespace AuroraLaser
         /// Maps 0..100 % to 0..10 V, so 15 % becomes 1.5 V. Any percent outside that range,
         /// including a failed lookup, returns 0 V, the same as a real zero.
         /// </summary>
-        public double CalibrateWattToVolt(double power, UInt32 beam = 1)
+        public double CalibrateWattToVolt(double power, UInt32 beam = (UInt32)beamMode.Center)
         {
             // percent
             double value = CalibrateWattToPercent(power, beam);
@@ -160,14 +160,14 @@ namespace AuroraLaser
         /// interpolates the percent against the previous row. For the 200 W linear table, 30 W
         /// falls between 20 W and 40 W and gives 15 %.
         /// </summary>
-        public double CalibrateWattToPercent(double power, UInt32 beam = 1)
+        public double CalibrateWattToPercent(double power, UInt32 beam = (UInt32)beamMode.Center)
         {
             DataTable table;
-            if (beam == 1)
+            if (beam == (UInt32)beamMode.Center)
             {
                 table = CenterCalibrationTable;
             }
-            else if (beam == 2)
+            else if (beam == (UInt32)beamMode.Ring)
             {
                 table = RingCalibrationTable;
             }
@@ -210,14 +210,14 @@ namespace AuroraLaser
         /// Inverse lookup: the argument is a percent, despite its name, and the result is the
         /// calibrated power interpolated in column 2. Out-of-range percents, including 0, return 0.
         /// </summary>
-        public double CalibratePercentToWatt(double power, UInt32 beam = 1)
+        public double CalibratePercentToWatt(double power, UInt32 beam = (UInt32)beamMode.Center)
         {
             DataTable table;
-            if (beam == 1)
+            if (beam == (UInt32)beamMode.Center)
             {
                 table = CenterCalibrationTable;
             }
-            else if (beam == 2)
+            else if (beam == (UInt32)beamMode.Ring)
             {
                 table = RingCalibrationTable;
             }
