@@ -207,10 +207,10 @@ namespace AuroraLaser
         }
 
         /// <summary>
-        /// Inverse lookup: the argument is a percent, despite its name, and the result is the
+        /// Inverse lookup: the argument is a percent, and the result is the
         /// calibrated power interpolated in column 2. Out-of-range percents, including 0, return 0.
         /// </summary>
-        public double CalibratePercentToWatt(double power, UInt32 beam = (UInt32)beamMode.Center)
+        public double CalibratePercentToWatt(double percent, UInt32 beam = (UInt32)beamMode.Center)
         {
             DataTable table;
             if (beam == (UInt32)beamMode.Center)
@@ -237,12 +237,12 @@ namespace AuroraLaser
             for (int ii = 1; ii < table.Rows.Count; ++ii)
             {
                 Double.TryParse(Convert.ToString(table.Rows[ii][percentColumn]), out upperPercent);
-                if (lowerPercent < power && power <= upperPercent)
+                if (lowerPercent < percent && percent <= upperPercent)
                 {
                     Double.TryParse(Convert.ToString(table.Rows[ii - 1][powerColumn]), out lowerPower);
                     Double.TryParse(Convert.ToString(table.Rows[ii][powerColumn]), out upperPower);
 
-                    return LinearInterpolation(lowerPower, upperPower, lowerPercent, upperPercent, power);
+                    return LinearInterpolation(lowerPower, upperPower, lowerPercent, upperPercent, percent);
                 }
                 lowerPercent = upperPercent;
             }
