@@ -129,9 +129,9 @@ namespace AuroraLaser
         public double LinearInterpolation(double a, double b, double fa, double fb, double fc)
         {
             if (b == a) return a;
-            double value = (fb - fa) / (b - a);
+            double slope = (fb - fa) / (b - a);
             
-            return (fc - fa + value * a) / value;
+            return (fc - fa + slope * a) / slope;
         }
 
         /// <summary>
@@ -141,13 +141,13 @@ namespace AuroraLaser
         public double CalibrateWattToVolt(double power, UInt32 beam = (UInt32)beamMode.Center)
         {
             // percent
-            double value = CalibrateWattToPercent(power, beam);
+            double percent = CalibrateWattToPercent(power, beam);
             
             // voltage (0 ~ 10) (0 ~ 100%)
-            if (0 <= value && value <= 100)
+            if (0 <= percent && percent <= 100)
             {
 
-                return value / 10;
+                return percent / 10;
             }
             else // Error Case
             {
