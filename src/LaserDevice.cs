@@ -641,7 +641,6 @@ namespace AuroraLaser
             TopRootObject deserializerData;
 
             deserializerData = JsonConvert.DeserializeObject<TopRootObject>(File.ReadAllText(pathPowerProfile));
-            PowerProfilesList powerProfilesList = new PowerProfilesList();
 
             PowerProfile powerProfile = new PowerProfile();
             powerProfile.PowerProfileParams.Add(new PowerProfileParam());
