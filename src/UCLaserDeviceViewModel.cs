@@ -220,10 +220,10 @@ namespace AuroraLaser
         /// The command parameter must be a boxed bool, the visibility value; any other type throws
         /// on the cast.
         /// </summary>
-        private void VisibleChanged(object obj)
+        private void VisibleChanged(object isVisible)
         {
 
-            if ((bool)obj)
+            if ((bool)isVisible)
             {
                 _CurrentStatusUpdateTimer?.Start();
             }
@@ -376,11 +376,11 @@ namespace AuroraLaser
             Alarm1Status = "";
             Alarm2Status = "";
 
-            List<string> _alarm1 = new List<string>();
-            _alarm1 = _Laser.StatusString();
+            List<string> _status = new List<string>();
+            _status = _Laser.StatusString();
 
-            for (int i = 0; i < _alarm1.Count; i++)
-                Alarm1Status += _alarm1[i] + ", ";
+            for (int i = 0; i < _status.Count; i++)
+                Alarm1Status += _status[i] + ", ";
         }
     }
 }
