@@ -259,8 +259,8 @@ namespace AuroraLaser
                         // The control mode is read twice per tick, so the two flags can disagree
                         // if the mode changes between calls. Any reply other than "LOCAL" or
                         // "REMOTE" clears both.
-                        bGetModeLocal   = _Laser.GetControlMode() == "LOCAL" ? true : false;
-                        bGetModeRemote  = _Laser.GetControlMode() == "REMOTE" ? true : false;
+                        bGetModeLocal   = _Laser.GetControlMode() == "LOCAL";
+                        bGetModeRemote  = _Laser.GetControlMode() == "REMOTE";
 
                         strPowerCenter  = _Laser.GetPowerCenter();
                         strPowerRing    = _Laser.GetPowerRing();
