@@ -72,13 +72,11 @@ namespace AuroraLaser
             for(; i < 100; i+= interval)
             {
                 var dr = table.NewRow();
-                var rowCnt = table.Rows.Count;
                 dr.ItemArray = new object[] { i, maxPower * i / 100, maxPower * i / 100 };
                 table.Rows.Add(dr);
             }
             // The 100% row is always added last, because the steps may not land exactly on 100.
             var lastDr = table.NewRow();
-            var lastRowCnt = table.Rows.Count;
             lastDr.ItemArray = new object[] { 100, maxPower, maxPower };
             table.Rows.Add(lastDr);
             i += interval;
@@ -107,14 +105,14 @@ namespace AuroraLaser
         /// </summary>
         public void SaveTable(DataTable dataTable, UInt32 beam = (UInt32)beamMode.Center)
         {
-            if (beam == 1)
+            if (beam == (UInt32)beamMode.Center)
             {
                 string path = CenterBeamPath;
                 CenterCalibrationTable = dataTable;
                 ExcelManagementUnit.ExportToCSV(path, CenterCalibrationTable, "\t", true);
             }
 
-            if (beam == 2)
+            if (beam == (UInt32)beamMode.Ring)
             {
                 string path = RingBeamPath;
                 RingCalibrationTable = dataTable;
@@ -131,25 +129,25 @@ namespace AuroraLaser
         public double LinearInterpolation(double a, double b, double fa, double fb, double fc)
         {
             if (b == a) return a;
-            double value = (fb - fa) / (b - a);
+            double slope = (fb - fa) / (b - a);
             
-            return (fc - fa + value * a) / value;
+            return (fc - fa + slope * a) / slope;
         }
 
         /// <summary>
         /// Maps 0..100 % to 0..10 V, so 15 % becomes 1.5 V. Any percent outside that range,
         /// including a failed lookup, returns 0 V, the same as a real zero.
         /// </summary>
-        public double CalibrateWattToVolt(double power, UInt32 beam = 1)
+        public double CalibrateWattToVolt(double power, UInt32 beam = (UInt32)beamMode.Center)
         {
             // percent
-            double value = CalibrateWattToPercent(power, beam);
+            double percent = CalibrateWattToPercent(power, beam);
             
             // voltage (0 ~ 10) (0 ~ 100%)
-            if (0 <= value && value <= 100)
+            if (0 <= percent && percent <= 100)
             {
 
-                return value / 10;
+                return percent / 10;
             }
             else // Error Case
             {
@@ -162,14 +160,14 @@ namespace AuroraLaser
         /// interpolates the percent against the previous row. For the 200 W linear table, 30 W
         /// falls between 20 W and 40 W and gives 15 %.
         /// </summary>
-        public double CalibrateWattToPercent(double power, UInt32 beam = 1)
+        public double CalibrateWattToPercent(double power, UInt32 beam = (UInt32)beamMode.Center)
         {
             DataTable table;
-            if (beam == 1)
+            if (beam == (UInt32)beamMode.Center)
             {
                 table = CenterCalibrationTable;
             }
-            else if (beam == 2)
+            else if (beam == (UInt32)beamMode.Ring)
             {
                 table = RingCalibrationTable;
             }
@@ -209,17 +207,17 @@ namespace AuroraLaser
         }
 
         /// <summary>
-        /// Inverse lookup: the argument is a percent, despite its name, and the result is the
+        /// Inverse lookup: the argument is a percent, and the result is the
         /// calibrated power interpolated in column 2. Out-of-range percents, including 0, return 0.
         /// </summary>
-        public double CalibratePercentToWatt(double power, UInt32 beam = 1)
+        public double CalibratePercentToWatt(double percent, UInt32 beam = (UInt32)beamMode.Center)
         {
             DataTable table;
-            if (beam == 1)
+            if (beam == (UInt32)beamMode.Center)
             {
                 table = CenterCalibrationTable;
             }
-            else if (beam == 2)
+            else if (beam == (UInt32)beamMode.Ring)
             {
                 table = RingCalibrationTable;
             }
@@ -239,12 +237,12 @@ namespace AuroraLaser
             for (int ii = 1; ii < table.Rows.Count; ++ii)
             {
                 Double.TryParse(Convert.ToString(table.Rows[ii][percentColumn]), out upperPercent);
-                if (lowerPercent < power && power <= upperPercent)
+                if (lowerPercent < percent && percent <= upperPercent)
                 {
                     Double.TryParse(Convert.ToString(table.Rows[ii - 1][powerColumn]), out lowerPower);
                     Double.TryParse(Convert.ToString(table.Rows[ii][powerColumn]), out upperPower);
 
-                    return LinearInterpolation(lowerPower, upperPower, lowerPercent, upperPercent, power);
+                    return LinearInterpolation(lowerPower, upperPower, lowerPercent, upperPercent, percent);
                 }
                 lowerPercent = upperPercent;
             }
