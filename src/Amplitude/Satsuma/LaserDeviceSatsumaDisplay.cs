@@ -363,59 +363,48 @@ namespace AuroraLaser.Amplitude.Satsuma
         public ushort GetPulsePickerFrequency()
         {
             // Getters return the last polled cache, which can lag a queued set by up to one scan.
-            int Step = ((int)e_HOLDING_REGISTER.e_PULSE_PICKER_FREQUENCY_SET);
-            return HoldingRegisteres[Step];
+            return HoldingRegisteres[(int)e_HOLDING_REGISTER.e_PULSE_PICKER_FREQUENCY_SET];
         }
 
         public bool GetPulsePickerTrigger()
         {
-            int Step = ((int)e_COIL_INPUT.e_PULSE_PICKER_TRIGGER_SYNC);
-            return CoilInputs[Step];
+            return CoilInputs[(int)e_COIL_INPUT.e_PULSE_PICKER_TRIGGER_SYNC];
         }
         public bool GetPulsePickerAlignment()
         {
-            int Step = ((int)e_COIL_INPUT.e_PULSE_PICKER_ALIGNMENT_SYNC);
-            return CoilInputs[Step];
+            return CoilInputs[(int)e_COIL_INPUT.e_PULSE_PICKER_ALIGNMENT_SYNC];
         }
         public ushort GetBurstMode()
         {
-            int Step = ((int)e_HOLDING_REGISTER.e_BURST_MODE);
-            return HoldingRegisteres[Step];
+            return HoldingRegisteres[(int)e_HOLDING_REGISTER.e_BURST_MODE];
         }
         public ushort GetWidth()
         {
-            int Step = ((int)e_HOLDING_REGISTER.e_EXTERNAL_MODULATOR_WIDTH);
-            return HoldingRegisteres[Step];
+            return HoldingRegisteres[(int)e_HOLDING_REGISTER.e_EXTERNAL_MODULATOR_WIDTH];
         }
         public ushort GetDelay()
         {
-            int Step = ((int)e_HOLDING_REGISTER.e_EXTERNAL_MODULATOR_DELAY);
-            return HoldingRegisteres[Step];
+            return HoldingRegisteres[(int)e_HOLDING_REGISTER.e_EXTERNAL_MODULATOR_DELAY];
         }
         public ushort GetFrequency()
         {
-            int Step = ((int)e_HOLDING_REGISTER.e_EXTERNAL_MODULATOR_FREQUENCY_SET);
-            return HoldingRegisteres[Step];
+            return HoldingRegisteres[(int)e_HOLDING_REGISTER.e_EXTERNAL_MODULATOR_FREQUENCY_SET];
         }
         public bool GetTrigger()
         {
-            int Step = ((int)e_COIL_INPUT.e_EXTERNAL_MODULATOR_TRIGGER_SYNC);
-            return CoilInputs[Step];
+            return CoilInputs[(int)e_COIL_INPUT.e_EXTERNAL_MODULATOR_TRIGGER_SYNC];
         }
         public bool GetGate()
         {
-            int Step = ((int)e_COIL_INPUT.e_EXTERNAL_MODULATOR_GATE_SYNC);
-            return CoilInputs[Step];
+            return CoilInputs[(int)e_COIL_INPUT.e_EXTERNAL_MODULATOR_GATE_SYNC];
         }
         public bool GetAlignment()
         {
-            int Step = ((int)e_COIL_INPUT.e_EXTERNAL_MODULATOR_ALIGNMENT_SYNC);
-            return CoilInputs[Step];
+            return CoilInputs[(int)e_COIL_INPUT.e_EXTERNAL_MODULATOR_ALIGNMENT_SYNC];
         }
         public ushort GetTransmissionPercent()
         {
-            int Step = ((int)e_HOLDING_REGISTER.e_EXTERNAL_MODULATOR_EFFICIENCY);
-            return HoldingRegisteres[Step];
+            return HoldingRegisteres[(int)e_HOLDING_REGISTER.e_EXTERNAL_MODULATOR_EFFICIENCY];
         }
 
         //---------------------------------ILaserDevice-----------------------------------

@@ -29,9 +29,7 @@ namespace AuroraLaser.Amplitude.Satsuma
 
         public static LaserSatsumaConfig GetDefaultConfig()
         {
-            LaserSatsumaConfig cfg = new LaserSatsumaConfig();
-
-            return cfg;
+            return new LaserSatsumaConfig();
         }
     }
 }
