@@ -12,6 +12,7 @@ using Aurora;
 using Aurora.Api;
 using Aurora.Api.Manager;
 using Aurora.View;
+using static AuroraLaser.Amplitude.Satsuma.LaserDeviceSatsumaDisplay;
 
 namespace AuroraLaser.Amplitude.Satsuma.Views
 {
@@ -248,31 +249,31 @@ namespace AuroraLaser.Amplitude.Satsuma.Views
             if (!m_LaserDevice.IsActivated)
                 return;
 
-            IsInterlock = m_LaserDevice.DiscreteInputs[1];
-            IsModelock = m_LaserDevice.DiscreteInputs[3];
-            IsFrontEndReady = m_LaserDevice.DiscreteInputs[4];
-            IsOscillatorReady = m_LaserDevice.DiscreteInputs[0];
-            IsKey = m_LaserDevice.DiscreteInputs[2];
+            IsInterlock = m_LaserDevice.DiscreteInputs[(int)e_DISCRETE_INPUT.e_INTERLOCK];
+            IsModelock = m_LaserDevice.DiscreteInputs[(int)e_DISCRETE_INPUT.e_MODE_LOCK];
+            IsFrontEndReady = m_LaserDevice.DiscreteInputs[(int)e_DISCRETE_INPUT.e_FRONT_END_READY];
+            IsOscillatorReady = m_LaserDevice.DiscreteInputs[(int)e_DISCRETE_INPUT.e_OSCILLATOR_READY];
+            IsKey = m_LaserDevice.DiscreteInputs[(int)e_DISCRETE_INPUT.e_KEY];
             IsStatus = m_LaserDevice.IsActivated;
-            IsShutter = m_LaserDevice.DiscreteInputs[5];
+            IsShutter = m_LaserDevice.DiscreteInputs[(int)e_DISCRETE_INPUT.e_SHUTTER];
             // Register 12 is scaled by 1000, so a raw 12345 shows as 12.345. Registers 7 and 8 get
             // the same scaling; the other registers are shown raw.
-            OutputPower = m_LaserDevice.InputRegisteres[12] / 1000.0;
+            OutputPower = m_LaserDevice.InputRegisteres[(int)e_INPUT_REGISTER.e_OUTPUPT_POWER] / 1000.0;
 
-            Oscillator_Value = m_LaserDevice.InputRegisteres[1];
-            Oscillator_Temp = m_LaserDevice.InputRegisteres[2];
-            Oscillator_PowerLD = m_LaserDevice.InputRegisteres[3];
-            PulsePicker = m_LaserDevice.InputRegisteres[10];
+            Oscillator_Value = m_LaserDevice.InputRegisteres[(int)e_INPUT_REGISTER.e_OSCILLATOR_LD_CURRENT];
+            Oscillator_Temp = m_LaserDevice.InputRegisteres[(int)e_INPUT_REGISTER.e_OSCILLATOR_LD_TEMP];
+            Oscillator_PowerLD = m_LaserDevice.InputRegisteres[(int)e_INPUT_REGISTER.e_OSCILLATOR_LD_POWER];
+            PulsePicker = m_LaserDevice.InputRegisteres[(int)e_INPUT_REGISTER.e_PULSE_PICKER_FREQUENCY];
 
-            Preamp1_Value = m_LaserDevice.InputRegisteres[4];
-            Preamp1_Temp = m_LaserDevice.InputRegisteres[5];
-            Preamp1_PowerLD = m_LaserDevice.InputRegisteres[6];
+            Preamp1_Value = m_LaserDevice.InputRegisteres[(int)e_INPUT_REGISTER.e_PREAMP1_LD_CURRENT];
+            Preamp1_Temp = m_LaserDevice.InputRegisteres[(int)e_INPUT_REGISTER.e_PREAMP1_LD_TEMP];
+            Preamp1_PowerLD = m_LaserDevice.InputRegisteres[(int)e_INPUT_REGISTER.e_PREAMP1_LD_POWER];
 
-            Amplifier_Value = m_LaserDevice.InputRegisteres[7] / 1000.0;
+            Amplifier_Value = m_LaserDevice.InputRegisteres[(int)e_INPUT_REGISTER.e_AMPLIFIER_LD_CURRENT] / 1000.0;
             // Temperature comes from register 9 and LD power from register 8. For the oscillator
             // and preamp, temperature comes first.
-            Amplifier_Temp = m_LaserDevice.InputRegisteres[9];
-            Amplifier_PowerLD = m_LaserDevice.InputRegisteres[8]  / 1000.0;
+            Amplifier_Temp = m_LaserDevice.InputRegisteres[(int)e_INPUT_REGISTER.e_AMPLIFIER_LD_TEMP];
+            Amplifier_PowerLD = m_LaserDevice.InputRegisteres[(int)e_INPUT_REGISTER.e_AMPLIFIER_LD_POWER]  / 1000.0;
         }
 
         public bool SomeConditionalProperty // Example conditional property
