@@ -22,7 +22,7 @@ namespace AuroraLaser.Amplitude.Satsuma
         /// Pending coil writes by e_COIL_INPUT index: -1 means nothing queued, 0 means write false,
         /// 1 means write true.
         /// </summary>
-        private int[] m_bCoilInputs_For_Write = new int[]
+        private int[] m_nCoilInputs_For_Write = new int[]
         {
             // -1 :Read value, 0 : false value, 1 : ture value
             -1,-1,-1, -1, -1, -1, -1, -1, -1
@@ -43,7 +43,7 @@ namespace AuroraLaser.Amplitude.Satsuma
         private ushort[] m_usInputRegisteres = new ushort[(int)e_INPUT_REGISTER.e_MAX];
         private object m_SyncLock = new object();
         public bool[] CoilInputs { get { return m_bCoilInputs; } set { m_bCoilInputs = value; } }
-        public int[] CoilInputs_For_Write { get { return m_bCoilInputs_For_Write; } set { m_bCoilInputs_For_Write = value; } }
+        public int[] CoilInputs_For_Write { get { return m_nCoilInputs_For_Write; } set { m_nCoilInputs_For_Write = value; } }
 
         public bool[] DiscreteInputs { get { return m_bDiscreteInputs; } set { m_bDiscreteInputs = value; } }
 

@@ -52,11 +52,11 @@ namespace AuroraLaser.Amplitude.Satsuma.Views
 
         private ushort m_usOscillator_Value;
         private double m_dOscillator_Temp;
-        private ushort m_dOscillator_PowerLD;
+        private ushort m_usOscillator_PowerLD;
         private ushort m_usPreamp1_Value;
         private double m_dPreamp1_Temp;
-        private ushort m_dPreamp1_PowerLD;
-        private double m_usAmplifier_Value;
+        private ushort m_usPreamp1_PowerLD;
+        private double m_dAmplifier_Value;
         private double m_dAmplifier_Temp;
         private double m_dAmplifier_PowerLD;
 
@@ -105,13 +105,13 @@ namespace AuroraLaser.Amplitude.Satsuma.Views
 
         public ushort Oscillator_Value { get => m_usOscillator_Value; set => SetProperty(ref m_usOscillator_Value, value, nameof(Oscillator_Value)); }
         public double Oscillator_Temp { get => m_dOscillator_Temp; set => SetProperty(ref m_dOscillator_Temp, value, nameof(Oscillator_Temp)); }
-        public ushort Oscillator_PowerLD { get => m_dOscillator_PowerLD; set => SetProperty(ref m_dOscillator_PowerLD, value, nameof(Oscillator_PowerLD)); }
+        public ushort Oscillator_PowerLD { get => m_usOscillator_PowerLD; set => SetProperty(ref m_usOscillator_PowerLD, value, nameof(Oscillator_PowerLD)); }
 
         public ushort Preamp1_Value { get => m_usPreamp1_Value; set => SetProperty(ref m_usPreamp1_Value, value, nameof(Preamp1_Value)); }
         public double Preamp1_Temp { get => m_dPreamp1_Temp; set => SetProperty(ref m_dPreamp1_Temp, value, nameof(Preamp1_Temp)); }
-        public ushort Preamp1_PowerLD { get => m_dPreamp1_PowerLD; set => SetProperty(ref m_dPreamp1_PowerLD, value, nameof(Preamp1_PowerLD)); }
+        public ushort Preamp1_PowerLD { get => m_usPreamp1_PowerLD; set => SetProperty(ref m_usPreamp1_PowerLD, value, nameof(Preamp1_PowerLD)); }
 
-        public double Amplifier_Value { get => m_usAmplifier_Value; set => SetProperty(ref m_usAmplifier_Value, value, nameof(Amplifier_Value)); }
+        public double Amplifier_Value { get => m_dAmplifier_Value; set => SetProperty(ref m_dAmplifier_Value, value, nameof(Amplifier_Value)); }
         public double Amplifier_Temp { get => m_dAmplifier_Temp; set => SetProperty(ref m_dAmplifier_Temp, value, nameof(Amplifier_Temp)); }
         public double Amplifier_PowerLD { get => m_dAmplifier_PowerLD; set => SetProperty(ref m_dAmplifier_PowerLD, value, nameof(Amplifier_PowerLD)); }
 
