@@ -222,9 +222,9 @@ namespace AuroraLaser.Amplitude.Satsuma.Views
                 OnPropertyChanged(nameof(WritePulsePickerFrequency));
 
                 //PulsePickerTrigger
-                bool bTrigger = m_LaserDevice.GetPulsePickerTrigger();
+                bool bPulsePickerTrigger = m_LaserDevice.GetPulsePickerTrigger();
                 // false maps to EXTERNAL and true to INTERNAL, the same as the main trigger below.
-                if (bTrigger == false)
+                if (bPulsePickerTrigger == false)
                 {
                     m_eSelectedPulsePickerTrigger = eLaserTrigger.EXTERNAL;
                 }
@@ -264,8 +264,8 @@ namespace AuroraLaser.Amplitude.Satsuma.Views
                 OnPropertyChanged(nameof(WriteFrequency));
 
                 // internal or external
-                bool bGate = m_LaserDevice.GetTrigger();
-                if (bGate == false)
+                bool bTrigger = m_LaserDevice.GetTrigger();
+                if (bTrigger == false)
                 {
                     m_eSelectedTrigger = eLaserTrigger.EXTERNAL;
                 }
@@ -276,10 +276,10 @@ namespace AuroraLaser.Amplitude.Satsuma.Views
                 OnPropertyChanged(nameof(SelectedTrigger));
 
                 //gate
-                bool bGate2 = m_LaserDevice.GetGate();
+                bool bGate = m_LaserDevice.GetGate();
                 // The gate mapping is the reverse of the trigger mapping: false is INTERNAL and
                 // true is EXTERNAL.
-                if (bGate2 == false)
+                if (bGate == false)
                 {
                     m_eSelectedGate = eLaserGate.INTERNAL;
                 }
