@@ -3,7 +3,6 @@ using Aurora.Api.Devices;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using static AuroraLaser.Amplitude.Satsuma.LaserDeviceSatsumaDisplay;
 
 namespace AuroraLaser.Amplitude.Satsuma
 {
