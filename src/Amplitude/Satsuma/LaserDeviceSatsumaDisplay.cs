@@ -3,7 +3,6 @@ using Aurora.Api.Devices;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using static AuroraLaser.Amplitude.Satsuma.LaserDeviceSatsumaDisplay;
 
 namespace AuroraLaser.Amplitude.Satsuma
 {
@@ -22,7 +21,7 @@ namespace AuroraLaser.Amplitude.Satsuma
         /// Pending coil writes by e_COIL_INPUT index: -1 means nothing queued, 0 means write false,
         /// 1 means write true.
         /// </summary>
-        private int[] m_bCoilInputs_For_Write = new int[]
+        private int[] m_nCoilInputs_For_Write = new int[]
         {
             // -1 :Read value, 0 : false value, 1 : ture value
             -1,-1,-1, -1, -1, -1, -1, -1, -1
@@ -43,7 +42,7 @@ namespace AuroraLaser.Amplitude.Satsuma
         private ushort[] m_usInputRegisteres = new ushort[(int)e_INPUT_REGISTER.e_MAX];
         private object m_SyncLock = new object();
         public bool[] CoilInputs { get { return m_bCoilInputs; } set { m_bCoilInputs = value; } }
-        public int[] CoilInputs_For_Write { get { return m_bCoilInputs_For_Write; } set { m_bCoilInputs_For_Write = value; } }
+        public int[] CoilInputs_For_Write { get { return m_nCoilInputs_For_Write; } set { m_nCoilInputs_For_Write = value; } }
 
         public bool[] DiscreteInputs { get { return m_bDiscreteInputs; } set { m_bDiscreteInputs = value; } }
 
@@ -363,59 +362,48 @@ namespace AuroraLaser.Amplitude.Satsuma
         public ushort GetPulsePickerFrequency()
         {
             // Getters return the last polled cache, which can lag a queued set by up to one scan.
-            int Step = ((int)e_HOLDING_REGISTER.e_PULSE_PICKER_FREQUENCY_SET);
-            return HoldingRegisteres[Step];
+            return HoldingRegisteres[(int)e_HOLDING_REGISTER.e_PULSE_PICKER_FREQUENCY_SET];
         }
 
         public bool GetPulsePickerTrigger()
         {
-            int Step = ((int)e_COIL_INPUT.e_PULSE_PICKER_TRIGGER_SYNC);
-            return CoilInputs[Step];
+            return CoilInputs[(int)e_COIL_INPUT.e_PULSE_PICKER_TRIGGER_SYNC];
         }
         public bool GetPulsePickerAlignment()
         {
-            int Step = ((int)e_COIL_INPUT.e_PULSE_PICKER_ALIGNMENT_SYNC);
-            return CoilInputs[Step];
+            return CoilInputs[(int)e_COIL_INPUT.e_PULSE_PICKER_ALIGNMENT_SYNC];
         }
         public ushort GetBurstMode()
         {
-            int Step = ((int)e_HOLDING_REGISTER.e_BURST_MODE);
-            return HoldingRegisteres[Step];
+            return HoldingRegisteres[(int)e_HOLDING_REGISTER.e_BURST_MODE];
         }
         public ushort GetWidth()
         {
-            int Step = ((int)e_HOLDING_REGISTER.e_EXTERNAL_MODULATOR_WIDTH);
-            return HoldingRegisteres[Step];
+            return HoldingRegisteres[(int)e_HOLDING_REGISTER.e_EXTERNAL_MODULATOR_WIDTH];
         }
         public ushort GetDelay()
         {
-            int Step = ((int)e_HOLDING_REGISTER.e_EXTERNAL_MODULATOR_DELAY);
-            return HoldingRegisteres[Step];
+            return HoldingRegisteres[(int)e_HOLDING_REGISTER.e_EXTERNAL_MODULATOR_DELAY];
         }
         public ushort GetFrequency()
         {
-            int Step = ((int)e_HOLDING_REGISTER.e_EXTERNAL_MODULATOR_FREQUENCY_SET);
-            return HoldingRegisteres[Step];
+            return HoldingRegisteres[(int)e_HOLDING_REGISTER.e_EXTERNAL_MODULATOR_FREQUENCY_SET];
         }
         public bool GetTrigger()
         {
-            int Step = ((int)e_COIL_INPUT.e_EXTERNAL_MODULATOR_TRIGGER_SYNC);
-            return CoilInputs[Step];
+            return CoilInputs[(int)e_COIL_INPUT.e_EXTERNAL_MODULATOR_TRIGGER_SYNC];
         }
         public bool GetGate()
         {
-            int Step = ((int)e_COIL_INPUT.e_EXTERNAL_MODULATOR_GATE_SYNC);
-            return CoilInputs[Step];
+            return CoilInputs[(int)e_COIL_INPUT.e_EXTERNAL_MODULATOR_GATE_SYNC];
         }
         public bool GetAlignment()
         {
-            int Step = ((int)e_COIL_INPUT.e_EXTERNAL_MODULATOR_ALIGNMENT_SYNC);
-            return CoilInputs[Step];
+            return CoilInputs[(int)e_COIL_INPUT.e_EXTERNAL_MODULATOR_ALIGNMENT_SYNC];
         }
         public ushort GetTransmissionPercent()
         {
-            int Step = ((int)e_HOLDING_REGISTER.e_EXTERNAL_MODULATOR_EFFICIENCY);
-            return HoldingRegisteres[Step];
+            return HoldingRegisteres[(int)e_HOLDING_REGISTER.e_EXTERNAL_MODULATOR_EFFICIENCY];
         }
 
         //---------------------------------ILaserDevice-----------------------------------
