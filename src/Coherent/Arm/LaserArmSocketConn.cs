@@ -813,8 +813,8 @@ namespace AuroraLaser.Coherent.Arm
         public void GetLaserPower(out List<double> lsPower)
         {
             lsPower = new List<double>();
-            lsPower.Add(ReadNode[(int)csReadCOH.LASER_POWER_CENTER].dRet);
-            lsPower.Add(ReadNode[(int)csReadCOH.LASER_POWER_RING].dRet);
+            lsPower.Add(ReadNode[csReadCOH.LASER_POWER_CENTER].dRet);
+            lsPower.Add(ReadNode[csReadCOH.LASER_POWER_RING].dRet);
         }
 
         public bool ResetFault()
@@ -889,17 +889,17 @@ namespace AuroraLaser.Coherent.Arm
                         return res;
                     }
 
-                    if (index == (int)csWriteCOH.SYSTEM_START)
+                    if (index == csWriteCOH.SYSTEM_START)
                     {
-                        res = ReadNode[(int)csReadCOH.MAINS_STATUS].nRet == 1 ? "1" : "0";
+                        res = ReadNode[csReadCOH.MAINS_STATUS].nRet == 1 ? "1" : "0";
                     }
-                    else if (index == (int)csWriteCOH.LASER_START)
+                    else if (index == csWriteCOH.LASER_START)
                     {
-                        res = ReadNode[(int)csReadCOH.EMS_STATUS].nRet == 1 ? "1" : "0";
+                        res = ReadNode[csReadCOH.EMS_STATUS].nRet == 1 ? "1" : "0";
                     }
-                    else if (index == (int)csWriteCOH.PILOT_LASER)
+                    else if (index == csWriteCOH.PILOT_LASER)
                     {
-                        res = ReadNode[(int)csReadCOH.PILOT_LASER_STATE].nRet == 1 ? "1" : "0";
+                        res = ReadNode[csReadCOH.PILOT_LASER_STATE].nRet == 1 ? "1" : "0";
                     }
                     else
                     {
@@ -922,8 +922,8 @@ namespace AuroraLaser.Coherent.Arm
 
         public void GetLaserPower(out double power1, out double power2)
         {
-            power1 = ReadNode[(int)csReadCOH.LASER_POWER_CENTER].dRet;
-            power2 = ReadNode[(int)csReadCOH.LASER_POWER_RING].dRet;
+            power1 = ReadNode[csReadCOH.LASER_POWER_CENTER].dRet;
+            power2 = ReadNode[csReadCOH.LASER_POWER_RING].dRet;
         }
 
         public void GetLaserCoolingStatus(out double PressureDiff, out double ReturnPressure, out double CCB_PressureOut_Ext, out double CCB_PressureIn_Ext, out double CCB_TempWaterIn_Ext, out double CCB_PWM_X30_MV,
@@ -935,7 +935,7 @@ namespace AuroraLaser.Coherent.Arm
 
         public bool GetLaserError()
         {
-            return ReadNode[(int)csReadCOH.ERROR_STATUS].nRet == 1;
+            return ReadNode[csReadCOH.ERROR_STATUS].nRet == 1;
         }
 
         public bool GetExternalActivation()
@@ -950,7 +950,7 @@ namespace AuroraLaser.Coherent.Arm
         {
             lock (readNodeLock)
             {
-                return WriteNode[(int)csWriteCOH.LASER_START].nRet == 1;
+                return WriteNode[csWriteCOH.LASER_START].nRet == 1;
             }
         }
 
@@ -966,13 +966,13 @@ namespace AuroraLaser.Coherent.Arm
         {
             lock (readNodeLock)
             {
-                return ReadNode[(int)csReadCOH.EMS_STATUS].nRet == 1;
+                return ReadNode[csReadCOH.EMS_STATUS].nRet == 1;
             }
         }
 
         public bool GetProgramActive()
         {
-            return ReadNode[(int)csReadCOH.PILOT_LASER_STATE].nRet == 1;
+            return ReadNode[csReadCOH.PILOT_LASER_STATE].nRet == 1;
         }
 
         public bool GetProgramCompleted()
@@ -1021,17 +1021,17 @@ namespace AuroraLaser.Coherent.Arm
 
         public int SetLaserOn(bool bOn)
         {
-            WriteNode[(int)csWriteCOH.LASER_START].nSettingValue = bOn ? 1 : 0;
-            string sData = WriteNode[(int)csWriteCOH.LASER_START].strNodeName + (bOn ? "1" : "0") + CRLF;
+            WriteNode[csWriteCOH.LASER_START].nSettingValue = bOn ? 1 : 0;
+            string sData = WriteNode[csWriteCOH.LASER_START].strNodeName + (bOn ? "1" : "0") + CRLF;
             return Send(sData, 1, CmdType.Write);
         }
 
         public int SetLaserStart(bool bOn)
         {
-            WriteNode[(int)csWriteCOH.SYSTEM_START].nSettingValue = bOn ? 1 : 0;
+            WriteNode[csWriteCOH.SYSTEM_START].nSettingValue = bOn ? 1 : 0;
             if (!bOn)
                 return 0;
-            return Send(WriteNode[(int)csWriteCOH.SYSTEM_START].strNodeName, 0, CmdType.Write);
+            return Send(WriteNode[csWriteCOH.SYSTEM_START].strNodeName, 0, CmdType.Write);
         }
 
         public int SetRequestLaser(bool bOn)
@@ -1056,27 +1056,27 @@ namespace AuroraLaser.Coherent.Arm
 
         public bool GetInitCommunication()
         {
-            return ReadNode[(int)csReadCOH.INIT_COMMUNICATION].nRet == 1;
+            return ReadNode[csReadCOH.INIT_COMMUNICATION].nRet == 1;
         }
 
         public bool GetEmissionStatus()
         {
-            return ReadNode[(int)csReadCOH.EMS_STATUS].nRet == 1;
+            return ReadNode[csReadCOH.EMS_STATUS].nRet == 1;
         }
 
         public bool GetWarningStatus()
         {
-            return ReadNode[(int)csReadCOH.WARNING_STATUS].nRet == 1;
+            return ReadNode[csReadCOH.WARNING_STATUS].nRet == 1;
         }
 
         public bool GetMainsStatus()
         {
-            return ReadNode[(int)csReadCOH.MAINS_STATUS].nRet == 1;
+            return ReadNode[csReadCOH.MAINS_STATUS].nRet == 1;
         }
 
         public bool GetPilotLaserStatus()
         {
-            return ReadNode[(int)csReadCOH.PILOT_LASER_STATE].nRet == 1;
+            return ReadNode[csReadCOH.PILOT_LASER_STATE].nRet == 1;
         }
 
         public string GetControlMode()
@@ -1086,12 +1086,12 @@ namespace AuroraLaser.Coherent.Arm
 
         public string GetPowerCenter()
         {
-            return ReadNode[(int)csReadCOH.LASER_POWER_CENTER].strRet;
+            return ReadNode[csReadCOH.LASER_POWER_CENTER].strRet;
         }
 
         public string GetPowerRing()
         {
-            return ReadNode[(int)csReadCOH.LASER_POWER_RING].strRet;
+            return ReadNode[csReadCOH.LASER_POWER_RING].strRet;
         }
 
         public int SetPowerLevel(double dPowerLevel)
@@ -1099,27 +1099,27 @@ namespace AuroraLaser.Coherent.Arm
             // Sends tenths of a unit as an integer, cut off rather than rounded. For example,
             // 12.37 sends 123.
             int input = (int)(dPowerLevel * 10); //소수점 아래 한자리까지 허용
-            return Send(WriteNode[(int)csWriteCOH.POWER_LEVEL].strNodeName + input.ToString() + CRLF, 6, CmdType.Write);
+            return Send(WriteNode[csWriteCOH.POWER_LEVEL].strNodeName + input.ToString() + CRLF, 6, CmdType.Write);
         }
 
         public int SetPowerCenter(int nCenterPower)
         {
-            return Send(WriteNode[(int)csWriteCOH.POWER_CENTER].strNodeName + nCenterPower.ToString() + CRLF, 7, CmdType.Write);
+            return Send(WriteNode[csWriteCOH.POWER_CENTER].strNodeName + nCenterPower.ToString() + CRLF, 7, CmdType.Write);
         }
 
         public int SetPowerRing(int nRingPower)
         {
-            return Send(WriteNode[(int)csWriteCOH.POWER_RING].strNodeName + nRingPower.ToString() + CRLF, 8, CmdType.Write);
+            return Send(WriteNode[csWriteCOH.POWER_RING].strNodeName + nRingPower.ToString() + CRLF, 8, CmdType.Write);
         }
 
         public int ResetLaser()
         {
-            return Send(WriteNode[(int)csWriteCOH.LASER_RESET].strNodeName, 3, CmdType.Write);
+            return Send(WriteNode[csWriteCOH.LASER_RESET].strNodeName, 3, CmdType.Write);
         }
 
         public int ClearFault()
         {
-            return Send(WriteNode[(int)csWriteCOH.CLEAR_FAULT].strNodeName, 5, CmdType.Write);
+            return Send(WriteNode[csWriteCOH.CLEAR_FAULT].strNodeName, 5, CmdType.Write);
         }
 
         public bool GetProgramInterrupted()
@@ -1154,24 +1154,24 @@ namespace AuroraLaser.Coherent.Arm
         public bool GetLaserStartSetBitStatus()
         {
             // Init_Comm - Command            
-            return WriteNode[(int)csWriteCOH.LASER_START].nSettingValue == 1;
+            return WriteNode[csWriteCOH.LASER_START].nSettingValue == 1;
         }
 
         public bool GetPilotLaserSetBitStatus()
         {
             // Init_Key - Status
-            return ReadNode[(int)csReadCOH.PILOT_LASER_STATE].nRet == 1;
+            return ReadNode[csReadCOH.PILOT_LASER_STATE].nRet == 1;
 
         }
 
         public bool GetLaserResetSetBitStatus()
         {
-            return WriteNode[(int)csWriteCOH.LASER_RESET].nSettingValue == 1;
+            return WriteNode[csWriteCOH.LASER_RESET].nSettingValue == 1;
         }
 
         public bool GetControlModeSetStatus()
         {
-            return WriteNode[(int)csWriteCOH.CONTROL_MODE].nSettingValue == 2;
+            return WriteNode[csWriteCOH.CONTROL_MODE].nSettingValue == 2;
         }
 
     }
