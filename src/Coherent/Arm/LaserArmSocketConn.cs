@@ -31,8 +31,8 @@ namespace AuroraLaser.Coherent.Arm
         /// Read slots are addressed by index; slots 10 and 11 are never filled, so nExist stays 0
         /// and polling skips them.
         /// </summary>
-        public sNodeInfo[] ReadNode = new sNodeInfo[14];
-        public sNodeInfo[] WriteNode = new sNodeInfo[9];
+        public sNodeInfo[] ReadNode = new sNodeInfo[csReadCOH.MAX];
+        public sNodeInfo[] WriteNode = new sNodeInfo[csWriteCOH.MAX];
         /// <summary>
         /// Every Send enqueues one entry and every matched reply dequeues one; a lost reply shifts
         /// all later replies onto the wrong command.
@@ -382,12 +382,12 @@ namespace AuroraLaser.Coherent.Arm
                                 int targetIdx = cmd.TargetCmd;
                                 string payload = ParsePayload(message);
 
-                                if (ReadNode[targetIdx].nNodeType == 7)
+                                if (ReadNode[targetIdx].nNodeType == csNodeType.BOOL)
                                 {
                                     ReadNode[targetIdx].nRet = payload.Contains("1") ? 1 : 0;
                                     Logger.I($"Coherent Receive {ReadNode[targetIdx].strNodeName}-{payload}");
                                 }
-                                else if (targetIdx == 7)
+                                else if (targetIdx == csReadCOH.ERROR_MESSAGE)
                                 {
                                     ReadNode[targetIdx].strRet = ParseErrorMessage(payload);
                                     Logger.I($"Coherent Receive {ReadNode[targetIdx].strNodeName}-{ReadNode[targetIdx].strRet}");
@@ -411,7 +411,7 @@ namespace AuroraLaser.Coherent.Arm
 
                                 int targetIdx = cmd.TargetCmd;
 
-                                if (WriteNode[targetIdx].nNodeType == 7)
+                                if (WriteNode[targetIdx].nNodeType == csNodeType.BOOL)
                                 {
                                     WriteNode[targetIdx].nRet = payload.Contains("1") ? 1 : 0;
                                     Logger.I($"Coherent Receive {WriteNode[targetIdx].strNodeName}-{payload}");
@@ -444,17 +444,17 @@ namespace AuroraLaser.Coherent.Arm
                                     // the buffer and the finally still re-arms the receive.
                                     ReadNode[targetIdx].strRet = TrimResult.Substring(2);
 
-                                    if (ReadNode[targetIdx].nNodeType == 7)
+                                    if (ReadNode[targetIdx].nNodeType == csNodeType.BOOL)
                                     {
                                         ReadNode[targetIdx].nRet = ReadNode[targetIdx].strRet.Contains("1") ? 1 : 0;
                                     }
                                     else
                                     {
-                                        if (targetIdx == 7)
+                                        if (targetIdx == csReadCOH.ERROR_MESSAGE)
                                         {
                                             ErrorMessage = ParseBracketMessages(ReadNode[targetIdx].strRet);
                                         }
-                                        else if (targetIdx == 12)
+                                        else if (targetIdx == csReadCOH.WARNING_MESSAGE)
                                         {
                                             WarningMessage = ParseBracketMessages(ReadNode[targetIdx].strRet);
                                         }
@@ -544,7 +544,7 @@ namespace AuroraLaser.Coherent.Arm
             {
                 return "Not Exist";
             }
-            return ReadNode[7].strRet;
+            return ReadNode[csReadCOH.ERROR_MESSAGE].strRet;
         }
 
         public List<string> GetErrorMessages()
@@ -559,7 +559,7 @@ namespace AuroraLaser.Coherent.Arm
             {
                 return "Not Exist";
             }
-            return ReadNode[12].strRet;
+            return ReadNode[csReadCOH.WARNING_MESSAGE].strRet;
         }
 
         public List<string> GetWarningMessages()
@@ -766,43 +766,43 @@ namespace AuroraLaser.Coherent.Arm
         {
             // The value 2 is what this code sends for remote mode; GetControlModeSetStatus checks
             // for it.
-            WriteNode[4].nSettingValue = 2;
-            string sData = WriteNode[4].strNodeName + "2" + CRLF;
+            WriteNode[csWriteCOH.CONTROL_MODE].nSettingValue = 2;
+            string sData = WriteNode[csWriteCOH.CONTROL_MODE].strNodeName + "2" + CRLF;
 
-            return Send(sData, 4, CmdType.Write);
+            return Send(sData, csWriteCOH.CONTROL_MODE, CmdType.Write);
         }
 
         public int LaserOn()
         {
-            WriteNode[1].nSettingValue = 1;
-            string sData = WriteNode[1].strNodeName + "1" + CRLF;
+            WriteNode[csWriteCOH.LASER_START].nSettingValue = 1;
+            string sData = WriteNode[csWriteCOH.LASER_START].strNodeName + "1" + CRLF;
 
-            return Send(sData, 1, CmdType.Write);
+            return Send(sData, csWriteCOH.LASER_START, CmdType.Write);
         }
 
         public int LaserOff()
         {
-            WriteNode[1].nSettingValue = 0;
-            string sData = WriteNode[1].strNodeName + "0" + CRLF;
+            WriteNode[csWriteCOH.LASER_START].nSettingValue = 0;
+            string sData = WriteNode[csWriteCOH.LASER_START].strNodeName + "0" + CRLF;
 
-            return Send(sData, 1, CmdType.Write);
+            return Send(sData, csWriteCOH.LASER_START, CmdType.Write);
         }
 
         public int PilotLaserOn()
         {
-            WriteNode[2].nSettingValue = 1;
-            string sData = WriteNode[2].strNodeName + "1" + CRLF;
+            WriteNode[csWriteCOH.PILOT_LASER].nSettingValue = 1;
+            string sData = WriteNode[csWriteCOH.PILOT_LASER].strNodeName + "1" + CRLF;
 
-            return Send(sData, 2, CmdType.Write);
+            return Send(sData, csWriteCOH.PILOT_LASER, CmdType.Write);
 
         }
 
         public int PilotLaserOff()
         {
-            WriteNode[2].nSettingValue = 0;
-            string sData = WriteNode[2].strNodeName + "0" + CRLF;
+            WriteNode[csWriteCOH.PILOT_LASER].nSettingValue = 0;
+            string sData = WriteNode[csWriteCOH.PILOT_LASER].strNodeName + "0" + CRLF;
 
-            return Send(sData, 2, CmdType.Write);
+            return Send(sData, csWriteCOH.PILOT_LASER, CmdType.Write);
         }
 
         public eLaserStatus GetLaserStatus()
@@ -1023,7 +1023,7 @@ namespace AuroraLaser.Coherent.Arm
         {
             WriteNode[csWriteCOH.LASER_START].nSettingValue = bOn ? 1 : 0;
             string sData = WriteNode[csWriteCOH.LASER_START].strNodeName + (bOn ? "1" : "0") + CRLF;
-            return Send(sData, 1, CmdType.Write);
+            return Send(sData, csWriteCOH.LASER_START, CmdType.Write);
         }
 
         public int SetLaserStart(bool bOn)
@@ -1031,7 +1031,7 @@ namespace AuroraLaser.Coherent.Arm
             WriteNode[csWriteCOH.SYSTEM_START].nSettingValue = bOn ? 1 : 0;
             if (!bOn)
                 return 0;
-            return Send(WriteNode[csWriteCOH.SYSTEM_START].strNodeName, 0, CmdType.Write);
+            return Send(WriteNode[csWriteCOH.SYSTEM_START].strNodeName, csWriteCOH.SYSTEM_START, CmdType.Write);
         }
 
         public int SetRequestLaser(bool bOn)
@@ -1099,27 +1099,27 @@ namespace AuroraLaser.Coherent.Arm
             // Sends tenths of a unit as an integer, cut off rather than rounded. For example,
             // 12.37 sends 123.
             int input = (int)(dPowerLevel * 10); //소수점 아래 한자리까지 허용
-            return Send(WriteNode[csWriteCOH.POWER_LEVEL].strNodeName + input.ToString() + CRLF, 6, CmdType.Write);
+            return Send(WriteNode[csWriteCOH.POWER_LEVEL].strNodeName + input.ToString() + CRLF, csWriteCOH.POWER_LEVEL, CmdType.Write);
         }
 
         public int SetPowerCenter(int nCenterPower)
         {
-            return Send(WriteNode[csWriteCOH.POWER_CENTER].strNodeName + nCenterPower.ToString() + CRLF, 7, CmdType.Write);
+            return Send(WriteNode[csWriteCOH.POWER_CENTER].strNodeName + nCenterPower.ToString() + CRLF, csWriteCOH.POWER_CENTER, CmdType.Write);
         }
 
         public int SetPowerRing(int nRingPower)
         {
-            return Send(WriteNode[csWriteCOH.POWER_RING].strNodeName + nRingPower.ToString() + CRLF, 8, CmdType.Write);
+            return Send(WriteNode[csWriteCOH.POWER_RING].strNodeName + nRingPower.ToString() + CRLF, csWriteCOH.POWER_RING, CmdType.Write);
         }
 
         public int ResetLaser()
         {
-            return Send(WriteNode[csWriteCOH.LASER_RESET].strNodeName, 3, CmdType.Write);
+            return Send(WriteNode[csWriteCOH.LASER_RESET].strNodeName, csWriteCOH.LASER_RESET, CmdType.Write);
         }
 
         public int ClearFault()
         {
-            return Send(WriteNode[csWriteCOH.CLEAR_FAULT].strNodeName, 5, CmdType.Write);
+            return Send(WriteNode[csWriteCOH.CLEAR_FAULT].strNodeName, csWriteCOH.CLEAR_FAULT, CmdType.Write);
         }
 
         public bool GetProgramInterrupted()
