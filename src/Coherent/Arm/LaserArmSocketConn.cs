@@ -758,8 +758,7 @@ namespace AuroraLaser.Coherent.Arm
 
         public bool GetConnected()
         {
-            var retStatus = GetInitCommunication();
-            return retStatus;
+            return GetInitCommunication();
         }
 
         public int SetControlModeToRemote()
