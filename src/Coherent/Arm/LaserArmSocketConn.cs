@@ -190,8 +190,6 @@ namespace AuroraLaser.Coherent.Arm
                 ReadNode[i].IsCallBack = 0;
                 ReadNode[i].nDigit = 1;
                 ReadNode[i].priority = 1;
-                // Set twice; the second assignment has no further effect.
-                ReadNode[i].priority = 1;
             }
             for (int i = 0; i < WriteNode.Length; i++)
             {
