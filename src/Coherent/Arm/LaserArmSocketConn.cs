@@ -917,10 +917,10 @@ namespace AuroraLaser.Coherent.Arm
             nLaserStatus = eLaserStatus.STATUS_NONE;
         }
 
-        public void GetLaserPower(out double power1, out double power2)
+        public void GetLaserPower(out double powerCenter, out double powerRing)
         {
-            power1 = ReadNode[csReadCOH.LASER_POWER_CENTER].dRet;
-            power2 = ReadNode[csReadCOH.LASER_POWER_RING].dRet;
+            powerCenter = ReadNode[csReadCOH.LASER_POWER_CENTER].dRet;
+            powerRing = ReadNode[csReadCOH.LASER_POWER_RING].dRet;
         }
 
         public void GetLaserCoolingStatus(out double PressureDiff, out double ReturnPressure, out double CCB_PressureOut_Ext, out double CCB_PressureIn_Ext, out double CCB_TempWaterIn_Ext, out double CCB_PWM_X30_MV,
