@@ -663,7 +663,7 @@ namespace AuroraLaser.Coherent.Arm
                 try
                 {
                     var Conn = _Config.ConnConfig as SocketConnConfig;
-                    var Port = new IPEndPoint(System.Net.IPAddress.Parse(Conn.Address.IpAddress), Conn.Address.PortNumber);
+                    var endPoint = new IPEndPoint(System.Net.IPAddress.Parse(Conn.Address.IpAddress), Conn.Address.PortNumber);
                     var sendBytes = Encoding.Default.GetBytes(message);
 
                     _pendingCommandQueue.Enqueue(new PendingCommand
@@ -676,7 +676,7 @@ namespace AuroraLaser.Coherent.Arm
                     // its own queued entry.
                     nTargetCommand = nTargetCmd;
 
-                    return udp.Send(sendBytes, sendBytes.Length, Port);
+                    return udp.Send(sendBytes, sendBytes.Length, endPoint);
                 }
                 catch
                 {
