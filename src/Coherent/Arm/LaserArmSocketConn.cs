@@ -31,8 +31,8 @@ namespace AuroraLaser.Coherent.Arm
         /// Read slots are addressed by index; slots 10 and 11 are never filled, so nExist stays 0
         /// and polling skips them.
         /// </summary>
-        public sNodeInfo[] ReadNode = new sNodeInfo[14];
-        public sNodeInfo[] WriteNode = new sNodeInfo[9];
+        public sNodeInfo[] ReadNode = new sNodeInfo[csReadCOH.MAX];
+        public sNodeInfo[] WriteNode = new sNodeInfo[csWriteCOH.MAX];
         /// <summary>
         /// Every Send enqueues one entry and every matched reply dequeues one; a lost reply shifts
         /// all later replies onto the wrong command.
@@ -189,8 +189,6 @@ namespace AuroraLaser.Coherent.Arm
                 ReadNode[i].nExist = 0;
                 ReadNode[i].IsCallBack = 0;
                 ReadNode[i].nDigit = 1;
-                ReadNode[i].priority = 1;
-                // Set twice; the second assignment has no further effect.
                 ReadNode[i].priority = 1;
             }
             for (int i = 0; i < WriteNode.Length; i++)
@@ -382,12 +380,12 @@ namespace AuroraLaser.Coherent.Arm
                                 int targetIdx = cmd.TargetCmd;
                                 string payload = ParsePayload(message);
 
-                                if (ReadNode[targetIdx].nNodeType == 7)
+                                if (ReadNode[targetIdx].nNodeType == csNodeType.BOOL)
                                 {
                                     ReadNode[targetIdx].nRet = payload.Contains("1") ? 1 : 0;
                                     Logger.I($"Coherent Receive {ReadNode[targetIdx].strNodeName}-{payload}");
                                 }
-                                else if (targetIdx == 7)
+                                else if (targetIdx == csReadCOH.ERROR_MESSAGE)
                                 {
                                     ReadNode[targetIdx].strRet = ParseErrorMessage(payload);
                                     Logger.I($"Coherent Receive {ReadNode[targetIdx].strNodeName}-{ReadNode[targetIdx].strRet}");
@@ -411,7 +409,7 @@ namespace AuroraLaser.Coherent.Arm
 
                                 int targetIdx = cmd.TargetCmd;
 
-                                if (WriteNode[targetIdx].nNodeType == 7)
+                                if (WriteNode[targetIdx].nNodeType == csNodeType.BOOL)
                                 {
                                     WriteNode[targetIdx].nRet = payload.Contains("1") ? 1 : 0;
                                     Logger.I($"Coherent Receive {WriteNode[targetIdx].strNodeName}-{payload}");
@@ -444,17 +442,17 @@ namespace AuroraLaser.Coherent.Arm
                                     // the buffer and the finally still re-arms the receive.
                                     ReadNode[targetIdx].strRet = TrimResult.Substring(2);
 
-                                    if (ReadNode[targetIdx].nNodeType == 7)
+                                    if (ReadNode[targetIdx].nNodeType == csNodeType.BOOL)
                                     {
                                         ReadNode[targetIdx].nRet = ReadNode[targetIdx].strRet.Contains("1") ? 1 : 0;
                                     }
                                     else
                                     {
-                                        if (targetIdx == 7)
+                                        if (targetIdx == csReadCOH.ERROR_MESSAGE)
                                         {
                                             ErrorMessage = ParseBracketMessages(ReadNode[targetIdx].strRet);
                                         }
-                                        else if (targetIdx == 12)
+                                        else if (targetIdx == csReadCOH.WARNING_MESSAGE)
                                         {
                                             WarningMessage = ParseBracketMessages(ReadNode[targetIdx].strRet);
                                         }
@@ -544,7 +542,7 @@ namespace AuroraLaser.Coherent.Arm
             {
                 return "Not Exist";
             }
-            return ReadNode[7].strRet;
+            return ReadNode[csReadCOH.ERROR_MESSAGE].strRet;
         }
 
         public List<string> GetErrorMessages()
@@ -559,7 +557,7 @@ namespace AuroraLaser.Coherent.Arm
             {
                 return "Not Exist";
             }
-            return ReadNode[12].strRet;
+            return ReadNode[csReadCOH.WARNING_MESSAGE].strRet;
         }
 
         public List<string> GetWarningMessages()
@@ -665,7 +663,7 @@ namespace AuroraLaser.Coherent.Arm
                 try
                 {
                     var Conn = _Config.ConnConfig as SocketConnConfig;
-                    var Port = new IPEndPoint(System.Net.IPAddress.Parse(Conn.Address.IpAddress), Conn.Address.PortNumber);
+                    var endPoint = new IPEndPoint(System.Net.IPAddress.Parse(Conn.Address.IpAddress), Conn.Address.PortNumber);
                     var sendBytes = Encoding.Default.GetBytes(message);
 
                     _pendingCommandQueue.Enqueue(new PendingCommand
@@ -678,7 +676,7 @@ namespace AuroraLaser.Coherent.Arm
                     // its own queued entry.
                     nTargetCommand = nTargetCmd;
 
-                    return udp.Send(sendBytes, sendBytes.Length, Port);
+                    return udp.Send(sendBytes, sendBytes.Length, endPoint);
                 }
                 catch
                 {
@@ -758,51 +756,50 @@ namespace AuroraLaser.Coherent.Arm
 
         public bool GetConnected()
         {
-            var retStatus = GetInitCommunication();
-            return retStatus;
+            return GetInitCommunication();
         }
 
         public int SetControlModeToRemote()
         {
             // The value 2 is what this code sends for remote mode; GetControlModeSetStatus checks
             // for it.
-            WriteNode[4].nSettingValue = 2;
-            string sData = WriteNode[4].strNodeName + "2" + CRLF;
+            WriteNode[csWriteCOH.CONTROL_MODE].nSettingValue = 2;
+            string sData = WriteNode[csWriteCOH.CONTROL_MODE].strNodeName + "2" + CRLF;
 
-            return Send(sData, 4, CmdType.Write);
+            return Send(sData, csWriteCOH.CONTROL_MODE, CmdType.Write);
         }
 
         public int LaserOn()
         {
-            WriteNode[1].nSettingValue = 1;
-            string sData = WriteNode[1].strNodeName + "1" + CRLF;
+            WriteNode[csWriteCOH.LASER_START].nSettingValue = 1;
+            string sData = WriteNode[csWriteCOH.LASER_START].strNodeName + "1" + CRLF;
 
-            return Send(sData, 1, CmdType.Write);
+            return Send(sData, csWriteCOH.LASER_START, CmdType.Write);
         }
 
         public int LaserOff()
         {
-            WriteNode[1].nSettingValue = 0;
-            string sData = WriteNode[1].strNodeName + "0" + CRLF;
+            WriteNode[csWriteCOH.LASER_START].nSettingValue = 0;
+            string sData = WriteNode[csWriteCOH.LASER_START].strNodeName + "0" + CRLF;
 
-            return Send(sData, 1, CmdType.Write);
+            return Send(sData, csWriteCOH.LASER_START, CmdType.Write);
         }
 
         public int PilotLaserOn()
         {
-            WriteNode[2].nSettingValue = 1;
-            string sData = WriteNode[2].strNodeName + "1" + CRLF;
+            WriteNode[csWriteCOH.PILOT_LASER].nSettingValue = 1;
+            string sData = WriteNode[csWriteCOH.PILOT_LASER].strNodeName + "1" + CRLF;
 
-            return Send(sData, 2, CmdType.Write);
+            return Send(sData, csWriteCOH.PILOT_LASER, CmdType.Write);
 
         }
 
         public int PilotLaserOff()
         {
-            WriteNode[2].nSettingValue = 0;
-            string sData = WriteNode[2].strNodeName + "0" + CRLF;
+            WriteNode[csWriteCOH.PILOT_LASER].nSettingValue = 0;
+            string sData = WriteNode[csWriteCOH.PILOT_LASER].strNodeName + "0" + CRLF;
 
-            return Send(sData, 2, CmdType.Write);
+            return Send(sData, csWriteCOH.PILOT_LASER, CmdType.Write);
         }
 
         public eLaserStatus GetLaserStatus()
@@ -813,8 +810,8 @@ namespace AuroraLaser.Coherent.Arm
         public void GetLaserPower(out List<double> lsPower)
         {
             lsPower = new List<double>();
-            lsPower.Add(ReadNode[(int)csReadCOH.LASER_POWER_CENTER].dRet);
-            lsPower.Add(ReadNode[(int)csReadCOH.LASER_POWER_RING].dRet);
+            lsPower.Add(ReadNode[csReadCOH.LASER_POWER_CENTER].dRet);
+            lsPower.Add(ReadNode[csReadCOH.LASER_POWER_RING].dRet);
         }
 
         public bool ResetFault()
@@ -889,17 +886,17 @@ namespace AuroraLaser.Coherent.Arm
                         return res;
                     }
 
-                    if (index == (int)csWriteCOH.SYSTEM_START)
+                    if (index == csWriteCOH.SYSTEM_START)
                     {
-                        res = ReadNode[(int)csReadCOH.MAINS_STATUS].nRet == 1 ? "1" : "0";
+                        res = ReadNode[csReadCOH.MAINS_STATUS].nRet == 1 ? "1" : "0";
                     }
-                    else if (index == (int)csWriteCOH.LASER_START)
+                    else if (index == csWriteCOH.LASER_START)
                     {
-                        res = ReadNode[(int)csReadCOH.EMS_STATUS].nRet == 1 ? "1" : "0";
+                        res = ReadNode[csReadCOH.EMS_STATUS].nRet == 1 ? "1" : "0";
                     }
-                    else if (index == (int)csWriteCOH.PILOT_LASER)
+                    else if (index == csWriteCOH.PILOT_LASER)
                     {
-                        res = ReadNode[(int)csReadCOH.PILOT_LASER_STATE].nRet == 1 ? "1" : "0";
+                        res = ReadNode[csReadCOH.PILOT_LASER_STATE].nRet == 1 ? "1" : "0";
                     }
                     else
                     {
@@ -920,10 +917,10 @@ namespace AuroraLaser.Coherent.Arm
             nLaserStatus = eLaserStatus.STATUS_NONE;
         }
 
-        public void GetLaserPower(out double power1, out double power2)
+        public void GetLaserPower(out double powerCenter, out double powerRing)
         {
-            power1 = ReadNode[(int)csReadCOH.LASER_POWER_CENTER].dRet;
-            power2 = ReadNode[(int)csReadCOH.LASER_POWER_RING].dRet;
+            powerCenter = ReadNode[csReadCOH.LASER_POWER_CENTER].dRet;
+            powerRing = ReadNode[csReadCOH.LASER_POWER_RING].dRet;
         }
 
         public void GetLaserCoolingStatus(out double PressureDiff, out double ReturnPressure, out double CCB_PressureOut_Ext, out double CCB_PressureIn_Ext, out double CCB_TempWaterIn_Ext, out double CCB_PWM_X30_MV,
@@ -935,7 +932,7 @@ namespace AuroraLaser.Coherent.Arm
 
         public bool GetLaserError()
         {
-            return ReadNode[(int)csReadCOH.ERROR_STATUS].nRet == 1;
+            return ReadNode[csReadCOH.ERROR_STATUS].nRet == 1;
         }
 
         public bool GetExternalActivation()
@@ -950,7 +947,7 @@ namespace AuroraLaser.Coherent.Arm
         {
             lock (readNodeLock)
             {
-                return WriteNode[(int)csWriteCOH.LASER_START].nRet == 1;
+                return WriteNode[csWriteCOH.LASER_START].nRet == 1;
             }
         }
 
@@ -966,13 +963,13 @@ namespace AuroraLaser.Coherent.Arm
         {
             lock (readNodeLock)
             {
-                return ReadNode[(int)csReadCOH.EMS_STATUS].nRet == 1;
+                return ReadNode[csReadCOH.EMS_STATUS].nRet == 1;
             }
         }
 
         public bool GetProgramActive()
         {
-            return ReadNode[(int)csReadCOH.PILOT_LASER_STATE].nRet == 1;
+            return ReadNode[csReadCOH.PILOT_LASER_STATE].nRet == 1;
         }
 
         public bool GetProgramCompleted()
@@ -1021,17 +1018,17 @@ namespace AuroraLaser.Coherent.Arm
 
         public int SetLaserOn(bool bOn)
         {
-            WriteNode[(int)csWriteCOH.LASER_START].nSettingValue = bOn ? 1 : 0;
-            string sData = WriteNode[(int)csWriteCOH.LASER_START].strNodeName + (bOn ? "1" : "0") + CRLF;
-            return Send(sData, 1, CmdType.Write);
+            WriteNode[csWriteCOH.LASER_START].nSettingValue = bOn ? 1 : 0;
+            string sData = WriteNode[csWriteCOH.LASER_START].strNodeName + (bOn ? "1" : "0") + CRLF;
+            return Send(sData, csWriteCOH.LASER_START, CmdType.Write);
         }
 
         public int SetLaserStart(bool bOn)
         {
-            WriteNode[(int)csWriteCOH.SYSTEM_START].nSettingValue = bOn ? 1 : 0;
+            WriteNode[csWriteCOH.SYSTEM_START].nSettingValue = bOn ? 1 : 0;
             if (!bOn)
                 return 0;
-            return Send(WriteNode[(int)csWriteCOH.SYSTEM_START].strNodeName, 0, CmdType.Write);
+            return Send(WriteNode[csWriteCOH.SYSTEM_START].strNodeName, csWriteCOH.SYSTEM_START, CmdType.Write);
         }
 
         public int SetRequestLaser(bool bOn)
@@ -1056,27 +1053,27 @@ namespace AuroraLaser.Coherent.Arm
 
         public bool GetInitCommunication()
         {
-            return ReadNode[(int)csReadCOH.INIT_COMMUNICATION].nRet == 1;
+            return ReadNode[csReadCOH.INIT_COMMUNICATION].nRet == 1;
         }
 
         public bool GetEmissionStatus()
         {
-            return ReadNode[(int)csReadCOH.EMS_STATUS].nRet == 1;
+            return ReadNode[csReadCOH.EMS_STATUS].nRet == 1;
         }
 
         public bool GetWarningStatus()
         {
-            return ReadNode[(int)csReadCOH.WARNING_STATUS].nRet == 1;
+            return ReadNode[csReadCOH.WARNING_STATUS].nRet == 1;
         }
 
         public bool GetMainsStatus()
         {
-            return ReadNode[(int)csReadCOH.MAINS_STATUS].nRet == 1;
+            return ReadNode[csReadCOH.MAINS_STATUS].nRet == 1;
         }
 
         public bool GetPilotLaserStatus()
         {
-            return ReadNode[(int)csReadCOH.PILOT_LASER_STATE].nRet == 1;
+            return ReadNode[csReadCOH.PILOT_LASER_STATE].nRet == 1;
         }
 
         public string GetControlMode()
@@ -1086,12 +1083,12 @@ namespace AuroraLaser.Coherent.Arm
 
         public string GetPowerCenter()
         {
-            return ReadNode[(int)csReadCOH.LASER_POWER_CENTER].strRet;
+            return ReadNode[csReadCOH.LASER_POWER_CENTER].strRet;
         }
 
         public string GetPowerRing()
         {
-            return ReadNode[(int)csReadCOH.LASER_POWER_RING].strRet;
+            return ReadNode[csReadCOH.LASER_POWER_RING].strRet;
         }
 
         public int SetPowerLevel(double dPowerLevel)
@@ -1099,27 +1096,27 @@ namespace AuroraLaser.Coherent.Arm
             // Sends tenths of a unit as an integer, cut off rather than rounded. For example,
             // 12.37 sends 123.
             int input = (int)(dPowerLevel * 10); //소수점 아래 한자리까지 허용
-            return Send(WriteNode[(int)csWriteCOH.POWER_LEVEL].strNodeName + input.ToString() + CRLF, 6, CmdType.Write);
+            return Send(WriteNode[csWriteCOH.POWER_LEVEL].strNodeName + input.ToString() + CRLF, csWriteCOH.POWER_LEVEL, CmdType.Write);
         }
 
         public int SetPowerCenter(int nCenterPower)
         {
-            return Send(WriteNode[(int)csWriteCOH.POWER_CENTER].strNodeName + nCenterPower.ToString() + CRLF, 7, CmdType.Write);
+            return Send(WriteNode[csWriteCOH.POWER_CENTER].strNodeName + nCenterPower.ToString() + CRLF, csWriteCOH.POWER_CENTER, CmdType.Write);
         }
 
         public int SetPowerRing(int nRingPower)
         {
-            return Send(WriteNode[(int)csWriteCOH.POWER_RING].strNodeName + nRingPower.ToString() + CRLF, 8, CmdType.Write);
+            return Send(WriteNode[csWriteCOH.POWER_RING].strNodeName + nRingPower.ToString() + CRLF, csWriteCOH.POWER_RING, CmdType.Write);
         }
 
         public int ResetLaser()
         {
-            return Send(WriteNode[(int)csWriteCOH.LASER_RESET].strNodeName, 3, CmdType.Write);
+            return Send(WriteNode[csWriteCOH.LASER_RESET].strNodeName, csWriteCOH.LASER_RESET, CmdType.Write);
         }
 
         public int ClearFault()
         {
-            return Send(WriteNode[(int)csWriteCOH.CLEAR_FAULT].strNodeName, 5, CmdType.Write);
+            return Send(WriteNode[csWriteCOH.CLEAR_FAULT].strNodeName, csWriteCOH.CLEAR_FAULT, CmdType.Write);
         }
 
         public bool GetProgramInterrupted()
@@ -1154,24 +1151,24 @@ namespace AuroraLaser.Coherent.Arm
         public bool GetLaserStartSetBitStatus()
         {
             // Init_Comm - Command            
-            return WriteNode[(int)csWriteCOH.LASER_START].nSettingValue == 1;
+            return WriteNode[csWriteCOH.LASER_START].nSettingValue == 1;
         }
 
         public bool GetPilotLaserSetBitStatus()
         {
             // Init_Key - Status
-            return ReadNode[(int)csReadCOH.PILOT_LASER_STATE].nRet == 1;
+            return ReadNode[csReadCOH.PILOT_LASER_STATE].nRet == 1;
 
         }
 
         public bool GetLaserResetSetBitStatus()
         {
-            return WriteNode[(int)csWriteCOH.LASER_RESET].nSettingValue == 1;
+            return WriteNode[csWriteCOH.LASER_RESET].nSettingValue == 1;
         }
 
         public bool GetControlModeSetStatus()
         {
-            return WriteNode[(int)csWriteCOH.CONTROL_MODE].nSettingValue == 2;
+            return WriteNode[csWriteCOH.CONTROL_MODE].nSettingValue == 2;
         }
 
     }
