@@ -85,8 +85,8 @@ namespace AuroraLaser.Coherent.Compact.Views
         /// </summary>
         private void VisibleChanged(object obj)
         {
-            bool bIsLogOn = (bool)obj;
-            if (bIsLogOn)
+            bool bIsVisible = (bool)obj;
+            if (bIsVisible)
             {
                 this.MonitorTimer.Start();
             }
@@ -275,8 +275,8 @@ namespace AuroraLaser.Coherent.Compact.Views
 
         private void VisibleChanged(object obj)
         {
-            bool bIsLogOn = (bool)obj;
-            if (bIsLogOn)
+            bool bIsVisible = (bool)obj;
+            if (bIsVisible)
             {
                 this.MonitorTimer.Start();
             }
