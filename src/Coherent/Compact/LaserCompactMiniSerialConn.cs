@@ -418,17 +418,17 @@ namespace AuroraLaser.Coherent.Compact
                     // than 10000 W off, give 0%.
                     case eModelType.LUT:
                         double wattErr = 0.0;                                       // watt와 가장 오차가 작은 Watt
-                        double tempError = 10000.0;
+                        double minWattErr = 10000.0;
                         double powerPerc = 0.0;
 
                         foreach (var item in _powerCalData)
                         {
                             wattErr = Math.Abs(item.PowerWatt - watt);
 
-                            if (wattErr < tempError)
+                            if (wattErr < minWattErr)
                             {
                                 powerPerc = item.PowerPerc;
-                                tempError = wattErr;
+                                minWattErr = wattErr;
                             }
                         }
                         val = powerPerc;

@@ -156,14 +156,14 @@ namespace AuroraLaser.Coherent.Compact.Views
 
       if (yesOrNo)
       {
-        int num = 0;
+        int plotIndex = 0;
         // Only plots 0 and 1, the current and new data, stay selected. The pre-processing and
         // model plots are hidden because their data is cleared below.
         foreach (PlotCheckBox item in PlotList)
         {
-          if (num > 1)
+          if (plotIndex > 1)
             item.IsSelected = false;
-          num++;
+          plotIndex++;
         }
 
         observableValuesNew.Clear();
@@ -877,12 +877,12 @@ namespace AuroraLaser.Coherent.Compact.Views
       
       SetControlEnable(false);
 
-      int num = 0;
+      int plotIndex = 0;
       foreach (PlotCheckBox item in PlotList)
       {
-        if (num > 1)
+        if (plotIndex > 1)
           item.IsSelected = false;
-        num++;
+        plotIndex++;
       }
 
       observableValuesNew.Clear();
