@@ -123,7 +123,7 @@ namespace AuroraLaser.Coherent.Compact.Views
       get { return _powerMeterWatt; }
       // Readings are stored rounded to 4 decimals. LaserPowerMeasuring rounds them again to 3
       // before recording.
-      set { SetProperty(ref _powerMeterWatt, Math.Round(value, 4)); }
+      set { SetProperty(ref _powerMeterWatt, Math.Round(value, precision4)); }
     }
 
     private bool _isPowerMeterZeroEnabled = false;
@@ -268,9 +268,9 @@ namespace AuroraLaser.Coherent.Compact.Views
         MonitorTimer.Stop();
         _laser.Config.StartDelay = StartDelay;
         _laser.Config.MeasureDelay = MeasurementDelay;
-        _laser.Config.StartPower = Math.Round(BeginPowerPerc, 1);
-        _laser.Config.EndPower = Math.Round(EndPowerPerc, 1);
-        _laser.Config.StepPerc = Math.Round(MeasurementStepPerc, 1);
+        _laser.Config.StartPower = Math.Round(BeginPowerPerc, precision1);
+        _laser.Config.EndPower = Math.Round(EndPowerPerc, precision1);
+        _laser.Config.StepPerc = Math.Round(MeasurementStepPerc, precision1);
 
         // ModelType comes from the type chosen in the dialog above. All four parameters are
         // written whatever the choice, so a one-segment save also stores the second-segment values
@@ -982,7 +982,7 @@ namespace AuroraLaser.Coherent.Compact.Views
       }
       else
       {
-        fPowerMeterValue = Math.Round(PowerMeterWatt, 3);
+        fPowerMeterValue = Math.Round(PowerMeterWatt, precision3);
       }
 
       // One phase runs per timer tick, so each reading is taken one MeasurementDelay after the
@@ -1014,7 +1014,7 @@ namespace AuroraLaser.Coherent.Compact.Views
             // Stops once the rounded target reaches EndPowerPerc; EPS5 absorbs floating error so
             // that, for example, 0 + 0.5 steps up to 100.0 still ends on the point at 100.0
             // instead of taking one more step.
-            if (Math.Round(LaserTargetPower, 1) + EPS5 >= EndPowerPerc)
+            if (Math.Round(LaserTargetPower, precision1) + EPS5 >= EndPowerPerc)
             {
               powerCalibPhase = ePowerCalibPhase.Finish;
             }
@@ -1029,7 +1029,7 @@ namespace AuroraLaser.Coherent.Compact.Views
             // Rounding to one decimal keeps repeated additions of MeasurementStepPerc from
             // drifting, so that targets stay on the 0.1 % grid and match the "F1" keys written by
             // SaveApply.
-            LaserTargetPower = Math.Round((LaserTargetPower + MeasurementStepPerc), 1);
+            LaserTargetPower = Math.Round((LaserTargetPower + MeasurementStepPerc), precision1);
             _laser.SetOutputPower(LaserTargetPower);
             powerCalibPhase = ePowerCalibPhase.Collecting;
           }
@@ -1287,7 +1287,7 @@ namespace AuroraLaser.Coherent.Compact.Views
           // Percent values below the fitted intercept would give negative watts, so they are
           // clamped to 0.
           if (valuey < 0) valuey = 0;
-          observableValuesEstimatedModel.Add(new ObservablePoint(Math.Round(valuey, 3), valuex));
+          observableValuesEstimatedModel.Add(new ObservablePoint(Math.Round(valuey, precision3), valuex));
         }
       }
       else
@@ -1327,7 +1327,7 @@ namespace AuroraLaser.Coherent.Compact.Views
             valuey = (valuex - ab2.Item1) / ab2.Item2;
 
           if(valuey < 0) valuey = 0;
-          observableValuesEstimatedModel.Add(new ObservablePoint(Math.Round(valuey, 3), valuex));
+          observableValuesEstimatedModel.Add(new ObservablePoint(Math.Round(valuey, precision3), valuex));
         }
       }
 
