@@ -113,7 +113,7 @@ namespace AuroraLaser.Coherent.Compact
             if (!IsSimul)
                 return _laserCompactMiniSerialConn.Disconnect();
             else 
-                return 0;
+                return (int)ERROR_CODE.ERR_SUCCESS;
         }
 
         /// <summary>
@@ -134,7 +134,7 @@ namespace AuroraLaser.Coherent.Compact
                         {
                             ClearAlarm(CreateEigenAlarmCode((int)EN_ALARM_ERROR.LASER_NETWORK_ERROR));
                             ClearAlarm(CreateEigenAlarmCode((int)EN_ALARM_ERROR.LASER_NETWORK_NOTCONNECT));
-                            return 0;
+                            return (int)ERROR_CODE.ERR_SUCCESS;
                         }                    
                     }
                 }
