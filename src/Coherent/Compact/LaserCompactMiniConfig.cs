@@ -66,7 +66,7 @@ namespace AuroraLaser.Coherent.Compact
             LaserCompactMiniConfig conn = new LaserCompactMiniConfig();
             conn.IsSimul = false;
             conn.SerialNumber = string.Empty;
-            conn.ConnConfig = new SerialConnConfig() { PortNum = 5, BaudRate = 115200, Parity = Parity.None, StopBits = StopBits.One, DataBits = (byte)8, ReadTimeout = 400 }; // Connect_And_Init에서 Serial Check를 진행함
+            conn.ConnConfig = new SerialConnConfig() { PortNum = 5, BaudRate = 115200, Parity = Parity.None, StopBits = StopBits.One, DataBits = 8, ReadTimeout = 400 }; // Connect_And_Init에서 Serial Check를 진행함
 
             if (conn.PowerValue == null || conn.PowerValue.Count == 0)
             {
