@@ -109,8 +109,7 @@ namespace AuroraLaser.Coherent.Compact.Views
             this._laser.Update();
             var info = this._laser.GetLaserStatusInfo();
             // PowerValue is scaled by 0.1, so a raw 523 is shown as 52.3.
-            var fPower = info.PowerValue * 0.1;
-            LaserActualPower = fPower;
+            LaserActualPower = info.PowerValue * 0.1;
         }
         /// <summary>
         /// Converts the watt entry to a percent first and sends only the percent. LaserTargetPower
@@ -331,8 +330,7 @@ namespace AuroraLaser.Coherent.Compact.Views
             if (IsActivated)
             {
                 var info = this._laser.GetLaserStatusInfo();
-                var fPower = info.PowerValue * 0.1;
-                LaserActualPower = fPower;
+                LaserActualPower = info.PowerValue * 0.1;
                 LaserActualTemp = info.Temp;
                 SerialNumber = info.SerialNumber;
 
