@@ -541,7 +541,7 @@ namespace AuroraLaser.Coherent.Compact
                 var nVal = Utils.Hex2short(ret.Replace("h", string.Empty));
                 // Any set error bit marks the laser as in error. A failed read leaves the flag
                 // unchanged.
-                IsLaserError = (nVal > 0) ? true : false;
+                IsLaserError = nVal > 0;
                 m_Register.Set_Error_Register(nVal);
             }
 
@@ -628,7 +628,7 @@ namespace AuroraLaser.Coherent.Compact
             // are ignored. For example, 0x13 sets power on, laser on and emission.
             for (int i = 0; i < 5; i++) // 5개의 status register
             {
-                val = ((sValue & (short)Math.Pow(2, i)) != 0) ? true : false;
+                val = (sValue & (short)Math.Pow(2, i)) != 0;
 
                 switch (i)
                 {
@@ -663,7 +663,7 @@ namespace AuroraLaser.Coherent.Compact
             // and VT100. Higher bits are ignored.
             for (int i = 0; i < 5; i++) // 5개의 Mode register
             {
-                val = ((sValue & (short)Math.Pow(2, i)) != 0) ? true : false;
+                val = (sValue & (short)Math.Pow(2, i)) != 0;
 
                 switch (i)
                 {
@@ -701,7 +701,7 @@ namespace AuroraLaser.Coherent.Compact
 
             for (int i = 0; i < 10; i++) 
             {
-                val = ((sValue & (short)Math.Pow(2, i)) != 0) ? true : false;
+                val = (sValue & (short)Math.Pow(2, i)) != 0;
 
                 switch (i)
                 {

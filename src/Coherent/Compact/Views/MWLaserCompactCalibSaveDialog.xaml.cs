@@ -81,9 +81,9 @@ namespace AuroraLaser.Coherent.Compact.Views
             mTxtMessage.Text = message;
             mTxtMessage.Visibility = Visibility.Visible;
 
-            rbLUT.IsEnabled = powerModelEnableInfo.IsLUTEnable ? true : false;
-            rbLin1Seg.IsEnabled = powerModelEnableInfo.IsLin1SegEnable ? true : false;
-            rbLin2Seg.IsEnabled = powerModelEnableInfo.IsLin2SegEnable ? true : false;
+            rbLUT.IsEnabled = powerModelEnableInfo.IsLUTEnable;
+            rbLin1Seg.IsEnabled = powerModelEnableInfo.IsLin1SegEnable;
+            rbLin2Seg.IsEnabled = powerModelEnableInfo.IsLin2SegEnable;
 
             // Preselects by priority: Lin2Seg, then Lin1Seg, then LUT. Setting IsChecked raises
             // Checked, so ResultCalibType is set before the dialog is shown. With nothing enabled,
