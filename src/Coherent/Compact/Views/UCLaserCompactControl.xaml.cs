@@ -205,7 +205,7 @@ namespace AuroraLaser.Coherent.Compact.Views
         double _laserActualPower = 0.0;
         public int LaserActualTemp
         {
-            get { return _laserActualTemp; ; }
+            get { return _laserActualTemp; }
             set { SetProperty(ref _laserActualTemp, value); }
         }
         int _laserActualTemp;
