@@ -136,7 +136,7 @@ namespace AuroraLaser.Coherent.HyperRapid.Views
         /// Reports closed when no external shutter is wired, so the panel never shows an open
         /// external shutter without one.
         /// </summary>
-        private bool IsShutterOpenend()
+        private bool IsExternalShutterOpened()
         {
             if (_ExternalShutter == null) return false;
             LaserDeviceHyperRapid laser = this._Device as LaserDeviceHyperRapid;
@@ -198,11 +198,11 @@ namespace AuroraLaser.Coherent.HyperRapid.Views
                 else AddLaserLog("IsKeySwitchOn : Off");
             }
 
-            // IsShutterOpenend is called twice on change, so a flip between the two calls can
+            // IsExternalShutterOpened is called twice on change, so a flip between the two calls can
             // leave the logged and stored values differing.
-            if (IsShutterOpened != IsShutterOpenend())
+            if (IsShutterOpened != IsExternalShutterOpened())
             {
-                IsShutterOpened = IsShutterOpenend();
+                IsShutterOpened = IsExternalShutterOpened();
                 if (IsShutterOpened) AddLaserLog("IsShutterOpened : On");
                 else AddLaserLog("IsShutterOpened : Off");
             }
