@@ -125,9 +125,9 @@ namespace AuroraLaser.Coherent.HyperRapid.Views
         /// Polling runs only while the panel is shown, so a hidden panel sends no requests to the
         /// laser.
         /// </summary>
-        protected override void VisibleChanged(object obj)
+        protected override void VisibleChanged(object isVisible)
         {
-            if ((bool)obj)
+            if ((bool)isVisible)
                 MonitorTimer.Start();
             else
                 MonitorTimer.Stop();

@@ -54,9 +54,9 @@ namespace AuroraLaser.Coherent.HyperRapid.Views
         }
 
 
-        protected override void VisibleChanged(object obj)
+        protected override void VisibleChanged(object isVisible)
         {
-            if ((bool)obj) MonitorTimer.Start();
+            if ((bool)isVisible) MonitorTimer.Start();
             else MonitorTimer.Stop();
         }
         private void OnMonitoring(object sender, EventArgs e)
