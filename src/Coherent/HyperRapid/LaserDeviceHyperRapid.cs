@@ -765,15 +765,13 @@ namespace AuroraLaser.Coherent.HyperRapid
             if (IsPortOpen() == false)
                 return null;
 
-            int nLen = strCMD.Length;
-            if (nLen == 0)
+            if (strCMD.Length == 0)
                 return null;
 
             // The device needs CRLF-terminated lines, matching the NewLine setting in
             // LaserHyperRapidConfig.
             strCMD = strCMD + "\r\n";
-            string answer = WriteAndReadLine(strCMD);
-            return answer;
+            return WriteAndReadLine(strCMD);
         }
 
         public double GetDiodeOperatingHours(int iDiodeNo)
@@ -878,8 +876,7 @@ namespace AuroraLaser.Coherent.HyperRapid
                 return true;
             }
 
-            var value = SendCMD(CMD_SHUTTEROPEN, bOpen);
-            return value != null;
+            return SendCMD(CMD_SHUTTEROPEN, bOpen) != null;
         }
         public bool SetLaserOn(bool bOn)
         {
@@ -889,8 +886,7 @@ namespace AuroraLaser.Coherent.HyperRapid
                 return true;
             }
 
-            var value = SendCMD(bOn ? CMD_LASER_ON : CMD_LASER_OFF);
-            return value != null;
+            return SendCMD(bOn ? CMD_LASER_ON : CMD_LASER_OFF) != null;
         }
         public int GetLaserState()
         {
