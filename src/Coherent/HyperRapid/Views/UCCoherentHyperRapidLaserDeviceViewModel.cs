@@ -226,7 +226,7 @@ namespace AuroraLaser.Coherent.HyperRapid.Views
             }
 
             CurAmp = string.Format("{0}", laser.GetPM() == 2 ? "Internal & Gated" : "Internal");
-            int currentState = laser.GetLaserState();
+            laser.GetLaserState();
         }
 
         private void Connect(object obj)
