@@ -125,9 +125,9 @@ namespace AuroraLaser.Coherent.HyperRapid.Views
         /// Polling runs only while the panel is shown, so a hidden panel sends no requests to the
         /// laser.
         /// </summary>
-        protected override void VisibleChanged(object obj)
+        protected override void VisibleChanged(object isVisible)
         {
-            if ((bool)obj)
+            if ((bool)isVisible)
                 MonitorTimer.Start();
             else
                 MonitorTimer.Stop();
@@ -136,7 +136,7 @@ namespace AuroraLaser.Coherent.HyperRapid.Views
         /// Reports closed when no external shutter is wired, so the panel never shows an open
         /// external shutter without one.
         /// </summary>
-        private bool IsShutterOpenend()
+        private bool IsExternalShutterOpened()
         {
             if (_ExternalShutter == null) return false;
             LaserDeviceHyperRapid laser = this._Device as LaserDeviceHyperRapid;
@@ -198,11 +198,11 @@ namespace AuroraLaser.Coherent.HyperRapid.Views
                 else AddLaserLog("IsKeySwitchOn : Off");
             }
 
-            // IsShutterOpenend is called twice on change, so a flip between the two calls can
+            // IsExternalShutterOpened is called twice on change, so a flip between the two calls can
             // leave the logged and stored values differing.
-            if (IsShutterOpened != IsShutterOpenend())
+            if (IsShutterOpened != IsExternalShutterOpened())
             {
-                IsShutterOpened = IsShutterOpenend();
+                IsShutterOpened = IsExternalShutterOpened();
                 if (IsShutterOpened) AddLaserLog("IsShutterOpened : On");
                 else AddLaserLog("IsShutterOpened : Off");
             }
@@ -226,7 +226,7 @@ namespace AuroraLaser.Coherent.HyperRapid.Views
             }
 
             CurAmp = string.Format("{0}", laser.GetPM() == 2 ? "Internal & Gated" : "Internal");
-            int currentState = laser.GetLaserState();
+            laser.GetLaserState();
         }
 
         private void Connect(object obj)
@@ -307,77 +307,6 @@ namespace AuroraLaser.Coherent.HyperRapid.Views
             LaserDeviceHyperRapid laser = this._Device as LaserDeviceHyperRapid;
             _ExternalShutter.SetExternalShutterOpen(laser.GetLaserNo(), false);
             _ExternalShot.SetLaserShot(laser.GetLaserNo(), false);
-        }
-    }
-
-    public partial class UCCoherentHyperRapidResourceMonitoring : System.Windows.Controls.UserControl
-    {
-        public UCCoherentHyperRapidResourceMonitoring()
-        {
-            InitializeComponent();
-            IsVisibleChanged += (s, e) => (DataContext as UCCoherentHyperRapidResourceMonitoringViewModel)?.CMD_VisibleChanged.Execute(e.NewValue);
-        }
-    }
-
-    /// <summary>
-    /// View model for the diode running-hours panel; reads all counters once on construction and
-    /// then every second while visible.
-    /// </summary>
-    public class UCCoherentHyperRapidResourceMonitoringViewModel : AuroraDeviceCommon.Views.BaseDeviceViewModel
-    {
-        double _SeederDiodeElapsedTime;
-        double _Diode1ElapsedTime;
-        double _Diode2ElapsedTime;
-        double _Diode3ElapsedTime;
-        double _ThgElapsedTime;
-        readonly DispatcherTimer MonitorTimer;
-
-        public double SeederDiodeElapsedTime { get => _SeederDiodeElapsedTime; set => SetProperty(ref _SeederDiodeElapsedTime, value); }
-        public double Diode1ElapsedTime { get => _Diode1ElapsedTime; set => SetProperty(ref _Diode1ElapsedTime, value); }
-        public double Diode2ElapsedTime { get => _Diode2ElapsedTime; set => SetProperty(ref _Diode2ElapsedTime, value); }
-        public double Diode3ElapsedTime { get => _Diode3ElapsedTime; set => SetProperty(ref _Diode3ElapsedTime, value); }
-        public double ThgElapsedTime { get => _ThgElapsedTime; set => SetProperty(ref _ThgElapsedTime, value); }
-
-
-        public UCCoherentHyperRapidResourceMonitoringViewModel(IAuroraEnvironment aurora, Device laser)
-            : base(aurora, laser)
-        {
-            _SeederDiodeElapsedTime = 0;
-            _Diode1ElapsedTime = 0;
-            _Diode2ElapsedTime = 0;
-            _Diode3ElapsedTime = 0;
-            _ThgElapsedTime = 0;
-
-            // Reads the device before the timer exists, so the first display does not wait for a
-            // tick; this runs even when the device is not activated.
-            UpdateElapsedTimes();
-            //Timer
-            MonitorTimer = new DispatcherTimer();
-            MonitorTimer.Tick += OnMonitoring;
-            MonitorTimer.Interval = TimeSpan.FromMilliseconds(1000);
-        }
-
-        private void UpdateElapsedTimes()
-        {
-            LaserDeviceHyperRapid laser = this._Device as LaserDeviceHyperRapid;
-            SeederDiodeElapsedTime = laser.GetSeederDiode();
-            Diode1ElapsedTime = laser.GetDiodeOperatingHours(1);
-            Diode2ElapsedTime = laser.GetDiodeOperatingHours(2);
-            Diode3ElapsedTime = laser.GetDiodeOperatingHours(3);
-            ThgElapsedTime = laser.GetModuleOperatingHours();
-        }
-
-
-        protected override void VisibleChanged(object obj)
-        {
-            if ((bool)obj) MonitorTimer.Start();
-            else MonitorTimer.Stop();
-        }
-        private void OnMonitoring(object sender, EventArgs e)
-        {
-            if (_Device.IsActivated == false) return;
-            (this._Device as LaserDeviceHyperRapid).UpdateMonitoringValue();
-            UpdateElapsedTimes();
         }
     }
 }
