@@ -403,9 +403,9 @@ namespace AuroraLaser.Ekspla.NL202
             string returnBuf = "";
             double ftmpValue = 0.0;
             int ntmpValue = 0;
-            int nTemp = 0;
+            int nRead = 0;
 
-            byte[] uncommand = new byte[4096];
+            byte[] readBuff = new byte[4096];
 
             // Held across the send, the waits and the read, so no other command can reach the port
             // between this query and its reply. It is released even when parsing the reply throws.
@@ -419,15 +419,15 @@ namespace AuroraLaser.Ekspla.NL202
                 _laserNL202SerialConn.RS232_SendString(nIndex);
                 Thread.Sleep(50);
 
-                nTemp = _laserNL202SerialConn.RS232_ReadBytes(ref uncommand, 4095);
+                nRead = _laserNL202SerialConn.RS232_ReadBytes(ref readBuff, 4095);
 
-                if (nTemp > 0)
+                if (nRead > 0)
                 {
-                    // Terminates the read bytes. The read takes at most 4095 bytes, so nTemp stays
+                    // Terminates the read bytes. The read takes at most 4095 bytes, so nRead stays
                     // below the buffer length of 4096.
-                    uncommand[nTemp] = 0;
+                    readBuff[nRead] = 0;
 
-                    strRetValue = Encoding.ASCII.GetString(uncommand, 0, nTemp);
+                    strRetValue = Encoding.ASCII.GetString(readBuff, 0, nRead);
 
                     switch (nIndex)
                     {
@@ -435,7 +435,7 @@ namespace AuroraLaser.Ekspla.NL202
                             // The reply is cut to its payload by dropping a 4-character prefix and 3
                             // trailing characters, so a 15-byte reply gives an 8-character state word.
                             // Replies shorter than 7 bytes make Substring throw.
-                            returnBuf = strRetValue.Substring(4, nTemp - 7);
+                            returnBuf = strRetValue.Substring(4, nRead - 7);
                             // Unknown state words leave State unchanged. This also applies to unparsed
                             // field replies below, which keep their previous values.
                             if (returnBuf == "Idle")
@@ -448,23 +448,23 @@ namespace AuroraLaser.Ekspla.NL202
                                 _NL202Status.State = (int)State.LASER_NOTINITIALIZED;
                             break;
                         case LaserNL202SerialConn.ReadParam.NL202_Get_FaultCode:
-                            returnBuf = strRetValue.Substring(2, nTemp - 4);
+                            returnBuf = strRetValue.Substring(2, nRead - 4);
                             ntmpValue = Convert.ToInt32(returnBuf);
                             _NL202Status.FaultCode = ntmpValue;
                             break;
                         case LaserNL202SerialConn.ReadParam.NL202_Get_FaultMsg:
-                            returnBuf = strRetValue.Substring(2, nTemp - 4);
+                            returnBuf = strRetValue.Substring(2, nRead - 4);
                             _NL202Status.FaultMsg = returnBuf;
                             break;
                         case LaserNL202SerialConn.ReadParam.NL202_Get_PumpLevel:
-                            returnBuf = strRetValue.Substring(2, nTemp - 4);
+                            returnBuf = strRetValue.Substring(2, nRead - 4);
                             ftmpValue = Convert.ToDouble(returnBuf, CultureInfo.InvariantCulture);
                             _NL202Status.PumpLevel = ftmpValue;
                             break;
                         case LaserNL202SerialConn.ReadParam.NL202_Get_Wavelenth:
                             // The wavelength reply trims 6 trailing characters, not 4. Any value other
                             // than 532 or 1064 leaves the stored code at 0, the same as 1064.
-                            returnBuf = strRetValue.Substring(2, nTemp - 6);
+                            returnBuf = strRetValue.Substring(2, nRead - 6);
                             int nWaveLength = Convert.ToInt32(returnBuf);
                             {
                                 if (nWaveLength == 532)
@@ -475,7 +475,7 @@ namespace AuroraLaser.Ekspla.NL202
                             _NL202Status.WaveLength = ntmpValue;
                             break;
                         case LaserNL202SerialConn.ReadParam.NL202_Get_EnergyLevel:
-                            returnBuf = strRetValue.Substring(3, nTemp - 5);
+                            returnBuf = strRetValue.Substring(3, nRead - 5);
                             if (returnBuf == "OFF")
                                 _NL202Status.EnergyLevel = (int)LaserNL202SerialConn.EnergyLevel.EnergyLevel_Off;
                             else if (returnBuf == "Adjustment")
@@ -484,55 +484,55 @@ namespace AuroraLaser.Ekspla.NL202
                                 _NL202Status.EnergyLevel = (int)LaserNL202SerialConn.EnergyLevel.EnergyLevel_Max;
                             break;
                         case LaserNL202SerialConn.ReadParam.NL202_Get_TTec1:
-                            returnBuf = strRetValue.Substring(2, nTemp - 4);
+                            returnBuf = strRetValue.Substring(2, nRead - 4);
                             ftmpValue = Convert.ToDouble(returnBuf, CultureInfo.InvariantCulture);
                             _NL202Status.Temperature_TTec1 = ftmpValue;
                             break;
                         case LaserNL202SerialConn.ReadParam.NL202_Get_BurstMode:
-                            returnBuf = strRetValue.Substring(3, nTemp - 5);
+                            returnBuf = strRetValue.Substring(3, nRead - 5);
                             if (returnBuf == "OFF")
                                 _NL202Status.BurstMode = (int)LaserNL202SerialConn.BurstMode.BurstMode_Off;
                             else if (returnBuf == "ON")
                                 _NL202Status.BurstMode = (int)LaserNL202SerialConn.BurstMode.BurstMode_On;
                             break;
                         case LaserNL202SerialConn.ReadParam.NL202_Get_QSWAdjDelay:
-                            returnBuf = strRetValue.Substring(2, nTemp - 4);
+                            returnBuf = strRetValue.Substring(2, nRead - 4);
                             ntmpValue = Convert.ToInt32(returnBuf);
                             _NL202Status.QSWAdjustDelay = ntmpValue;
                             break;
                         case LaserNL202SerialConn.ReadParam.NL202_Get_BurstLenth:
-                            returnBuf = strRetValue.Substring(2, nTemp - 4);
+                            returnBuf = strRetValue.Substring(2, nRead - 4);
                             ntmpValue = Convert.ToInt32(returnBuf);
                             // The device reports burst length one higher than the stored BurstCount,
                             // so a reply of "5" stores 4.
                             _NL202Status.BurstCount = ntmpValue - 1;
                             break;
                         case LaserNL202SerialConn.ReadParam.NL202_Get_SyncMode:
-                            returnBuf = strRetValue.Substring(3, nTemp - 5);
+                            returnBuf = strRetValue.Substring(3, nRead - 5);
                             if (returnBuf == "Internal")
                                 _NL202Status.SyncMode = (int)LaserNL202SerialConn.SyncMode.SyncMode_Internal;
                             else if (returnBuf == "External")
                                 _NL202Status.SyncMode = (int)LaserNL202SerialConn.SyncMode.SyncMode_External;
                             break;
                         case LaserNL202SerialConn.ReadParam.NL202_Get_SH1Temp:
-                            returnBuf = strRetValue.Substring(2, nTemp - 4);
+                            returnBuf = strRetValue.Substring(2, nRead - 4);
                             ftmpValue = Convert.ToDouble(returnBuf, CultureInfo.InvariantCulture);
                             _NL202Status.Temperature_SH1 = ftmpValue;
                             break;
                         case LaserNL202SerialConn.ReadParam.NL202_Get_AttnTrans:
-                            returnBuf = strRetValue.Substring(2, nTemp - 4);
+                            returnBuf = strRetValue.Substring(2, nRead - 4);
                             ftmpValue = Convert.ToDouble(returnBuf, CultureInfo.InvariantCulture);
                             _NL202Status.AttenTrans = ftmpValue;
                             break;
                         case LaserNL202SerialConn.ReadParam.NL202_Get_RepetitionRate:
-                            returnBuf = strRetValue.Substring(2, nTemp - 4);
+                            returnBuf = strRetValue.Substring(2, nRead - 4);
                             ftmpValue = Convert.ToDouble(returnBuf, CultureInfo.InvariantCulture);
                             // The rate is parsed as a double and then truncated toward zero, so "9.7"
                             // stores 9.
                             _NL202Status.RepetitionRate = (int)ftmpValue;
                             break;
                         case LaserNL202SerialConn.ReadParam.NL202_Get_ShotCnt:
-                            returnBuf = strRetValue.Substring(2, nTemp - 4);
+                            returnBuf = strRetValue.Substring(2, nRead - 4);
                             ntmpValue = Convert.ToInt32(returnBuf);
                             _NL202Status.ShotCount = ntmpValue;
                             break;
