@@ -358,7 +358,7 @@ namespace AuroraLaser.Ekspla.NL202
 
             // Only indices 0 to 14 are passed on as a SendParam. Anything outside that range is
             // refused without reaching the port.
-            if (nIndex < 0 || nIndex >= 15)
+            if (nIndex < 0 || nIndex >= (int)LaserNL202SerialConn.SendParam.NL202_Set_MaxCnt)
             {
                 return false;
             }
@@ -387,7 +387,7 @@ namespace AuroraLaser.Ekspla.NL202
         public override bool GetLaserParam(int nIndex)
         {
             // The same 0 to 14 range guard is applied to ReadParam values before the cast.
-            if (nIndex < 0 || nIndex >= 15)
+            if (nIndex < 0 || nIndex >= (int)LaserNL202SerialConn.ReadParam.NL202_Get_MaxCnt)
             {
                 return false;
             }
