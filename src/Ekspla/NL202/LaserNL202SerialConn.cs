@@ -95,7 +95,7 @@ namespace AuroraLaser.Ekspla.NL202
             {
                 return 0;
             }
-            return -1;
+            return FAIL;
         }
         public int RS232_SendByte(byte sendByte)
         {
@@ -114,7 +114,7 @@ namespace AuroraLaser.Ekspla.NL202
                 byte[] byteArry = Encoding.UTF8.GetBytes(command);
                 return (RS232_SendBuf(byteArry, byteArry.Length));
             }
-            return -1;
+            return FAIL;
         }
         public int RS232_SendString(ReadParam index)
         {
@@ -124,7 +124,7 @@ namespace AuroraLaser.Ekspla.NL202
                 byte[] byteArry = Encoding.UTF8.GetBytes(command);
                 return (RS232_SendBuf(byteArry, byteArry.Length));
             }
-            return -1;
+            return FAIL;
         }
         public void RS232_CloseComport()
         {
