@@ -281,9 +281,7 @@ namespace AuroraLaser.Ekspla
         {
             if (!IsActivated)
                 return false;
-            // These setters cast to LaserNL202. SetEnergyLevel, SetWaveLength and SetLaserParam
-            // call through the base type. Both reach the same object.
-            if (_laserObj is NL202.LaserNL202 && (_laserObj as NL202.LaserNL202).SetPumpLevel(dValue) == true)
+            if (_laserObj is NL202.LaserNL202 && _laserObj.SetPumpLevel(dValue) == true)
                 return true;
             return false;
         }
@@ -291,7 +289,7 @@ namespace AuroraLaser.Ekspla
         {
             if (!IsActivated)
                 return false;
-            if (_laserObj is NL202.LaserNL202 && (_laserObj as NL202.LaserNL202).SetBurstCount(nBurst) == true)
+            if (_laserObj is NL202.LaserNL202 && _laserObj.SetBurstCount(nBurst) == true)
                 return true;
             return false;
         }
@@ -299,7 +297,7 @@ namespace AuroraLaser.Ekspla
         {
             if (!IsActivated)
                 return false;
-            if (_laserObj is NL202.LaserNL202 && (_laserObj as NL202.LaserNL202).SetBurstMode(nFireMode) == true)
+            if (_laserObj is NL202.LaserNL202 && _laserObj.SetBurstMode(nFireMode) == true)
                 return true;
             return false;
         }
@@ -307,7 +305,7 @@ namespace AuroraLaser.Ekspla
         {
             if (!IsActivated)
                 return false;
-            if (_laserObj is NL202.LaserNL202 && (_laserObj as NL202.LaserNL202).SetRepetitionRate(nRepetition) == true)
+            if (_laserObj is NL202.LaserNL202 && _laserObj.SetRepetitionRate(nRepetition) == true)
                 return true;
             return false;
         }
@@ -332,7 +330,7 @@ namespace AuroraLaser.Ekspla
         {
             if (!IsActivated)
                 return false;
-            if (_laserObj is NL202.LaserNL202 && (_laserObj as NL202.LaserNL202).SetAttenuator(dValue) == true)
+            if (_laserObj is NL202.LaserNL202 && _laserObj.SetAttenuator(dValue) == true)
                 return true;
             return false;
         }
@@ -340,7 +338,7 @@ namespace AuroraLaser.Ekspla
         {
             if (!IsActivated)
                 return false;
-            if (_laserObj is NL202.LaserNL202 && (_laserObj as NL202.LaserNL202).SetSyncMode(nMode) == true)
+            if (_laserObj is NL202.LaserNL202 && _laserObj.SetSyncMode(nMode) == true)
                 return true;
             return false;
         }
@@ -532,7 +530,7 @@ namespace AuroraLaser.Ekspla
             if (!IsActivated)
                 return false;
 
-            if (_laserObj is NL202.LaserNL202 && (_laserObj as NL202.LaserNL202).GetConnected())
+            if (_laserObj is NL202.LaserNL202 && _laserObj.GetConnected())
                 return true;
             return false;
         }

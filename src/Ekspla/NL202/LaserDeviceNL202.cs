@@ -288,15 +288,11 @@ namespace AuroraLaser.Ekspla.NL202
             return (_laserNL202.SetSyncMode(nMode) == true);
         }
 
-        /// <summary>
-        /// The cast to LaserEksplaObject calls through the abstract base. The overriding method
-        /// runs either way.
-        /// </summary>
         public bool SetLaserParam(int nIndex, double dValue)
         {
             if (!IsActivated)
                 return false;
-            return (((LaserEksplaObject)_laserNL202).SetLaserParam(nIndex, dValue) == true);
+            return (_laserNL202.SetLaserParam(nIndex, dValue) == true);
         }
         /// <summary>
         /// Returns only whether the read succeeded. The value read is not returned here.
@@ -305,7 +301,7 @@ namespace AuroraLaser.Ekspla.NL202
         {
             if (!IsActivated)
                 return false;
-            return (((LaserEksplaObject)_laserNL202).GetLaserParam(nIndex) == true);
+            return (_laserNL202.GetLaserParam(nIndex) == true);
         }
 
         public void CheckLaserParmeter(int nSynMode, int nBurstMode, int nBurstCount, int nWaveLength, int nRepetitionRate, double dAtt)
