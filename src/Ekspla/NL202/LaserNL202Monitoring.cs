@@ -93,11 +93,11 @@ namespace AuroraLaser.Ekspla.NL202
             return builder;
         }
 
-        private static void OnForceError(SequenceContext arg1, string arg2)
+        private static void OnForceError(SequenceContext context, string message)
         {
         }
 
-        private static void OnStopped(SequenceContext obj)
+        private static void OnStopped(SequenceContext context)
         {
         }
 
