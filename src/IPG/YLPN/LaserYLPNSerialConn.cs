@@ -271,9 +271,9 @@ namespace AuroraLaser.IPG.YLPN
 
             if (_IsSimul)
                 return _OperatingPower;
-            float width;
-            if (GetOperatingPowerInWatt(out width))
-                return width;
+            float watt;
+            if (GetOperatingPowerInWatt(out watt))
+                return watt;
             return -1.0;
         }
         /// <summary>
