@@ -395,7 +395,7 @@ namespace AuroraLaser.IPG.YLPN
 
         private bool SendNReceive(eReadCommand cmd, int parameter, out string retValue)
         {
-            var txString = GetCommand(0x38, parameter);
+            var txString = GetCommand((int)eReadCommand.ReadAPDModeDescription, parameter);
             var rxString = WriteAndReadLine(txString);
 
             return ParseCommand(rxString, out retValue, eReadCommand.ReadAPDModeDescription);
