@@ -189,7 +189,7 @@ namespace AuroraLaser.IPG.YLPN
 
             // A failed send returns -2000, which callers can tell apart from -1000000 for a
             // refused call.
-            if (_laserYLPNSerialConn.SendCommand((eSetCommand)nTarget, (float) value, 1) == false)
+            if (_laserYLPNSerialConn.SendCommand((eSetCommand)nTarget, value, 1) == false)
                 return -2000;
 
             return 0; 
