@@ -271,9 +271,9 @@ namespace AuroraLaser.IPG.YLPN
 
             if (_IsSimul)
                 return _OperatingPower;
-            float width;
-            if (GetOperatingPowerInWatt(out width))
-                return width;
+            float watt;
+            if (GetOperatingPowerInWatt(out watt))
+                return watt;
             return -1.0;
         }
         /// <summary>
@@ -395,7 +395,7 @@ namespace AuroraLaser.IPG.YLPN
 
         private bool SendNReceive(eReadCommand cmd, int parameter, out string retValue)
         {
-            var txString = GetCommand(0x38, parameter);
+            var txString = GetCommand((int)eReadCommand.ReadAPDModeDescription, parameter);
             var rxString = WriteAndReadLine(txString);
 
             return ParseCommand(rxString, out retValue, eReadCommand.ReadAPDModeDescription);
