@@ -32,7 +32,7 @@ namespace AuroraLaser.Tests
             Assert.Equal(0, _device.Activate());
         }
 
-        private (byte HOmegaStatus, byte[] Arguments, string Error) Send(byte[] packet) => _device.ParseResponse(_device.SendandReceive(packet));
+        private (byte Command, byte[] Arguments, string Error) Send(byte[] packet) => _device.ParseResponse(_device.SendandReceive(packet));
 
         [Fact]
         public void PulseRateIsSetAndReadBackInRawFrames()
@@ -41,12 +41,12 @@ namespace AuroraLaser.Tests
 
             var set = Send(_device.CreateCommandPacket(TrupulseNanoCommand.SetPulseRate, new[] { "50000" }));
             Assert.Null(set.Error);
-            Assert.Equal((byte)TrupulseNanoCommand.SetPulseRate, set.HOmegaStatus);
+            Assert.Equal((byte)TrupulseNanoCommand.SetPulseRate, set.Command);
             Assert.Equal(new object[] { (byte)1 }, _device.ParseArguments(TrupulseNanoCommand.SetPulseRate, set.Arguments));
 
             var get = Send(_device.CreateCommandPacket(TrupulseNanoCommand.GetPulseRate, null));
             Assert.Null(get.Error);
-            Assert.Equal((byte)TrupulseNanoCommand.GetPulseRate, get.HOmegaStatus);
+            Assert.Equal((byte)TrupulseNanoCommand.GetPulseRate, get.Command);
             Assert.Equal(new object[] { 50000u }, _device.ParseArguments(TrupulseNanoCommand.GetPulseRate, get.Arguments));
         }
 

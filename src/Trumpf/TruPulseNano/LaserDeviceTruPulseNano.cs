@@ -435,11 +435,11 @@ namespace AuroraLaser.Trumpf.TruPulseNano
             return true;
         }
         /// <summary>
-        /// A reply gives its status byte, its raw payload, or an error name. Exactly one of
+        /// A reply gives its command byte, its raw payload, or an error name. Exactly one of
         /// Arguments and Error is non-null. The checks run in order: frame validity, then a zero
-        /// frame number, then a zero status byte, then a normal reply.
+        /// frame number, then a zero command byte, then a normal reply.
         /// </summary>
-        public (byte HOmegaStatus, byte[] Arguments, string Error) ParseResponse(byte[] responsePacket)
+        public (byte Command, byte[] Arguments, string Error) ParseResponse(byte[] responsePacket)
         {
             if (!IsValidResponse(responsePacket))
             {
@@ -448,23 +448,23 @@ namespace AuroraLaser.Trumpf.TruPulseNano
 
             byte frameNr = responsePacket[2];
             byte responseCheck = responsePacket[3];
-            byte hOmegaStatus = responsePacket[4];
+            byte command = responsePacket[4];
 
             // A frame number of 0 marks a reply-level error. The code is byte 3, named through
             // ResponseCheck.
             if (frameNr == 0)
             {
                 string responseError = Enum.GetName(typeof(ResponseCheck), responseCheck) ?? "UnknownError";
-                return (hOmegaStatus, null, responseError);
+                return (command, null, responseError);
             }
 
-            // A status of 0 marks a rejected command. The code is byte 5, named through
+            // A command byte of 0 marks a rejected command. The code is byte 5, named through
             // CommandCheck.
-            if (hOmegaStatus == 0)
+            if (command == 0)
             {
                 byte commandCheck = responsePacket[5];
                 string commandError = Enum.GetName(typeof(CommandCheck), commandCheck) ?? "UnknownCommandError";
-                return (hOmegaStatus, null, commandError);
+                return (command, null, commandError);
             }
 
             // Byte 3 holds a code only in a frame-0 reply, so a frame-9 reply is normal whatever
@@ -478,11 +478,11 @@ namespace AuroraLaser.Trumpf.TruPulseNano
                 int payloadLength = responsePacket.Length - 7;
                 byte[] arguments = new byte[payloadLength];
                 Array.Copy(responsePacket, 5, arguments, 0, payloadLength);
-                return (hOmegaStatus, arguments, null);
+                return (command, arguments, null);
             }
 
 
-            return (hOmegaStatus, null, "Unknown response error");
+            return (command, null, "Unknown response error");
         }
         /// <summary>
         /// Turns a reply payload into boxed values, per ResponseArguments. A command with no entry
