@@ -356,7 +356,7 @@ namespace AuroraLaser.Trumpf.TruPulseNano
                         argumentBytes.Add(0);
                     }
                 }
-                else if (type == typeof(ushort) || type == typeof(ushort))
+                else if (type == typeof(ushort))
                 {
                     ushort parsed = 0;
                     ushort.TryParse(arg, out parsed);
@@ -366,7 +366,7 @@ namespace AuroraLaser.Trumpf.TruPulseNano
                     Array.Reverse(bytes);
                     argumentBytes.AddRange(bytes);
                 }
-                else if (type == typeof(uint) || type == typeof(uint))
+                else if (type == typeof(uint))
                 {
                     uint parsed = 0;
                     uint.TryParse(arg, out parsed);
@@ -533,8 +533,8 @@ namespace AuroraLaser.Trumpf.TruPulseNano
         private int GetTypeSize(Type type)
         {
             if (type == typeof(byte) || type == typeof(char)) return 1;
-            if (type == typeof(ushort) || type == typeof(ushort)) return 2;
-            if (type == typeof(uint) || type == typeof(uint)) return 4;
+            if (type == typeof(ushort)) return 2;
+            if (type == typeof(uint)) return 4;
             // Unknown types are treated as one byte. ParseSingle reads them the same way.
             return 1; // default fallback
         }
@@ -545,9 +545,9 @@ namespace AuroraLaser.Trumpf.TruPulseNano
         private object ParseSingle(byte[] data, int offset, Type type)
         {
             if (type == typeof(byte)) return data[offset];
-            if (type == typeof(ushort) || type == typeof(ushort))
+            if (type == typeof(ushort))
                 return (ushort)((data[offset] << 8) | data[offset + 1]);
-            if (type == typeof(uint) || type == typeof(uint))
+            if (type == typeof(uint))
                 return (uint)((data[offset] << 24) | (data[offset + 1] << 16) | (data[offset + 2] << 8) | data[offset + 3]);
             if (type == typeof(char))
                 return (char)data[offset];
