@@ -418,12 +418,12 @@ namespace AuroraLaser.Trumpf.TruPulseNano
             // checksum.
             if (responsePacket.Length < 6)
                 return false;
-            byte lsb = responsePacket[0];
+            byte header = responsePacket[0];
             byte length = responsePacket[1];
             byte cr = responsePacket[responsePacket.Length - 2];
             byte receivedChecksum = responsePacket[responsePacket.Length - 1];
 
-            if (lsb != 0x1B || cr != 0x0D) return false;
+            if (header != 0x1B || cr != 0x0D) return false;
             // This is the same length rule as in CreateCommandPacket: the length byte equals the
             // total frame length minus 4.
             if (length != responsePacket.Length - 4) return false;
