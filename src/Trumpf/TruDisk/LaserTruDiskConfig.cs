@@ -24,8 +24,7 @@ namespace AuroraLaser.Trumpf.TruDisk
         /// </summary>
         public static LaserTruDiskConfig GetDefaultConfig()
         {
-            var config = new LaserTruDiskConfig();
-            return config;
+            return new LaserTruDiskConfig();
         }
     }
 }

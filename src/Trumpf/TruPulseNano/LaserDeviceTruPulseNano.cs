@@ -254,9 +254,7 @@ namespace AuroraLaser.Trumpf.TruPulseNano
             // In simulation the socket is never opened, and activation reports success (0).
             if (IsSimul)
                 return 0;
-            var socketConnConfig = Config.ConnConfig as SocketConnConfig;
-
-            return _socketConn.Connect(socketConnConfig);
+            return _socketConn.Connect(Config.ConnConfig as SocketConnConfig);
         }
 
         public int DeactivateDevice()
