@@ -61,7 +61,7 @@ namespace AuroraLaser.Trumpf.TruPulseNano.Views
         public UCTruPulseNanoViewModel(IAuroraEnvironment env, string deviceId)
         {
             this._env = env;
-            _trupulsenano = ((Aurora.Api.IDeviceEntry)_env.DeviceManager)[deviceId] as LaserDeviceTruPulseNano;
+            _trupulsenano = _env.DeviceManager[deviceId] as LaserDeviceTruPulseNano;
             LastPacket = new PacketInfo();
             CMD_SendCommand = new DelegateCommand(SendCommand);
             // The list holds every value of the command enum in declaration order; the first one
