@@ -50,11 +50,11 @@ namespace AuroraLaser.Trumpf.TruDisk
         {
             if (IsActivated)
             {
-                return 0;
+                return ErrorCode.NORMAL;
             }
             if (IsSimul)
             {
-                return 0;
+                return ErrorCode.NORMAL;
             }
 
             // This is a freshly constructed object, so the null check below never fires.
@@ -73,7 +73,7 @@ namespace AuroraLaser.Trumpf.TruDisk
         {
             if (IsSimul)
             {
-                return 0;
+                return ErrorCode.NORMAL;
             }
 
             if (_laserTruDiskSocketConn != null)
@@ -106,7 +106,7 @@ namespace AuroraLaser.Trumpf.TruDisk
         {
             if (IsSimul)
             {
-                return 0;
+                return ErrorCode.NORMAL;
             }
             if (CanCallLaserFunction() == false)
             {
@@ -125,7 +125,7 @@ namespace AuroraLaser.Trumpf.TruDisk
         {
             if (IsSimul)
             {
-                return 0;
+                return ErrorCode.NORMAL;
             }
             if (CanCallLaserFunction() == false)
             {
@@ -144,7 +144,7 @@ namespace AuroraLaser.Trumpf.TruDisk
         {
             if (IsSimul)
             {
-                return 0;
+                return ErrorCode.NORMAL;
             }
             if (CanCallLaserFunction() == false)
             {
@@ -162,7 +162,7 @@ namespace AuroraLaser.Trumpf.TruDisk
         {
             if (IsSimul)
             {
-                return 0;
+                return ErrorCode.NORMAL;
             }
             if (CanCallLaserFunction() == false)
             {
@@ -324,7 +324,7 @@ namespace AuroraLaser.Trumpf.TruDisk
         {
             if (IsSimul)
             {
-                return 0;
+                return ErrorCode.NORMAL;
             }
             if (CanCallLaserFunction() == false)
             {
