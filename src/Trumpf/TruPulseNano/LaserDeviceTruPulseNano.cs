@@ -7,7 +7,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Threading;
-using static AuroraLaser.Trumpf.TruPulseNano.LaserDeviceTruPulseNano;
 
 namespace AuroraLaser.Trumpf.TruPulseNano
 {
