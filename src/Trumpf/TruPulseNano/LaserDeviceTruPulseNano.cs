@@ -7,7 +7,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Threading;
-using static AuroraLaser.Trumpf.TruPulseNano.LaserDeviceTruPulseNano;
 
 namespace AuroraLaser.Trumpf.TruPulseNano
 {
@@ -254,9 +253,7 @@ namespace AuroraLaser.Trumpf.TruPulseNano
             // In simulation the socket is never opened, and activation reports success (0).
             if (IsSimul)
                 return 0;
-            var socketConnConfig = Config.ConnConfig as SocketConnConfig;
-
-            return _socketConn.Connect(socketConnConfig);
+            return _socketConn.Connect(Config.ConnConfig as SocketConnConfig);
         }
 
         public int DeactivateDevice()
@@ -356,7 +353,7 @@ namespace AuroraLaser.Trumpf.TruPulseNano
                         argumentBytes.Add(0);
                     }
                 }
-                else if (type == typeof(ushort) || type == typeof(ushort))
+                else if (type == typeof(ushort))
                 {
                     ushort parsed = 0;
                     ushort.TryParse(arg, out parsed);
@@ -366,7 +363,7 @@ namespace AuroraLaser.Trumpf.TruPulseNano
                     Array.Reverse(bytes);
                     argumentBytes.AddRange(bytes);
                 }
-                else if (type == typeof(uint) || type == typeof(uint))
+                else if (type == typeof(uint))
                 {
                     uint parsed = 0;
                     uint.TryParse(arg, out parsed);
@@ -418,12 +415,12 @@ namespace AuroraLaser.Trumpf.TruPulseNano
             // checksum.
             if (responsePacket.Length < 6)
                 return false;
-            byte lsb = responsePacket[0];
+            byte header = responsePacket[0];
             byte length = responsePacket[1];
             byte cr = responsePacket[responsePacket.Length - 2];
             byte receivedChecksum = responsePacket[responsePacket.Length - 1];
 
-            if (lsb != 0x1B || cr != 0x0D) return false;
+            if (header != 0x1B || cr != 0x0D) return false;
             // This is the same length rule as in CreateCommandPacket: the length byte equals the
             // total frame length minus 4.
             if (length != responsePacket.Length - 4) return false;
@@ -435,11 +432,11 @@ namespace AuroraLaser.Trumpf.TruPulseNano
             return true;
         }
         /// <summary>
-        /// A reply gives its status byte, its raw payload, or an error name. Exactly one of
+        /// A reply gives its command byte, its raw payload, or an error name. Exactly one of
         /// Arguments and Error is non-null. The checks run in order: frame validity, then a zero
-        /// frame number, then a zero status byte, then a normal reply.
+        /// frame number, then a zero command byte, then a normal reply.
         /// </summary>
-        public (byte HOmegaStatus, byte[] Arguments, string Error) ParseResponse(byte[] responsePacket)
+        public (byte Command, byte[] Arguments, string Error) ParseResponse(byte[] responsePacket)
         {
             if (!IsValidResponse(responsePacket))
             {
@@ -448,23 +445,23 @@ namespace AuroraLaser.Trumpf.TruPulseNano
 
             byte frameNr = responsePacket[2];
             byte responseCheck = responsePacket[3];
-            byte hOmegaStatus = responsePacket[4];
+            byte command = responsePacket[4];
 
             // A frame number of 0 marks a reply-level error. The code is byte 3, named through
             // ResponseCheck.
             if (frameNr == 0)
             {
                 string responseError = Enum.GetName(typeof(ResponseCheck), responseCheck) ?? "UnknownError";
-                return (hOmegaStatus, null, responseError);
+                return (command, null, responseError);
             }
 
-            // A status of 0 marks a rejected command. The code is byte 5, named through
+            // A command byte of 0 marks a rejected command. The code is byte 5, named through
             // CommandCheck.
-            if (hOmegaStatus == 0)
+            if (command == 0)
             {
                 byte commandCheck = responsePacket[5];
                 string commandError = Enum.GetName(typeof(CommandCheck), commandCheck) ?? "UnknownCommandError";
-                return (hOmegaStatus, null, commandError);
+                return (command, null, commandError);
             }
 
             // Byte 3 holds a code only in a frame-0 reply, so a frame-9 reply is normal whatever
@@ -478,11 +475,11 @@ namespace AuroraLaser.Trumpf.TruPulseNano
                 int payloadLength = responsePacket.Length - 7;
                 byte[] arguments = new byte[payloadLength];
                 Array.Copy(responsePacket, 5, arguments, 0, payloadLength);
-                return (hOmegaStatus, arguments, null);
+                return (command, arguments, null);
             }
 
 
-            return (hOmegaStatus, null, "Unknown response error");
+            return (command, null, "Unknown response error");
         }
         /// <summary>
         /// Turns a reply payload into boxed values, per ResponseArguments. A command with no entry
@@ -533,8 +530,8 @@ namespace AuroraLaser.Trumpf.TruPulseNano
         private int GetTypeSize(Type type)
         {
             if (type == typeof(byte) || type == typeof(char)) return 1;
-            if (type == typeof(ushort) || type == typeof(ushort)) return 2;
-            if (type == typeof(uint) || type == typeof(uint)) return 4;
+            if (type == typeof(ushort)) return 2;
+            if (type == typeof(uint)) return 4;
             // Unknown types are treated as one byte. ParseSingle reads them the same way.
             return 1; // default fallback
         }
@@ -545,9 +542,9 @@ namespace AuroraLaser.Trumpf.TruPulseNano
         private object ParseSingle(byte[] data, int offset, Type type)
         {
             if (type == typeof(byte)) return data[offset];
-            if (type == typeof(ushort) || type == typeof(ushort))
+            if (type == typeof(ushort))
                 return (ushort)((data[offset] << 8) | data[offset + 1]);
-            if (type == typeof(uint) || type == typeof(uint))
+            if (type == typeof(uint))
                 return (uint)((data[offset] << 24) | (data[offset + 1] << 16) | (data[offset + 2] << 8) | data[offset + 3]);
             if (type == typeof(char))
                 return (char)data[offset];
